@@ -1,0 +1,14 @@
+#region
+
+using Albelio.Solrimex.Mobile.ViewModels.Construction;
+
+#endregion
+
+namespace Albelio.Solrimex.Mobile.Pages {
+  public partial class MyHoursDetailPage : ContentPage {
+    public MyHoursDetailPage() {
+      // Loads the paired XAML, which declares no content, so the page stays empty.
+      this.InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,70 @@
+using Albelio.Solrimex.Api;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace Albelio.Solrimex.Mobile.ViewModels
+{
+    public class PocViewModel : ApiG3PoC, INotifyPropertyChanged
+    {
+        public PocViewModel()
+        {
+
+        }
+
+        public bool HasChanged { get; set; }
+        int newPoc;
+        public int NewPoc
+        {
+            get { return newPoc; }
+            set
+            {
+                // This reads the previous value before it is overwritten. Setting from 0 never
+                // flags a change, and HasChanged is only ever set here, never cleared.
+                if (newPoc > 0)
+                {
+                    if (newPoc != Percentage_of_completion)
+                        HasChanged = true;
+                }
+
+                newPoc = value;
+                // Snaps to the nearest multiple of five: 42/5 = 8.4 rounds to 8, giving 40; 43/5 =
+                // 8.6 rounds to 9, giving 45.
+                var roundedBy10 = Math.Round(newPoc / 5.0, MidpointRounding.AwayFromZero);
+                newPoc = (int)(roundedBy10 * 5);
+                // Only NewPocToDisplay raises PropertyChanged; NewPoc does not.
+                NewPocToDisplay = newPoc;
+            }
+        }
+
+        int newPocToDisplay;
+        public int NewPocToDisplay
+        {
+            get { return newPocToDisplay; }
+            set
+            {
+                newPocToDisplay = value;
+                OnPropertyChanged(nameof(NewPocToDisplay));
+            }
+        }
+
+        #region EVENTS/FUNCTIONS
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected bool SetField<T>(ref T field, T value,[CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+
+            field = value;
+            OnPropertyChanged(propertyName);
+
+            return true;
+        }
+        #endregion
+    }
+}

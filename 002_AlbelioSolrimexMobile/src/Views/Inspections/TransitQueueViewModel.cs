@@ -1,0 +1,24 @@
+using System.ComponentModel;
+
+using CommunityToolkit.Mvvm.ComponentModel;
+
+using Albelio.Solrimex.Mobile.Constants;
+using Albelio.Solrimex.Mobile.Models;
+using Albelio.Solrimex.Mobile.Services;
+using Albelio.Solrimex.Mobile.Views.Libs;
+
+namespace Albelio.Solrimex.Mobile.Views.Inspections;
+
+public class TransitQueueViewModel : TransitDownloadqueue, INotifyPropertyChanged
+{
+    /// <summary>
+    /// Bindings subscribe through INotifyPropertyChanged, so they receive this event.
+    /// </summary>
+    public new event PropertyChangedEventHandler PropertyChanged;
+
+    public void UpdateState()
+    {
+        // Only QueueStatus is announced; other bound values are not refreshed.
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(QueueStatus)));
+    }
+}
