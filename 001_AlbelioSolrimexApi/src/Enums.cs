@@ -30,7 +30,10 @@ namespace Albelio.Solrimex.Api
         Manually,
         InProgress,
         Received,
-        Error
+        Error,
+        Success = Received,
+        Succeeded = Received,
+        Failed = Error
     }
 
     /// <summary>
@@ -167,7 +170,8 @@ namespace Albelio.Solrimex.Api
         New,
         Modified,
         Removed,
-        RemoteUpdated
+        RemoteUpdated,
+        Saved = Unchanged
     }
 
     public enum Price_Book_Type
