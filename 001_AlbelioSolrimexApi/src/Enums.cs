@@ -10,7 +10,46 @@ namespace Albelio.Solrimex.Api
         New,
         Modified,
         Removed,
-        CopiedAsNew
+        CopiedAsNew,
+        // The mobile app names these states differently from file to file.
+        Updated = Modified,
+        Changed = Modified,
+        Edited = Modified,
+        Draft = Modified,
+        PATCH = Modified,
+        UPDATED = Modified,
+        NotSynchronized = Modified,
+        NewLocalChanged = Modified,
+        EditLocalChanged = Modified,
+        Original = Unchanged,
+        Synchronized = Unchanged,
+        SYNCHRONIZED = Unchanged,
+        SENT = Unchanged,
+        NotChanged = Unchanged,
+        NormalRecord = Unchanged,
+        None = Unchanged,
+        InSync = Unchanged,
+        Existing = Unchanged,
+        Local = Unchanged,
+        ReadyForSync = Unchanged,
+        NEW = New,
+        Created = New,
+        Standard = New,
+        Inserted = New,
+        ADDED = New,
+        MarkedForCreate = New,
+        NEW_AND_FINISHED = New,
+        PENDING = New,
+        Deleted = Removed,
+        // States of their own, which no value above stands for.
+        NewGWA,
+        NONE,
+        NotFinished,
+        NotSaved,
+        NewLocal,
+        LocalOnly,
+        DeleteRejected,
+        ERROR
     }
 
     /// <summary>
@@ -21,7 +60,13 @@ namespace Albelio.Solrimex.Api
         _blank_,
         Copy,
         Changed,
-        New
+        New,
+        NONE = _blank_,
+        UPDATED = Changed,
+        Original = New,
+        Original_Unit_of_Copy = New,
+        Deleted,
+        Inserted
     }
 
     public enum Transmission_Status
@@ -33,7 +78,9 @@ namespace Albelio.Solrimex.Api
         Error,
         Success = Received,
         Succeeded = Received,
-        Failed = Error
+        Failed = Error,
+        Definite,
+        Afgemeld_bij_magazijnmeester
     }
 
     /// <summary>
@@ -47,7 +94,18 @@ namespace Albelio.Solrimex.Api
         InspectedNegative,
         InspectedPositive,
         Removed,
-        ToBeInspected
+        ToBeInspected,
+        Lost,
+        Deviation = InspectedNegative,
+        Ok = InspectedPositive,
+        full = Done,
+        RECOVER = InProgress,
+        Transit = InProgress,
+        Placed = ReportedAsNew,
+        NotFound = ReportedAsNew,
+        Scrapped = Removed,
+        LOST = Lost,
+        Missing = Lost
     }
 
     /// <summary>
@@ -127,7 +185,29 @@ namespace Albelio.Solrimex.Api
         /// <summary>
         /// ReportedAsNew
         /// </summary>
-        ReportedAsNew
+        ReportedAsNew,
+        Blank = _blank_,
+        Init = _blank_,
+        NotReady = Not_Ready,
+        InProgress = Not_Ready,
+        Open = Not_Ready,
+        Concept = Not_Ready,
+        Changedrawing = Not_Ready,
+        ToAssemble = Not_Ready,
+        NegativeInspection = InspectedNegative,
+        Inspection = InspectedNegative,
+        Ready = Finished,
+        Completed = Finished,
+        Delivered = Finished,
+        CLOSED = Finished,
+        Assembled = Finished,
+        PositiveInspection = InspectedPositive,
+        ToInspect = ToBeInspected,
+        WaitingForTransitLeader = ToBeInspected,
+        Idle = ToBeInspected,
+        New = ReportedAsNew,
+        NEW = ReportedAsNew,
+        Registration = ReportedAsNew
     }
 
     /// <summary>
@@ -158,7 +238,10 @@ namespace Albelio.Solrimex.Api
         /// <summary>
         /// Cancelled
         /// </summary>
-        Cancelled
+        Cancelled,
+        Created = Open,
+        InProgress = Open,
+        Ongoing = Open
     }
 
     /// <summary>
@@ -171,7 +254,31 @@ namespace Albelio.Solrimex.Api
         Modified,
         Removed,
         RemoteUpdated,
-        Saved = Unchanged
+        Saved = Unchanged,
+        Synced = Unchanged,
+        Synchronized = Unchanged,
+        SENT = Unchanged,
+        None = Unchanged,
+        Green = Unchanged,
+        LocalNew = New,
+        Added = New,
+        Waiting = New,
+        NEW = New,
+        NOT_SENT = New,
+        NewLocalOnly = New,
+        NotSynced = New,
+        Desynced = New,
+        ToSync = New,
+        UNSYNCED = New,
+        NeedsToBeSynced = New,
+        NEEDS_SEND = New,
+        LocalUpdated = Modified,
+        ModifiedLocalOnly = Modified,
+        Changed = Modified,
+        EditSynced = Modified,
+        Dirty = Modified,
+        Pending = Modified,
+        LocalOnly
     }
 
     public enum Price_Book_Type
@@ -183,7 +290,8 @@ namespace Albelio.Solrimex.Api
     public enum WorksheetType
     {
         Construction,
-        Survey
+        Survey,
+        DYNAMIC = Survey
     }
 
     /// <summary>

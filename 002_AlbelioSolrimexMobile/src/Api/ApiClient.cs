@@ -1,4 +1,3 @@
-using FFImageLoading;
 using Albelio.Solrimex.MobileMaui;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;

@@ -1,4 +1,3 @@
-using Albelio.Solrimex.Api.Translations;
 
 namespace Albelio.Solrimex.Mobile.Controls;
 

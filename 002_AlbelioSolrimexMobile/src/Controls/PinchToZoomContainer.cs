@@ -1,4 +1,3 @@
-using Albelio.Solrimex.Mobile.ExtensionMethods;
 using Albelio.Solrimex.Mobile.Interfaces;
 using Albelio.Solrimex.Mobile.Models;
 using Location = Microsoft.Maui.Devices.Sensors.Location;

@@ -2,6 +2,12 @@ using Albelio.Solrimex.MobileMaui;
 
 namespace Albelio.Solrimex.Mobile.Generic
 {
+    public enum AppCustomer
+    {
+        Albelio,
+        Cyleto
+    }
+
     public class CustomerHandler
     {
         /// <summary>

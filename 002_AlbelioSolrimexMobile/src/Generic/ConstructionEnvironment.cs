@@ -12,6 +12,7 @@ using Albelio.Solrimex.Mobile.Repositories;
 
 namespace Albelio.Solrimex.Mobile.Generic
 {
+    using Api = Albelio.Solrimex.Api;
     /// <summary>
     /// Construction work area: it starts on a sync page that opens the dashboard next, and it saves
     /// and sends worksheets through app-wide messages.

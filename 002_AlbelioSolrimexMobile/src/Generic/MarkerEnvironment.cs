@@ -14,6 +14,7 @@ using System.Security.Authentication;
 
 namespace Albelio.Solrimex.Mobile.Generic
 {
+    using Api = Albelio.Solrimex.Api;
     /// <summary>
     /// Markers work area: the same save and send flow as construction, but its sync page leads on
     /// to the markers dashboard.

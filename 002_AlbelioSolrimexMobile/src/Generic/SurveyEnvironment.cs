@@ -1,5 +1,4 @@
 using Albelio.Solrimex.Api;
-using Albelio.Solrimex.Mobile.Pages.GestureWrappers;
 using Albelio.Solrimex.Mobile.Pages.PoC;
 using Albelio.Solrimex.Mobile.Pages.Survey;
 using Albelio.Solrimex.MobileMaui;

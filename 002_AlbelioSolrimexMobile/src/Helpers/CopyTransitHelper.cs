@@ -7,6 +7,7 @@ using Albelio.Solrimex.Mobile.ViewModels;
 
 namespace Albelio.Solrimex.Mobile.Helpers
 {
+    using Api = Albelio.Solrimex.Api;
     public class CopyTransitHelper
     {
         /// <summary>

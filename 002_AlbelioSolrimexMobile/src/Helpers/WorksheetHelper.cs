@@ -484,7 +484,7 @@ namespace Albelio.Solrimex.Mobile.Helpers
                             // below decides what happens next.
                             if (File.Exists(path) == false)
                             {
-                                bool result = await DownloadService.GetNavFile("/ServiceLocaties/" + transit.Transit.Location_code + "/Sparingen/" + picture.File, folder, false);
+                                var result = await DownloadService.GetNavFile("/ServiceLocaties/" + transit.Transit.Location_code + "/Sparingen/" + picture.File, folder, false);
                             }
 
                             // Try to find new serviceNo

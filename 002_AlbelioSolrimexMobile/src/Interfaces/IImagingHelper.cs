@@ -19,3 +19,16 @@ namespace Albelio.Solrimex.Mobile.Interfaces
         public int Scale { get; set; } = 1;
     }
 }
+
+namespace Albelio.Solrimex.Mobile.Interfaces
+{
+    public interface IImageSizeCalculator
+    {
+        ImageSizeResult GetRealImageSize(string path);
+    }
+
+    public interface IImageRotationService
+    {
+        RotationResult Rotate(string path);
+    }
+}

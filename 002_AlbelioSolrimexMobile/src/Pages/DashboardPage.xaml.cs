@@ -3,7 +3,6 @@ using Albelio.Solrimex.Mobile.Api;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Repositories;
-using Albelio.Solrimex.Mobile.Sqlite;
 using Albelio.Solrimex.MobileMaui;
 using System;
 using System.Threading.Tasks;
@@ -89,7 +88,7 @@ public partial class DashboardPage : ContentPage
                     {
                         if (await Application.Current.MainPage.DisplayAlert(AppResources.DownloadNewVersionQuestion, AppResources.NewVersionAvailable.Replace("{NewVersion}", lastRemoteVersion).Replace("{CurrentVersion}", ServiceSettings.Version), AppResources.Yes, AppResources.Later))
                         {
-                            if (App.CurrentCustomer == Enums.Customer.Albelio)
+                            if (App.CurrentCustomer == Generic.AppCustomer.Albelio)
                             {
                                 Microsoft.Maui.ApplicationModel.Launcher.Default.TryOpenAsync(new Uri("https://app-download.example"));
                             }

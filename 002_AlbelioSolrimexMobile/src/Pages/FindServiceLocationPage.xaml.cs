@@ -8,7 +8,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Albelio.Solrimex.Mobile.Pages;
 
-[XamlFilePath("Pages/Inspections/FindServiceLocationPage.xaml")]
 public partial class FindServiceLocationPage : Microsoft.Maui.Controls.ContentPage
 {
 	public ApiServiceLocation? SelectedApiServiceLocation { get; set; } = null;

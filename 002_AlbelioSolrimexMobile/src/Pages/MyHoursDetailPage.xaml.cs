@@ -1,6 +1,5 @@
 #region
 
-using Albelio.Solrimex.Mobile.ViewModels.Construction;
 
 #endregion
 

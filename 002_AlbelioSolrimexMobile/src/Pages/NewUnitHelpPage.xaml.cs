@@ -1,3 +1,4 @@
+using Albelio.Solrimex.MobileMaui;
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Repositories;

@@ -1,6 +1,5 @@
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.Models;
-using ZXing.Common;
 
 namespace Albelio.Solrimex.Mobile.Pages;
 

@@ -1,6 +1,5 @@
 namespace Albelio.Solrimex.Mobile.Pages;
 
-using Albelio.Solrimex.Api.Entities;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.Views;

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
-using Albelio.Solrimex.Api.Dtos;
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;

@@ -1,9 +1,7 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Albelio.Solrimex.Api;
-using Albelio.Solrimex.Api.Model.Response.Company;
 using Albelio.Solrimex.Mobile.Api;
 using Albelio.Solrimex.Mobile.DB;
-using Albelio.Solrimex.Mobile.Dtos.MessageCenter;
 using Albelio.Solrimex.Mobile.Helpers;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Repositories;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Api;
-using Albelio.Solrimex.Mobile.Components.Messages;
 using Albelio.Solrimex.Mobile.DB;
 using Albelio.Solrimex.Mobile.Helpers;
 using Albelio.Solrimex.Mobile.Models;
@@ -17,6 +16,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
+using Application = Microsoft.Maui.Controls.Application;
 using Microsoft.Maui.Storage;
 
 namespace Albelio.Solrimex.Mobile.Pages;

@@ -15,6 +15,7 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Albelio.Solrimex.Mobile.Pages
 {
+    using Api = Albelio.Solrimex.Api;
     /// <summary>
     /// Wizard page used to create or improve a transit seal
     /// </summary>

@@ -1,5 +1,4 @@
 using Albelio.Solrimex.Mobile.Models;
-using Albelio.Solrimex.Mobile.Wizard;
 using Albelio.Solrimex.MobileMaui;
 using SQLite;
 using System;

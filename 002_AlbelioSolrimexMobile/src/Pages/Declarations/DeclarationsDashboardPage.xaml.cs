@@ -1,11 +1,6 @@
-using Albelio.Solrimex.Api.Enums;
 using Albelio.Solrimex.Mobile.Controls;
-using Albelio.Solrimex.Mobile.Service;
 using Albelio.Solrimex.Mobile.Views.Declarations;
 using System.Text.Json;
-using Albelio.Solrimex.Api.Entities;
-using Albelio.Solrimex.Mobile.Repository;
-using FFImageLoading.Maui;
 using AlbelioTranslations;
 
 namespace Albelio.Solrimex.Mobile.Pages.Declarations

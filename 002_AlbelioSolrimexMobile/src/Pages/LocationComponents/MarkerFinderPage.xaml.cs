@@ -1,3 +1,4 @@
+using Albelio.Solrimex.Api;
 using System;
 using System.Linq;
 using AlbelioTranslations;
@@ -14,7 +15,6 @@ using Controls;
 using Helpers;
 using Interfaces;
 using Models;
-using MR.Gestures;
 using Repositories;
 using ViewModels;
 using Views.LocationComponents;

@@ -1,4 +1,3 @@
-using Albelio.Solrimex.Api.DataContracts;
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.ViewModels;
 using Microsoft.Maui.Devices.Sensors;

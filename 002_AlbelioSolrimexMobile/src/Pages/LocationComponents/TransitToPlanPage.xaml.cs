@@ -1,3 +1,4 @@
+using Microsoft.Maui.Layouts;
 using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Helpers;

@@ -1,11 +1,10 @@
-using Albelio.Solrimex.Api.Models;
+using AlbelioTranslations;
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Services;
 using Albelio.Solrimex.Mobile.Views.Dashboard;
 using Albelio.Solrimex.Mobile.Views.Inspections;
-using MenuItem = Albelio.Solrimex.Mobile.Common.MenuItem;
 
 namespace Albelio.Solrimex.Mobile.Pages.Markers;
 

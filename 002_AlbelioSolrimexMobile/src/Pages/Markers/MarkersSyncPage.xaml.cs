@@ -1,9 +1,9 @@
+using AlbelioTranslations;
 using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Api;
 using Albelio.Solrimex.Mobile.DB;
 using Albelio.Solrimex.Mobile.Helpers;
 using Albelio.Solrimex.Mobile.Models;
-using Albelio.Solrimex.Mobile.Pages.Dashboard;
 using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.Services;
 using CommunityToolkit.Mvvm.Input;

@@ -10,6 +10,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 
 namespace Albelio.Solrimex.Mobile.Pages.Service;
+using Api = Albelio.Solrimex.Api;
 
 public partial class TransitServicePage : ContentPage
 {

@@ -15,9 +15,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZXing.Net.Maui;
 
 namespace Albelio.Solrimex.Mobile.Pages.Survey;
+using Api = Albelio.Solrimex.Api;
 
 public partial class SurveyWorksheetPage : ContentPage
 {

@@ -73,7 +73,7 @@ public partial class WorkOrderDetailPage : ContentPage
 
             // Converted in place, so the work order's SpecLines keeps the link form afterwards.
             value.SpecLines = MarkdownFormatter.ConvertNavLinkToMarkdownLink(value.SpecLines);
-            workOrderSpecLines.FormattedText = MarkdownFormatter.GetFormattedString(value.SpecLines, fontSize: 14);
+            workOrderSpecLines.FormattedText = MarkdownFormatter.GetFormattedString(value.SpecLines, defaultFontSize: 14);
 
 
             // Labels are appended without clearing, so assigning the property twice duplicates the
@@ -91,7 +91,7 @@ public partial class WorkOrderDetailPage : ContentPage
                         label.Text += $" {MarkdownFormatter.ConvertNavLinkToMarkdownLink(specLine.Value ?? "")}";
                     }
 
-                    label.FormattedText = MarkdownFormatter.GetFormattedString(label.Text, fontSize: 14);
+                    label.FormattedText = MarkdownFormatter.GetFormattedString(label.Text, defaultFontSize: 14);
 
                     serviceLocationProperties.Children.Add(label);
                 }

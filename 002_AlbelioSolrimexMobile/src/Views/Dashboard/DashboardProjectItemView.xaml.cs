@@ -6,6 +6,7 @@ using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.Services;
 
 namespace Albelio.Solrimex.Mobile.Views.Dashboard;
+using Api = Albelio.Solrimex.Api;
 
 public partial class DashboardProjectItemView : ContentView
 {

@@ -1,6 +1,5 @@
 using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Api;
-using Albelio.Solrimex.Mobile.Constants;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Helpers;
 using Albelio.Solrimex.Mobile.Pages.Declarations;

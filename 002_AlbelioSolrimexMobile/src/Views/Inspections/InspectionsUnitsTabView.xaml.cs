@@ -3,7 +3,6 @@ using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.Mobile.Services;
-using Albelio.Solrimex.Mobile.Services.Models;
 using Albelio.Solrimex.Mobile.ViewModels;
 using Albelio.Solrimex.Mobile.Views.Transits;
 using Microsoft.Maui.Devices;

@@ -2,10 +2,8 @@ using System.ComponentModel;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 
-using Albelio.Solrimex.Mobile.Constants;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Services;
-using Albelio.Solrimex.Mobile.Views.Libs;
 
 namespace Albelio.Solrimex.Mobile.Views.Inspections;
 

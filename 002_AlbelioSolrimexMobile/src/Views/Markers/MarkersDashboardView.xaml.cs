@@ -11,7 +11,6 @@ using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.ViewModels;
 using Albelio.Solrimex.Api;
 
-using MR.Gestures;
 using Albelio.Solrimex.Mobile.Helpers;
 using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.MobileMaui.Pages;

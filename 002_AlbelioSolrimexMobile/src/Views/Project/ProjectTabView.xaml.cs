@@ -1,7 +1,5 @@
-using Albelio.Solrimex.Api.Services;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
-using Albelio.Solrimex.Mobile.Views.Project.SegmentViews;
 
 namespace Albelio.Solrimex.Mobile.Views.Project;
 

@@ -1,11 +1,9 @@
-using Albelio.Solrimex.Api.Models;
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.Mobile.Pages.LocationComponents;
 using Albelio.Solrimex.Mobile.Repositories;
-using Albelio.Solrimex.Mobile.Service.RestApiClients;
 using Albelio.Solrimex.Mobile.ViewModels;
 using Albelio.Solrimex.Mobile.Views.Worksheet;
 using Albelio.Solrimex.MobileMaui.Pages;

@@ -49,7 +49,7 @@ namespace Albelio.Solrimex.Mobile.Views.ResourceOrder
             {
                 // Rebuilds the deadline from the stored preferred date plus the picker's hours and
                 // minutes, with seconds zeroed, so the date part always follows Prefered_Date.
-                this.ApiResourceOrderFull.Order.Prefered_Before_Time = new DateTime(this.ApiResourceOrderFull.Order.Prefered_Date.Year, this.ApiResourceOrderFull.Order.Prefered_Date.Month, this.ApiResourceOrderFull.Order.Prefered_Date.Day, this.timePicker.Time.Hours, this.timePicker.Time.Minutes, 0);
+                this.ApiResourceOrderFull.Order.Prefered_Before_Time = new DateTime(this.ApiResourceOrderFull.Order.Prefered_Date.Year, this.ApiResourceOrderFull.Order.Prefered_Date.Month, this.ApiResourceOrderFull.Order.Prefered_Date.Day, this.timePicker.Time.Value.Hours, this.timePicker.Time.Value.Minutes, 0);
                 // Only raises the urgent flag here; unlike the date handler, a later time never
                 // clears it, so once urgent from the time it stays urgent until a new date is
                 // chosen.
@@ -63,7 +63,7 @@ namespace Albelio.Solrimex.Mobile.Views.ResourceOrder
 
         private void DatePicker_DateSelected(object sender, DateChangedEventArgs e)
         {
-            var selectedDateTime = datePicker.Date;
+            var selectedDateTime = datePicker.Date.Value;
 
             // Fewer than two working days from now counts as urgent; the alert only informs and
             // does not block the chosen date.

@@ -4,7 +4,6 @@ using System;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Albelio.Solrimex.Mobile.Controls;
-using Albelio.Solrimex.Mobile.Data;
 using Microsoft.Maui;
 
 namespace Albelio.Solrimex.Mobile.Views.ResourceOrder;

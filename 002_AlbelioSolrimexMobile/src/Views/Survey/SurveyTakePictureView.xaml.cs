@@ -12,6 +12,7 @@ using System.Drawing;
 using System.Threading.Tasks;
 
 namespace Albelio.Solrimex.Mobile.Views.Survey;
+using Api = Albelio.Solrimex.Api;
 
 public partial class SurveyTakePictureView : ContentView, IAlbelioPaginationPage
 {
@@ -209,7 +210,7 @@ public partial class SurveyTakePictureView : ContentView, IAlbelioPaginationPage
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 // Only DYNAMIC worksheets are saved right away after a photo.
-                if (Worksheet.WorksheetType == Api.WorksheetType.DYNAMIC)
+                if (Worksheet.Worksheet.WorksheetType == Api.WorksheetType.DYNAMIC)
                 {
                     WorksheetHelper.SaveWorksheet(Worksheet);
                 }
@@ -236,7 +237,7 @@ public partial class SurveyTakePictureView : ContentView, IAlbelioPaginationPage
         if (e.PropertyName == "Time")
         {
             // Converts the picker back to minutes, so 01:30 is stored in Hours as 90.
-            TransitInputViewModel.Transit.Hours = (decimal)((TimePicker)sender).Time.TotalMinutes;
+            TransitInputViewModel.Transit.Hours = (decimal)((TimePicker)sender).Time.Value.TotalMinutes;
         }
     }
 }

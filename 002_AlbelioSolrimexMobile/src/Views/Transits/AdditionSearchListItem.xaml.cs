@@ -1,4 +1,3 @@
-using Albelio.Solrimex.Mobile.Configuration;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Repositories;
 

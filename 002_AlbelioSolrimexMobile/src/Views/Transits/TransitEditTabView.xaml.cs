@@ -1,4 +1,3 @@
-using Albelio.Solrimex.Domain.Enums;
 using AlbelioTranslations;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Repositories;

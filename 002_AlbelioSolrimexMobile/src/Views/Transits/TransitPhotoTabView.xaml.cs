@@ -1,6 +1,5 @@
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Albelio.Solrimex.Api.Client;
 using Albelio.Solrimex.Mobile.Common;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;

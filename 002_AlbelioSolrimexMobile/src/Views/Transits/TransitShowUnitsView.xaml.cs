@@ -4,7 +4,6 @@ using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.Mobile.Controls;
 using AlbelioTranslations;
-using Albelio.Solrimex.Api.Fma;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Albelio.Solrimex.Mobile.Views.Transits;

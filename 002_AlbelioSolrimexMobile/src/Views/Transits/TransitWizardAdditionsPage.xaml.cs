@@ -1,14 +1,13 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Albelio.Solrimex.Mobile.Controls;
-using Albelio.Solrimex.Mobile.Messaging;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.Mobile.Repositories;
-using Albelio.Solrimex.Mobile.Tools;
 using Albelio.Solrimex.Mobile.ViewModels;
 using Microsoft.Maui.Controls.Shapes;
 
 namespace Albelio.Solrimex.Mobile.Views.Transits;
+using Api = Albelio.Solrimex.Api;
 
 public partial class TransitWizardAdditionsPage : ContentView, IAlbelioPaginationPage, IAlbelioTabPage
 {

@@ -2,7 +2,6 @@ using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Pages;
-using Albelio.Solrimex.Mobile.Pages.Transits;
 using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.ViewModels;
 using System;

@@ -1,4 +1,4 @@
-using FFImageLoading;
+using Microsoft.Maui.Layouts;
 using FFImageLoading.Maui;
 using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Common;

@@ -5,7 +5,6 @@ using Albelio.Solrimex.Mobile.Interfaces;
 using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.ViewModels;
-using Albelio.Solrimex.Mobile.Views.InventoryLists;
 using Albelio.Solrimex.Mobile.Views.LocationComponents;
 using Albelio.Solrimex.MobileMaui;
 using AlbelioTranslations;

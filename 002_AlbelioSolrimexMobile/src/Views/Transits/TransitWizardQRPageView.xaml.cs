@@ -1,7 +1,6 @@
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.ViewModels;
-using Albelio.Solrimex.Mobile.ViewModels.ModelsFromApi;
 using Albelio.Solrimex.MobileMaui.Pages;
 
 namespace Albelio.Solrimex.Mobile.Views.Transits;

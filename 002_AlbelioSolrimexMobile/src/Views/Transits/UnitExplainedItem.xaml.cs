@@ -2,6 +2,7 @@ using Albelio.Solrimex.Mobile.Models;
 using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.Mobile.ViewModels;
 namespace Albelio.Solrimex.Mobile.Views.Transits;
+using Api = Albelio.Solrimex.Api;
 /// <summary>
 /// A ContentView for updating a single Unit.
 /// </summary>

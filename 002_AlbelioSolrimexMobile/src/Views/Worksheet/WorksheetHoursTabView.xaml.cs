@@ -1,3 +1,4 @@
+using Albelio.Solrimex.MobileMaui;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

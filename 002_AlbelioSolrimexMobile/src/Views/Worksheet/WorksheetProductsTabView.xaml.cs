@@ -7,10 +7,10 @@ using Albelio.Solrimex.Mobile.Pages;
 using Albelio.Solrimex.Mobile.Repositories;
 using Albelio.Solrimex.Mobile.Services;
 using Albelio.Solrimex.Mobile.ViewModels;
-using AlbelioMobile;
 using AlbelioTranslations;
 
 namespace Albelio.Solrimex.Mobile.Views.Worksheet;
+using Api = Albelio.Solrimex.Api;
 
 public partial class WorksheetProductsTabView : ContentView, IAlbelioTabPage
 {

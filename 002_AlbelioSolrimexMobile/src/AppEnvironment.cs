@@ -1,0 +1,14 @@
+namespace Albelio.Solrimex.Mobile
+{
+    public enum AppEnvironment
+    {
+        Contruction,
+        Survey,
+        Inspection,
+        ResourceOrder,
+        Markers,
+        Declarations,
+        PoC,
+        WorkOrders
+    }
+}

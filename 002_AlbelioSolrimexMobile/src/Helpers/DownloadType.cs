@@ -1,0 +1,9 @@
+namespace Albelio.Solrimex.Mobile.Helpers
+{
+    public enum DownloadType
+    {
+        Full,
+        Partial,
+        Skip
+    }
+}

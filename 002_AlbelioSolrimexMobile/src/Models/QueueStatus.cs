@@ -1,0 +1,10 @@
+namespace Albelio.Solrimex.Mobile.Models
+{
+    public enum QueueStatus
+    {
+        ToDownload,
+        Downloading,
+        Downloaded,
+        NotFound
+    }
+}

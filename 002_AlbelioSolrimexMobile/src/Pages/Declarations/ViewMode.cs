@@ -1,0 +1,9 @@
+namespace Albelio.Solrimex.Mobile.Pages.Declarations
+{
+    public enum ViewMode
+    {
+        New,
+        Edit,
+        ViewOnly
+    }
+}

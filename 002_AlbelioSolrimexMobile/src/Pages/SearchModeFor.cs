@@ -1,0 +1,8 @@
+namespace Albelio.Solrimex.Mobile.Pages
+{
+    public enum SearchModeFor
+    {
+        Normal,
+        Copy
+    }
+}

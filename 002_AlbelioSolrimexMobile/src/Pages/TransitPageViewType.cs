@@ -1,0 +1,9 @@
+namespace Albelio.Solrimex.Mobile.Pages
+{
+    public enum TransitPageViewType
+    {
+        Full,
+        OnlyInspection,
+        OnlyUnits
+    }
+}

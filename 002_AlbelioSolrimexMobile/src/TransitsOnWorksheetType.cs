@@ -1,0 +1,8 @@
+namespace Albelio.Solrimex.Mobile
+{
+    public enum TransitsOnWorksheetType
+    {
+        Construction,
+        Marker
+    }
+}

@@ -1,0 +1,6 @@
+namespace Albelio.Solrimex.Mobile.ViewModels
+{
+    public enum MarkerShape
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Albelio.Solrimex.Mobile.ViewModels
+{
+    public enum WorkSheetVMType
+    {
+        Worksheet,
+        Survey
+    }
+}

@@ -1,0 +1,8 @@
+namespace Albelio.Solrimex.Mobile.Views.LocationComponents
+{
+    public enum ItemState
+    {
+        Open,
+        Close
+    }
+}

@@ -1,0 +1,8 @@
+namespace Albelio.Solrimex.Mobile.Views.ResourceOrder
+{
+    public enum ResourceOrderViewType
+    {
+        ToSend,
+        History
+    }
+}
