@@ -43,7 +43,7 @@ namespace Albelio.Solrimex.ApiStandIn
         public static WebApplication Create(string[] args)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-            var seed = builder.Configuration["seed"];
+            var seed = SeedArgument(args);
             var store = Store.Load(string.IsNullOrWhiteSpace(seed) ? DefaultSeedPath : seed, JsonOptions);
             builder.Services.AddSingleton(store);
             builder.Services.ConfigureHttpJsonOptions(o => Apply(o.SerializerOptions));
@@ -56,6 +56,19 @@ namespace Albelio.Solrimex.ApiStandIn
         }
 
         // ---------------------------------------------------------------- helpers
+
+        /// <summary>"--seed PATH" or "--seed=PATH" from the arguments themselves (not from configuration,
+        /// which would also take an environment variable named seed).</summary>
+        private static string SeedArgument(string[] args)
+        {
+            args ??= Array.Empty<string>();
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (string.Equals(args[i], "--seed", StringComparison.OrdinalIgnoreCase) && i + 1 < args.Length) return args[i + 1];
+                if (args[i].StartsWith("--seed=", StringComparison.OrdinalIgnoreCase)) return args[i]["--seed=".Length..];
+            }
+            return null;
+        }
 
         private static Session Auth(HttpContext ctx, Store store)
         {
@@ -294,8 +307,8 @@ namespace Albelio.Solrimex.ApiStandIn
             {
                 var e = await Body<ApiError>(ctx);
                 if (e == null) return Results.BadRequest();
-                store.ReceiveError(e);
-                log.LogWarning("App error from {User} at {Location}: {Message}", e.User, e.Location, e.Message);
+                if (store.ReceiveError(e))
+                    log.LogWarning("App error from {User} at {Location}: {Message}", e.User, e.Location, e.Message);
                 return Results.Ok();
             });
 

@@ -368,12 +368,11 @@ namespace Albelio.Solrimex.ApiStandIn
             var wanted = soNos.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
             var wantedWo = woNos.Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
             var workOrders = Data.WorkOrders.FindAll(w =>
-                (Same(w.Resource_No, u.ResourceNo) && !IsInactive(u, w.Source_No))
-                || wantedWo.Any(x => Same(x, w.No)) || wanted.Any(x => Same(x, w.Source_No)));
+                (Same(w.Resource_No, u.ResourceNo) && !IsInactive(u, w.Source_No)) || wantedWo.Any(x => Same(x, w.No)));
             var serviceOrders = Data.ServiceOrders.FindAll(so =>
                 workOrders.Any(w => Same(w.Source_No, so.ServiceOrder.No)) || wanted.Any(x => Same(x, so.ServiceOrder.No)));
-            // Every service order needs a work order with Source_No = its No; those reached through so= only
-            // bring their work orders along (of any resource, the user's first).
+            // Every service order needs a work order with Source_No = its No: one reached only through so=
+            // brings one of its work orders along (the user's if there is one).
             foreach (var so in serviceOrders)
             {
                 if (!workOrders.Any(w => Same(w.Source_No, so.ServiceOrder.No)))
@@ -854,13 +853,15 @@ namespace Albelio.Solrimex.ApiStandIn
             }
         }
 
-        /// <summary>PUT Api/Error: appended, once (the app may send the same report twice).</summary>
-        public void ReceiveError(ApiError e)
+        /// <summary>PUT Api/Error: appended, once (the app may send the same report twice). False for a
+        /// repeat.</summary>
+        public bool ReceiveError(ApiError e)
         {
             lock (Sync)
             {
-                if (Errors.Any(x => x.User == e.User && x.Location == e.Location && x.Message == e.Message)) return;
+                if (Errors.Any(x => x.User == e.User && x.Location == e.Location && x.Message == e.Message)) return false;
                 Errors.Add(e);
+                return true;
             }
         }
 

@@ -2,7 +2,7 @@
 // Content/sqlite/{code}_{yyyyMMdd}.sqlite.zip. The app unzips the one entry to AlbelioCache/{name}.sqlite and
 // opens it with sqlite-net (DB/WizardDatabase.cs), querying table UnitWizardItem (Repositories/
 // UnitWizardItemRepository.cs) into Models/UnitWizardItem.cs. So the table has exactly that class's columns,
-// in its order, declared as sqlite-net's CreateTable declares them (string: varchar, int and bool: integer,
+// in its order, declared as sqlite-net (1.11) CreateTable declares them (string: varchar, int and bool: integer,
 // the [PrimaryKey] InternalKey: "varchar primary key not null"). InternalKey is the part of Key after ';', as
 // the app's own merge sets it. The optional precomputed "<field>_TABLE" tables are not made: the app falls
 // back to UnitWizardItem without them.
@@ -32,7 +32,7 @@ namespace Albelio.Solrimex.ApiStandIn
 
         /// <summary>The CREATE TABLE statement sqlite-net would issue for Models/UnitWizardItem.cs.</summary>
         public static string CreateTableSql() =>
-            "create table if not exists \"UnitWizardItem\"(\n" +
+            "create table \"UnitWizardItem\" (\n" +
             string.Join(",\n", Columns.Select(c =>
                 "\"" + c + "\" " + (TextColumns.Contains(c) ? "varchar" : "integer") + " " + (c == "InternalKey" ? "primary key not null " : ""))) +
             ")";
