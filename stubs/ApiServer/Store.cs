@@ -411,14 +411,14 @@ namespace Albelio.Solrimex.ApiStandIn
             return loc;
         }
 
-        /// <summary>MyHours: the hour lines of the user's accepted worksheets, one entry per worksheet date,
-        /// newest first. A line's title and overtime come from UrenBuitendienst by Cost_Object. A day counts
-        /// as Completed when its normal hours reach 8.</summary>
+        /// <summary>MyHours: the hour lines of the user's accepted worksheets, one entry per worksheet date (a
+        /// plain date, no offset), newest first. A line's title and overtime come from UrenBuitendienst by
+        /// Cost_Object. A day counts as Completed when its normal hours reach 8.</summary>
         public List<ApiHoursPerDay> MyHours(SeedUser u)
         {
             var lines = Worksheets
                 .Where(w => w.WorkSheet.worksheetType == WorksheetType.Construction && Same(w.WorkSheet.Resource_No, u.ResourceNo))
-                .SelectMany(w => (w.HourLines ?? new()).Select(h => (Date: w.WorkSheet.Worksheet_Date.Date, Line: h)))
+                .SelectMany(w => (w.HourLines ?? new()).Select(h => (Date: DateTime.SpecifyKind(w.WorkSheet.Worksheet_Date.Date, DateTimeKind.Unspecified), Line: h)))
                 .Where(x => string.IsNullOrWhiteSpace(x.Line.Resource_No) || Same(x.Line.Resource_No, u.ResourceNo));
             var result = new List<ApiHoursPerDay>();
             foreach (var day in lines.GroupBy(x => x.Date).OrderByDescending(x => x.Key))
