@@ -268,8 +268,9 @@ namespace Albelio.Solrimex.ApiStandIn
             });
             Get("Api/ResourceOrderItems", (ctx, s) => Json(store, () => d.ResourceOrderItems));
             Get("Api/ResourceOrders", (ctx, s) => Json(store, () => d.ResourceOrders.FindAll(x => Store.Same(x.Order.Resource_No, s.User.ResourceNo))));
+            // All orders placed for the service order, whoever placed them.
             Get("Api/ResourceOrders/FindBySo/{so}", (ctx, s) => Json(store, () =>
-                d.ResourceOrders.FindAll(x => Store.Same(x.Order.Resource_No, s.User.ResourceNo) && Store.Same(x.Order.Service_Order_No, (string)ctx.Request.RouteValues["so"]))));
+                d.ResourceOrders.FindAll(x => Store.Same(x.Order.Service_Order_No, (string)ctx.Request.RouteValues["so"]))));
 
             // §1e What the app sends. Refusals are answered 200 with the status in the body, as the app reads it.
             Send("PUT", "Api/ResourceOrders", async (ctx, s) =>
