@@ -25,12 +25,22 @@ public sealed class Screen
         var text = new StringBuilder();
         text.AppendLine($"== {page?.GetType().Name} \"{page?.Title}\"");
         if (page != null)
+        {
+            // A tappable view prints the texts inside it, so its plain labels are not printed again.
+            var covered = new HashSet<Element>();
             foreach (var element in visible(page))
             {
+                if (covered.Contains(element))
+                    continue;
                 var line = describe(element);
-                if (line != null)
-                    text.AppendLine(new string(' ', 2 * depth(element, page)) + line);
+                if (line == null)
+                    continue;
+                text.AppendLine(new string(' ', 2 * depth(element, page)) + line);
+                if (line.StartsWith("tap") && element is not Label and not Image)
+                    foreach (var label in visible(element).OfType<Label>().Where(l => !tapsOf(l).Any()))
+                        covered.Add(label);
             }
+        }
         foreach (var alert in host.Alerts.Describe())
             text.AppendLine(alert);
         if (host.Camera.IsWaiting)
