@@ -75,6 +75,11 @@ public sealed class AppHost
         invokeStatic(typeof(PhoneDialer), "SetDefault", host.Launcher);
         invokeStatic(typeof(DeviceInfo), "SetCurrent", new AndroidDeviceInfo());
 
+        // SolutionImagePage uses MAUI's compatibility RelativeLayout, which the compatibility
+        // package's UseMauiCompatibility() switches on; that package isn't served, so the switch is
+        // set directly.
+        invokeStatic(typeof(Application).Assembly.GetType("Microsoft.Maui.Controls.Hosting.CompatibilityCheck"), "UseCompatibility");
+
         host.Loop.Invoke(() =>
         {
             // 3. What MainActivity does.
