@@ -384,7 +384,16 @@ public sealed class Screen
 
     public string Check(string argument) => host.Loop.Invoke(() =>
     {
-        switch (find(argument.Trim().Trim('"'), e => e is CheckBox or Switch))
+        var target = argument.Trim().Trim('"');
+        var element = find(target, e => e is CheckBox or Switch);
+        if (element == null)
+        {
+            // A check box without a name is found by the label printed just before it.
+            var shown = onScreen();
+            var caption = shown.FindIndex(e => e is Label label && label.Text == target);
+            element = caption >= 0 && caption + 1 < shown.Count ? shown[caption + 1] : null;
+        }
+        switch (element)
         {
             case CheckBox check: check.IsChecked = !check.IsChecked; return "";
             case Switch toggle: toggle.IsToggled = !toggle.IsToggled; return "";
