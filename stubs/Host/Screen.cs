@@ -195,10 +195,16 @@ public sealed class Screen
         }
     }
 
-    /// <summary>The first element on screen whose x:Name, text or placeholder is the target, exactly, then ignoring case.</summary>
+    /// <summary>
+    /// The first element on screen whose x:Name, text or placeholder is the target, exactly, then
+    /// ignoring case; "target#2" is the second of several such elements.
+    /// </summary>
     private Element find(string target, Func<Element, bool> kind)
     {
         var candidates = onScreen().Where(kind).ToList();
+        var hash = target.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(target[(hash + 1)..], out var nth) && !candidates.Any(e => labelsOf(e).Contains(target)))
+            return candidates.Where(e => labelsOf(e).Contains(target[..hash])).ElementAtOrDefault(nth - 1);
         return candidates.FirstOrDefault(e => labelsOf(e).Any(l => l == target))
             ?? candidates.FirstOrDefault(e => labelsOf(e).Any(l => string.Equals(l, target, StringComparison.OrdinalIgnoreCase)));
     }
