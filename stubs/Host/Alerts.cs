@@ -13,14 +13,27 @@ public sealed class Alerts
 
     public Alerts(Action<string> print) => this.print = print;
 
+    private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, object> proxies = new();
+
     public void Attach(Window window)
     {
-        const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-        var manager = typeof(Window).GetProperty("AlertManager", any).GetValue(window);
+        var manager = typeof(Window).GetProperty("AlertManager", Any).GetValue(window);
         var subscriptionType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription");
         var proxy = DispatchProxy.Create(subscriptionType, typeof(AlertProxy));
         ((AlertProxy)proxy).Alerts = this;
-        manager.GetType().GetField("_subscription", any).SetValue(manager, proxy);
+        proxies.AddOrUpdate(manager, proxy);
+        Keep(manager);
+    }
+
+    /// <summary>
+    /// After MAUI's window drops its alert subscription (it does on each new page, and takes a new
+    /// one only from a platform handler, which the host has none of), the host's is put back.
+    /// </summary>
+    public static void Keep(object __instance)
+    {
+        if (proxies.TryGetValue(__instance, out var proxy))
+            __instance.GetType().GetField("_subscription", Any).SetValue(__instance, proxy);
     }
 
     /// <summary>The open alerts, oldest first, as the screen prints them.</summary>

@@ -1,5 +1,6 @@
 // Part of the host stand-in for Android: what the platform does and MAUI's plain .NET target can't.
-// Picked files are read from disk, and images are decoded, resized and encoded with SkiaSharp.
+// Picked files are read from disk, images are decoded, resized and encoded with SkiaSharp, and the
+// window keeps the host's alert subscription.
 using System.Reflection;
 using HarmonyLib;
 using Microsoft.Maui.Graphics.Platform;
@@ -21,6 +22,8 @@ public static class PlatformPatches
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(contentType)));
         harmony.Patch(typeof(PlatformImage).GetMethod(nameof(PlatformImage.FromStream), any),
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(fromStream)));
+        harmony.Patch(typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.AlertManager").GetMethod("Unsubscribe", any),
+            postfix: new HarmonyMethod(typeof(Alerts), nameof(Alerts.Keep)));
     }
 
     private static bool openRead(FileBase __instance, ref Task<Stream> __result)

@@ -288,8 +288,9 @@ public sealed class Screen
             return false;
         switch (element)
         {
-            case Button button: button.SendClicked(); return true;
-            case ImageButton imageButton: imageButton.SendClicked(); return true;
+            // A finger presses, releases and so clicks a button.
+            case Button button: button.SendPressed(); button.SendReleased(); button.SendClicked(); return true;
+            case ImageButton imageButton: imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); return true;
         }
         var taps = tapsOf(element).ToList();
         if (taps.Count > 0)
