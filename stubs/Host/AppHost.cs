@@ -81,6 +81,7 @@ public sealed class AppHost
             DependencyService.Register<Localize>();
             DependencyService.Register<Mobile.Interfaces.IImageSizeCalculator, ImageSizeCalculator>();
             DependencyService.Register<Mobile.Interfaces.IImageRotationService, ImageRotationService>();
+            DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, AndroidFontNamedSizes>();
             App.ScreenWidth = ScreenWidth;
 
             // 4. The app, its server and its window.

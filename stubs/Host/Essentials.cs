@@ -238,3 +238,21 @@ public sealed class AndroidDeviceInfo : IDeviceInfo
     public DeviceIdiom Idiom => DeviceIdiom.Phone;
     public DeviceType DeviceType => DeviceType.Physical;
 }
+
+/// <summary>
+/// The sizes Android's backend gives XAML's named font sizes (FontSize="Medium").
+/// </summary>
+public sealed class AndroidFontNamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+{
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => useOldSizes ? 9 : 10,
+        NamedSize.Medium => useOldSizes ? 18 : 17,
+        NamedSize.Large => 22,
+        NamedSize.Body or NamedSize.Subtitle => 16,
+        NamedSize.Caption => 12,
+        NamedSize.Header => 96,
+        NamedSize.Title => 24,
+        _ => 14
+    };
+}

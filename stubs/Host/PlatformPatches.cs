@@ -1,6 +1,6 @@
 // Part of the host stand-in for Android: what the platform does and MAUI's plain .NET target can't.
-// Picked files are read from disk, images are decoded, resized and encoded with SkiaSharp, and the
-// window keeps the host's alert subscription.
+// Picked files are read from disk and copied as Android copies them, images are decoded, resized and
+// encoded with SkiaSharp, and the window keeps the host's alert subscription.
 using System.Reflection;
 using HarmonyLib;
 using Microsoft.Maui.Graphics.Platform;
@@ -18,6 +18,8 @@ public static class PlatformPatches
         const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
         harmony.Patch(typeof(FileBase).GetMethod("PlatformOpenReadAsync", any),
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(openRead)));
+        harmony.Patch(typeof(FileBase).GetMethod("PlatformInit", any),
+            prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(init)));
         harmony.Patch(typeof(FileBase).GetMethod("PlatformGetContentType", any),
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(contentType)));
         harmony.Patch(typeof(PlatformImage).GetMethod(nameof(PlatformImage.FromStream), any),
@@ -31,6 +33,9 @@ public static class PlatformPatches
         __result = Task.FromResult<Stream>(File.OpenRead(__instance.FullPath));
         return false;
     }
+
+    /// <summary>A file copied from another (OpenFileRequest's file) has nothing more to take over on Android.</summary>
+    private static bool init() => false;
 
     private static bool contentType(string extension, ref string __result)
     {

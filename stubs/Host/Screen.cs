@@ -111,6 +111,8 @@ public sealed class Screen
                 return "picker" + name(picker) + $" [{picker.Title}] = \"{selected}\": " + string.Join(" | ", items);
             case DatePicker date:
                 return "date" + name(date) + $" = {date.Date:yyyy-MM-dd}";
+            case Slider slider:
+                return "slider" + name(slider) + $" [{slider.Minimum}-{slider.Maximum}] = {slider.Value}";
             case TimePicker time:
                 return "time" + name(time) + $" = {time.Time}";
             case CheckBox check:
@@ -118,7 +120,8 @@ public sealed class Screen
             case Switch toggle:
                 return "check" + name(toggle) + (toggle.IsToggled ? " [x]" : " [ ]");
             case ListView list:
-                return "list" + name(list) + ":" + string.Concat(rows(list).Select((row, i) => $"\n    [{i}] " + rowText(row.cell)));
+                return "list" + name(list) + ":" + string.Concat(rows(list).Select((row, i) => $"\n    [{i}] " + rowText(row.cell)
+                    + string.Concat(inRow(row.cell).Select(describe).Where(d => d != null && !d.StartsWith("label")).Select(d => "\n        " + d))));
             case ZXing.Net.Maui.Controls.CameraBarcodeReaderView scanner:
                 return "scanner" + name(scanner) + ": answer with `scan <value>`";
             case WebView web:
@@ -192,13 +195,43 @@ public sealed class Screen
             case Editor editor: yield return editor.Placeholder; break;
             case SearchBar search: yield return search.Placeholder; break;
             case Picker picker: yield return picker.Title; break;
+            case Image image: yield return image.Source?.ToString(); break;
         }
     }
 
-    /// <summary>The first element on screen whose x:Name, text or placeholder is the target, exactly, then ignoring case.</summary>
+    /// <summary>The visible views inside a list row.</summary>
+    private static IEnumerable<Element> inRow(Cell cell) =>
+        cell is ViewCell { View: { IsVisible: true } view } ? new Element[] { view }.Concat(visible(view)) : Enumerable.Empty<Element>();
+
+    /// <summary>The first element on screen whose x:Name, text or placeholder is the target, exactly, then ignoring case;
+    /// else the first such element in a list row; else the first such kind of element after a label that reads the
+    /// target (an entry or picker without a name of its own). "[n] target" looks only in row n of the lists, "[n]" alone takes its first element of the kind.</summary>
     private Element find(string target, Func<Element, bool> kind)
     {
-        var candidates = onScreen().Where(kind).ToList();
+        int? row = null;
+        var close = target.IndexOf(']');
+        if (target.StartsWith('[') && close > 0 && int.TryParse(target[1..close], out var n))
+        {
+            row = n;
+            target = target[(close + 1)..].Trim().Trim('"');
+        }
+        var lists = onScreen().OfType<ListView>().ToList();
+        var rowElements = lists.SelectMany(l => rows(l).Where((r, i) => row == null || i == row).SelectMany(r => inRow(r.cell))).ToList();
+        if (row != null && target.Length == 0)
+            return rowElements.FirstOrDefault(kind);
+        var elements = row == null ? onScreen() : new List<Element>();
+        return match(elements, target, kind) ?? match(rowElements, target, kind) ?? afterCaption(elements.Concat(rowElements).ToList(), target, kind);
+    }
+
+    private static Element afterCaption(List<Element> elements, string target, Func<Element, bool> kind)
+    {
+        var caption = elements.FindIndex(e => e is Label label && string.Equals(label.Text, target, StringComparison.OrdinalIgnoreCase));
+        return caption < 0 ? null : elements.Skip(caption + 1).FirstOrDefault(kind);
+    }
+
+    private static Element match(IEnumerable<Element> elements, string target, Func<Element, bool> kind)
+    {
+        var candidates = elements.Where(kind).ToList();
         return candidates.FirstOrDefault(e => labelsOf(e).Any(l => l == target))
             ?? candidates.FirstOrDefault(e => labelsOf(e).Any(l => string.Equals(l, target, StringComparison.OrdinalIgnoreCase)));
     }
@@ -366,7 +399,18 @@ public sealed class Screen
     public string Select(string argument) => host.Loop.Invoke(() =>
     {
         var (target, choice) = split(argument);
-        if (find(target, e => e is Picker) is not Picker picker)
+        var element = find(target, e => e is Picker or Slider);
+        if (element is Slider slider)
+        {
+            // A finger drags the slider from where it stands to the value, through the values between.
+            if (!double.TryParse(choice, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var to))
+                return "no value " + choice;
+            var from = slider.Value;
+            for (int step = 1; step <= 10; step++)
+                slider.Value = from + (to - from) * step / 10;
+            return "";
+        }
+        if (element is not Picker picker)
             return "no picker " + target;
         if (picker.ItemsSource != null)
         {
