@@ -120,8 +120,7 @@ public sealed class Screen
             case Switch toggle:
                 return "check" + name(toggle) + (toggle.IsToggled ? " [x]" : " [ ]");
             case ListView list:
-                return "list" + name(list) + ":" + string.Concat(rows(list).Select((row, i) => $"\n    [{i}] " + rowText(row.cell)
-                    + string.Concat(inRow(row.cell).Select(describe).Where(d => d != null && !d.StartsWith("label")).Select(d => "\n        " + d))));
+                return "list" + name(list) + ":" + listText(list);
             case ZXing.Net.Maui.Controls.CameraBarcodeReaderView scanner:
                 return "scanner" + name(scanner) + ": answer with `scan <value>`";
             case WebView web:
@@ -162,6 +161,32 @@ public sealed class Screen
                 yield return (templated[i], templated.ListProxy[i]);
         }
     }
+
+    /// <summary>The rows with their index and the views in them that a finger can use; a grouped list's group
+    /// headers stand before their rows.</summary>
+    private string listText(ListView list)
+    {
+        var text = new StringBuilder();
+        int i = 0;
+        if (list.IsGroupingEnabled)
+        {
+            var templated = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (int g = 0; g < templated.Count; g++)
+            {
+                var group = templated.GetGroup(g);
+                text.Append("\n    -- " + rowText(group.HeaderContent));
+                for (int r = 0; r < group.Count; r++)
+                    text.Append(rowLine(i++, group[r]));
+            }
+        }
+        else
+            foreach (var row in rows(list))
+                text.Append(rowLine(i++, row.cell));
+        return text.ToString();
+    }
+
+    private string rowLine(int index, Cell cell) => $"\n    [{index}] " + rowText(cell)
+        + string.Concat(inRow(cell).Select(describe).Where(d => d != null && !d.StartsWith("label")).Select(d => "\n        " + d));
 
     private static string rowText(Cell cell)
     {
