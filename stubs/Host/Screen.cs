@@ -230,7 +230,8 @@ public sealed class Screen
 
     /// <summary>The first element on screen whose x:Name, text or placeholder is the target, exactly, then ignoring case;
     /// else the first such element in a list row; else the first such kind of element after a label that reads the
-    /// target (an entry or picker without a name of its own). "[n] target" looks only in row n of the lists, "[n]" alone takes its first element of the kind.</summary>
+    /// target (an entry or picker without a name of its own). "[n] target" looks only in row n of the lists, and "[n]"
+    /// alone takes that row's first element of the kind.</summary>
     private Element find(string target, Func<Element, bool> kind)
     {
         int? row = null;
