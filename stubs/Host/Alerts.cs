@@ -38,18 +38,7 @@ public sealed class Alerts
         var subscriptionType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription");
         var proxy = DispatchProxy.Create(subscriptionType, typeof(AlertProxy));
         ((AlertProxy)proxy).Alerts = this;
-        proxies.AddOrUpdate(manager, proxy);
-        Keep(manager);
-    }
-
-    /// <summary>
-    /// After MAUI's window drops its alert subscription (it does on each new page, and takes a new
-    /// one only from a platform handler, which the host has none of), the host's is put back.
-    /// </summary>
-    public static void Keep(object __instance)
-    {
-        if (proxies.TryGetValue(__instance, out var proxy))
-            __instance.GetType().GetField("_subscription", Any).SetValue(__instance, proxy);
+        manager.GetType().GetField("_subscription", any).SetValue(manager, proxy);
     }
 
     /// <summary>The open alerts, oldest first, as the screen prints them.</summary>
