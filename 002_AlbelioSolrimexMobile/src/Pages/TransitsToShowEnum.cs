@@ -3,7 +3,7 @@ namespace Albelio.Solrimex.Mobile.Pages
     public enum TransitsToShowEnum
     {
         All,
-        AllTransits,
+        AllTransits = All,
         NotOnPlan,
         Open,
         TransitsNotInWorksheet
