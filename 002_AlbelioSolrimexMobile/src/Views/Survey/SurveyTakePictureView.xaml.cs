@@ -212,7 +212,7 @@ public partial class SurveyTakePictureView : ContentView, IAlbelioPaginationPage
                 // Only DYNAMIC worksheets are saved right away after a photo.
                 if (Worksheet.Worksheet.WorksheetType == Api.WorksheetType.DYNAMIC)
                 {
-                    WorksheetHelper.SaveWorksheet(Worksheet);
+                    SurveyHelper.SaveWorksheet(Worksheet);
                 }
                 image.Source = ImageSource.FromFile(localFilePath);
             });
