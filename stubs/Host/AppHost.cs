@@ -194,6 +194,7 @@ public sealed class AppHost
             case "show": result = Screen.Show(); break;
             case "type": result = Screen.Type(argument); break;
             case "tap": result = Screen.Tap(argument); break;
+            case "pan": result = Screen.Pan(argument); break;
             case "pick": result = Screen.Pick(argument); break;
             case "select": result = Screen.Select(argument); break;
             case "check": result = Screen.Check(argument); break;

@@ -288,8 +288,9 @@ public sealed class Screen
             return false;
         switch (element)
         {
-            case Button button: button.SendClicked(); return true;
-            case ImageButton imageButton: imageButton.SendClicked(); return true;
+            // A finger on a button presses, releases and clicks it, as Android's button does.
+            case Button button: button.SendPressed(); button.SendReleased(); button.SendClicked(); return true;
+            case ImageButton imageButton: imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); return true;
         }
         var taps = tapsOf(element).ToList();
         if (taps.Count > 0)
@@ -311,6 +312,30 @@ public sealed class Screen
         if (element.Parent is ViewCell cell && cell.Parent is ListView list)
             return pickRow(list, rows(list).Select(r => r.cell).ToList().IndexOf(cell));
         return false;
+    }
+
+    /// <summary>A finger dragged over a view by dx,dy: the pan recognizer's start, moves and end.</summary>
+    public string Pan(string argument)
+    {
+        var (target, rest) = split(argument);
+        var d = rest.Split(',');
+        if (d.Length != 2 || !double.TryParse(d[0], System.Globalization.CultureInfo.InvariantCulture, out var dx)
+            || !double.TryParse(d[1], System.Globalization.CultureInfo.InvariantCulture, out var dy))
+            return "not a move: " + rest;
+        return host.Loop.Invoke(() =>
+        {
+            for (var e = find(target, _ => true); e != null && e is not Page; e = e.Parent)
+            {
+                if (e is not View view || view.GestureRecognizers.OfType<PanGestureRecognizer>().FirstOrDefault() is not IPanGestureController pan)
+                    continue;
+                pan.SendPanStarted(view, 1);
+                for (int step = 1; step <= 4; step++)
+                    pan.SendPan(view, dx * step / 4, dy * step / 4, 1);
+                pan.SendPanCompleted(view, 1);
+                return "";
+            }
+            return "nothing to pan: " + target;
+        });
     }
 
     public string Pick(string argument) => host.Loop.Invoke(() =>
