@@ -13,7 +13,25 @@ public sealed class Alerts
 
     public Alerts(Action<string> print) => this.print = print;
 
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Window, Alerts> attached = new();
+
     public void Attach(Window window)
+    {
+        attached.AddOrUpdate(window, this);
+        subscribe(window);
+    }
+
+    /// <summary>
+    /// The window drops its alert subscription when its page changes; on a device the new page's
+    /// handler subscribes again, here this patch on Window.OnPageChanged does.
+    /// </summary>
+    internal static void Resubscribe(Window __instance)
+    {
+        if (attached.TryGetValue(__instance, out var alerts))
+            alerts.subscribe(__instance);
+    }
+
+    private void subscribe(Window window)
     {
         const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
         var manager = typeof(Window).GetProperty("AlertManager", any).GetValue(window);

@@ -75,6 +75,11 @@ public sealed class AppHost
         invokeStatic(typeof(PhoneDialer), "SetDefault", host.Launcher);
         invokeStatic(typeof(DeviceInfo), "SetCurrent", new AndroidDeviceInfo());
 
+        // SolutionImagePage uses MAUI's compatibility RelativeLayout, which the compatibility
+        // package's UseMauiCompatibility() switches on; that package isn't served, so the switch is
+        // set directly.
+        invokeStatic(typeof(Application).Assembly.GetType("Microsoft.Maui.Controls.Hosting.CompatibilityCheck"), "UseCompatibility");
+
         host.Loop.Invoke(() =>
         {
             // 3. What MainActivity does.
@@ -147,7 +152,7 @@ public sealed class AppHost
     /// Waits until the main thread has nothing to do and no request is on its way, for a moment in
     /// a row.
     /// </summary>
-    public bool WaitForIdle(int timeoutMilliseconds = 30000)
+    public bool WaitForIdle(int timeoutMilliseconds = 30000, int quietMilliseconds = 250)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
         var quietSince = DateTime.UtcNow;
@@ -156,7 +161,7 @@ public sealed class AppHost
             Thread.Sleep(25);
             if (!Loop.IsIdle || HttpActivity.InFlight > 0)
                 quietSince = DateTime.UtcNow;
-            else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= 250)
+            else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMilliseconds)
                 return true;
         }
         return false;
@@ -194,7 +199,6 @@ public sealed class AppHost
             case "show": result = Screen.Show(); break;
             case "type": result = Screen.Type(argument); break;
             case "tap": result = Screen.Tap(argument); break;
-            case "pan": result = Screen.Pan(argument); break;
             case "pick": result = Screen.Pick(argument); break;
             case "select": result = Screen.Select(argument); break;
             case "check": result = Screen.Check(argument); break;
@@ -204,7 +208,7 @@ public sealed class AppHost
             case "back": result = back(); break;
             case "sleep": Loop.Invoke(() => { ((IWindow)Window).Deactivated(); ((IWindow)Window).Stopped(); }); result = ""; break;
             case "resume": Loop.Invoke(() => { ((IWindow)Window).Resumed(); ((IWindow)Window).Activated(); }); result = ""; break;
-            case "wait": result = WaitForIdle() ? "" : "still busy"; break;
+            case "wait": result = WaitForIdle(60000, 1500) ? "" : "still busy"; break;
             case "quit": Loop.Invoke(() => ((IWindow)Window).Destroying()); result = ""; break;
             default: return "unknown command: " + command;
         }

@@ -21,13 +21,9 @@ public static class PlatformPatches
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(contentType)));
         harmony.Patch(typeof(PlatformImage).GetMethod(nameof(PlatformImage.FromStream), any),
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(fromStream)));
-        // On Android a new page's handler subscribes the window's alerts again after a page change;
-        // the host's pages get no handler, so the host's subscription stays.
-        harmony.Patch(typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.AlertManager").GetMethod("Unsubscribe"),
-            prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(keepAlerts)));
+        harmony.Patch(typeof(Window).GetMethod("OnPageChanged", any, new[] { typeof(Page), typeof(Page) }),
+            postfix: new HarmonyMethod(typeof(Alerts), nameof(Alerts.Resubscribe)));
     }
-
-    private static bool keepAlerts() => false;
 
     private static bool openRead(FileBase __instance, ref Task<Stream> __result)
     {

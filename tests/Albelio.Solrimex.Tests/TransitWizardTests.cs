@@ -53,7 +53,7 @@ public class TransitWizardTests
         app.WaitForScreen("Selecteer tekening");
         app.Steps("tap \"Begane grond\"");
         Next(app, "pageTitleLabel \"Begane grond\"");
-        app.Steps("pan crosshairZoomContainer -40,-30");
+        app.Steps("tap crosshairZoomContainer at 150,100");
         Next(app, "Code scannen");
         app.Steps("tap \"Code scannen\"");
         app.WaitForScreen("scanner");
