@@ -91,14 +91,15 @@ public partial class TransitWizardAdditionsPage : ContentView, IAlbelioPaginatio
                     case "Annuleren":
                         return;
                     case "Verwijderen":
-                        // A line with UnitDefLine 0 exists only locally and is removed outright; a
-                        // stored line is kept, flagged Deleted and given status V so the delete
-                        // can be sent on.
+                        // A line with UnitDefLine 0 exists only on this device and is removed
+                        // outright, also from the local database; a line from the server is kept,
+                        // flagged Deleted and given status V so the delete can be sent on.
                         if (unit.UnitDefLine == 0)
                         {
                             try
                             {
                                 Transit.UnitsInputs.Remove(unit);
+                                UnitRepository.RemoveInput(unit);
                             }
                             catch { }
 
