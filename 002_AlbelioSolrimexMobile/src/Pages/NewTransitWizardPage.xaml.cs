@@ -671,7 +671,10 @@ public partial class NewTransitWizardPage : ContentPage
                 else
                 {
                     prodLineadded.Quantity = prodLineadded.Quantity + (budgetLine.Quantity * usi.Quantity);
-                    prodLineadded.RecordStatus = LocalRecordStatus.NotSynchronized;
+                    // A stored line is marked changed; a line not stored yet stays New, so the
+                    // save adds it.
+                    if (prodLineadded.RecordStatus == LocalRecordStatus.Original)
+                        prodLineadded.RecordStatus = LocalRecordStatus.NotSynchronized;
                 }
             }
 
