@@ -44,10 +44,9 @@ public class TransitWizardTests
         });
 
     /// <summary>
-    /// Steps a new transit through the location, QR, photo, question and units pages, up to the
-    /// additions page, with a KABEL-01 unit of quantity 2 added through the unit wizard.
+    /// Steps a new transit through the location, QR, photo and question pages to the units page.
     /// </summary>
-    internal static void NewTransitToAdditions(TestApp app, string code)
+    internal static void NewTransitToUnits(TestApp app, string code)
     {
         app.Steps("tap newButton");
         app.WaitForScreen("Selecteer tekening");
@@ -77,20 +76,34 @@ public class TransitWizardTests
         Next(app, "Gipsplaat");
         app.Steps("select picker Gipsplaat");
         Next(app, "Nieuwe unit toevoegen");
+    }
+
+    /// <summary>On the units page: a cable unit (U-KABEL30, and its base unit U-BASIS) through the unit wizard.</summary>
+    internal static void AddCableUnit(TestApp app, int quantity)
+    {
         app.Steps("tap addButton");
         app.WaitForScreen("Wat gaat er door de sparing?");
         app.Steps("select picker Kabels");
         Next(app, "amountEntry");
-        app.Steps("type amountEntry 2", "tap Opslaan");
+        app.Steps("type amountEntry " + quantity, "tap Opslaan");
         app.WaitForScreen("codeLabel \"U-KABEL30\"");
-        Next(app, "Nieuwe toeslag toevoegen");
+    }
+
+    /// <summary>The stored units of the worksheet's transit with that code, once the condition holds.</summary>
+    internal static List<UnitInput> StoredUnits(TestApp app, string code, Func<List<UnitInput>, bool> until)
+    {
+        List<UnitInput> units = null;
+        app.Host.WaitFor(() => until(units = App.Database.Connection.Query<UnitInput>("SELECT * FROM UnitInput WHERE Transit_Code = ? ORDER BY UnitPriceCode", code)), 10000);
+        return units;
     }
 
     [Fact]
     public void J18_NewTransitThroughTheWizardIsStoredWithPicturesUnitsMarkerAndMaterials()
     {
         using var app = OpenTransitTab();
-        NewTransitToAdditions(app, "Q-NEW-001");
+        NewTransitToUnits(app, "Q-NEW-001");
+        AddCableUnit(app, 2);
+        Next(app, "Nieuwe toeslag toevoegen");
         Next(app, "Opmerking");
         app.Steps("type questionInput Afgekit");
         Next(app, "Foto na maken");
@@ -112,6 +125,58 @@ public class TransitWizardTests
         Assert.All(pictures, p => Assert.True(File.Exists(Path.Combine(app.DataFolder, "files", "AlbelioCache", "SL00001", p.File)), p.File));
         var marker = app.Host.Loop.Invoke(() => Mobile.Repositories.MarkerRepository.FindByCode("Q-NEW-001"));
         Assert.Equal((transit.LocalGuid, 1), (marker.GuidReference, marker.Plan_Id));
-        Assert.NotEmpty(items);
+        // Booked from the units' budget lines: U-BASIS 0.1 wool and 0.5 kit, U-KABEL30 0.5 kit a piece.
+        Assert.Equal(new[] { ("P-KIT", 1.5m), ("P-WOL", 0.1m) }, items.OrderBy(i => i.Item_No).Select(i => (i.Item_No, i.Quantity)));
+    }
+
+    [Fact]
+    public void J19_UnitsPageAddsHelpAndWizardUnitsEditsAndRemovesThemAndStoresThem()
+    {
+        using var app = OpenTransitTab();
+        NewTransitToUnits(app, "Q-NEW-019");
+
+        // Help: the situation is not among the answers, so an OVERIG unit is written by hand.
+        app.Steps("tap addButton");
+        app.WaitForScreen("Wat gaat er door de sparing?");
+        app.Steps("tap Help", "answer Nee");
+        app.WaitForScreen("== HelpWizardPage");
+        app.Steps("tap Anders");
+        app.WaitForScreen("== NewUnitHelpPage");
+        app.Steps("type \"Aantal units\" 2", "tap Opslaan");
+        app.WaitForScreen("codeLabel \"U-OVERIG\"");
+
+        // Edit its amount, then add a unit through the wizard (which saves the worksheet).
+        app.Steps("tap amountLabel");
+        app.WaitForScreen("== SolutionEditPage");
+        app.Steps("type amountEntry 3", "tap Opslaan");
+        app.WaitForScreen("amountLabel \"3\"");
+        AddCableUnit(app, 2);
+
+        // Remove the first row, the base unit.
+        app.Steps("tap removeImageButton", "answer Ja");
+        var units = StoredUnits(app, "Q-NEW-019", u => u.Count == 2);
+        Assert.Equal(new[] { ("U-KABEL30", 2m), ("U-OVERIG", 3m) }, units.Select(u => (u.UnitPriceCode, u.Quantity)));
+        Assert.Equal("OVERIG", units[1].Solution_Type);
+        Assert.DoesNotContain("U-BASIS", app.Show());
+    }
+
+    [Fact]
+    public void J20_SurchargesAreStoredAsToeslagUnitsAndRemovedAgain()
+    {
+        using var app = OpenTransitTab();
+        NewTransitToUnits(app, "Q-NEW-020");
+        AddCableUnit(app, 1);
+        Next(app, "Nieuwe toeslag toevoegen");
+        app.Steps("tap addButton");
+        app.WaitForScreen("T-HOOGTE");
+        app.Steps("tap pressButton", "answer 3");
+        app.WaitForScreen("codeLabel \"T-HOOGTE\"");
+        Next(app, "Opmerking");
+        var surcharge = Assert.Single(StoredUnits(app, "Q-NEW-020", u => u.Count == 3), u => u.Unit_Type == "TOESLAG");
+        Assert.Equal(("T-HOOGTE", 3m, "N"), (surcharge.UnitPriceCode, surcharge.Quantity, surcharge.Status));
+
+        app.Steps("tap Vorige", "tap pressButton", "answer Verwijderen");
+        Next(app, "Opmerking");
+        Assert.DoesNotContain(StoredUnits(app, "Q-NEW-020", u => u.Count == 2), u => u.Unit_Type == "TOESLAG");
     }
 }
