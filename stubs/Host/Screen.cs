@@ -431,6 +431,23 @@ public sealed class Screen
         return "no check " + argument;
     });
 
+    /// <summary>
+    /// The web page on screen follows a link (its script's or a tapped one's), relative to the page's
+    /// base address: the web view is asked first, as the platform's web client does.
+    /// </summary>
+    public string Follow(string url) => host.Loop.Invoke(() =>
+    {
+        if (onScreen().OfType<WebView>().FirstOrDefault() is not WebView web)
+            return "no web page on screen";
+        if (web.Source is HtmlWebViewSource { BaseUrl: { Length: > 0 } baseUrl } && Uri.TryCreate(new Uri(baseUrl), url, out var full))
+            url = full.ToString();
+        var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
+        ((IWebViewController)web).SendNavigating(navigating);
+        if (!navigating.Cancel)
+            web.Source = new UrlWebViewSource { Url = url };
+        return "";
+    });
+
     public string Scan(string value) => host.Loop.Invoke(() =>
     {
         var scanner = onScreen().OfType<ZXing.Net.Maui.Controls.CameraBarcodeReaderView>().FirstOrDefault();
