@@ -179,4 +179,151 @@ public class TransitWizardTests
         Next(app, "Opmerking");
         Assert.DoesNotContain(StoredUnits(app, "Q-NEW-020", u => u.Count == 2), u => u.Unit_Type == "TOESLAG");
     }
+
+    internal const string Maintenance = "SO26004 - Onderhoud sparingen kantoor Zuid";
+
+    /// <summary>The stored transit with that code, with its units and pictures, once it is stored.</summary>
+    internal static (TransitInput transit, List<UnitInput> units, List<TransitPicture> pictures) StoredTransit(TestApp app, string code)
+    {
+        TransitInput transit = null;
+        app.Host.WaitFor(() => (transit = App.Database.Connection.Query<TransitInput>("SELECT * FROM TransitInput WHERE Code = ?", code).SingleOrDefault()) != null, 10000);
+        Assert.NotNull(transit);
+        return app.Host.Loop.Invoke(() => (transit,
+            App.Database.Connection.Query<UnitInput>("SELECT * FROM UnitInput WHERE GuidReference = ? ORDER BY UnitPriceCode", transit.LocalGuid),
+            App.Database.Connection.Query<TransitPicture>("SELECT * FROM TransitPicture WHERE GuidReference = ? ORDER BY Document_Type", transit.LocalGuid)));
+    }
+
+    /// <summary>From the TransitPage of an existing transit: Wijzigen, and back to the worksheet from the wizard.</summary>
+    internal static void EditAndSave(TestApp app, string row)
+    {
+        app.WaitForScreen("editButton");
+        app.Steps("tap editButton");
+        app.WaitForScreen("pageTitleLabel");
+        app.Steps("tap \"Terug naar sparing\"");
+        app.WaitForScreen(row);
+    }
+
+    [Fact]
+    public void J21_TransitPickedOnThePlanOpensInTheWizardAndIsStoredOnTheWorksheet()
+    {
+        using var app = OpenTransitTab();
+        app.Steps("tap searchButton", "answer Aanwijzen op tekening");
+        app.WaitForScreen("== MarkerFinderWebPage");
+        app.Steps("tap \"Begane grond\"");
+        app.WaitForScreen("web planWebView = (page)");
+        app.Steps("follow single_transit=A1001", "answer Ok");
+        EditAndSave(app, "\"A1001 | 1 | Meterkast | Begane grond\"");
+
+        var (transit, units, pictures) = StoredTransit(app, "A1001");
+        Assert.Equal(("SO26001", TransitStatus.Open, "Nog afdichten"), (transit.Service_Order_No, transit.Status, transit.Comment));
+        Assert.Equal("U-BASIS", Assert.Single(units).UnitPriceCode);
+        Assert.Equal("A1001-before.jpg", Assert.Single(pictures).File);
+    }
+
+    [Fact]
+    public void J22_CopyOfATransitIsStoredUnderItsNewCode()
+    {
+        using var app = OpenTransitTab();
+        app.Steps("tap copyButton", "answer Code scannen");
+        app.WaitForScreen("scanner");
+        app.Steps("scan A1002");
+        app.WaitForScreen("pageTitleLabel \"Begane grond\"");
+        app.Steps("tap crosshairZoomContainer at 100,100");
+        Next(app, "Code scannen");
+        app.Steps("tap \"Code scannen\"");
+        app.WaitForScreen("scanner");
+        app.Steps("scan Q-COPY-022");
+        app.WaitForScreen("codeTextLabel \"Q-COPY-022\"");
+        app.Steps("tap \"Terug naar sparing\"");
+        app.WaitForScreen("\"Q-COPY-022 | 2 | Gang | Begane grond\"");
+
+        var (transit, units, _) = StoredTransit(app, "Q-COPY-022");
+        Assert.Equal(("EI 30", "Gipsplaat", TransitStatus.Concept), (transit.Fire_Retardancy_Factor, transit.Construction, transit.Status));
+        var unit = Assert.Single(units);
+        Assert.Equal(("U-BUIS50", 2m, Copy_Status.Original_Unit_of_Copy), (unit.UnitPriceCode, unit.Quantity, unit.Copy_Status));
+        var marker = app.Host.Loop.Invoke(() => Mobile.Repositories.MarkerRepository.FindByGuid(transit.LocalGuid));
+        Assert.Equal(("Q-COPY-022", 1), (marker.TransitCode, marker.Plan_Id));
+    }
+
+    [Fact]
+    public void J23_SurveyTransitIsTakenOverWithItsPhotoAndReviewedUnits()
+    {
+        using var app = OpenTransitTab(Maintenance);
+        app.Steps("tap newButton", "answer Overnemen uit opname", "answer Sparingnummer invoeren", "answer 11");
+        app.WaitForScreen("\"Archief\"");
+        app.Steps("tap editButton");
+        app.WaitForScreen("Code scannen");
+        app.Steps("tap \"Code scannen\"");
+        app.WaitForScreen("scanner");
+        app.Steps("scan Q-TAKE-023");
+        app.WaitForScreen("codeTextLabel \"Q-TAKE-023\"");
+        Next(app, "transitImageView");
+        foreach (var page in new[] { "Sparingnummer", "Verdieping", "Ruimte", "Brandweerstand" })
+            Next(app, page);
+        app.Steps("select picker EI 30");
+        Next(app, "Wand");
+        app.Steps("select picker Wand");
+        Next(app, "Gipsplaat");
+        app.Steps("select picker Gipsplaat");
+        Next(app, "Nieuwe unit toevoegen");
+        app.Steps("tap addButton");
+        app.WaitForScreen("Wat gaat er door de sparing?");
+        app.Steps("select picker Kunststof buis");
+        Next(app, "Diameter van de buis?");
+        app.Steps("select picker Tot 50 mm");
+        Next(app, "amountEntry");
+        app.Steps("type amountEntry 3", "tap Opslaan");
+        app.WaitForScreen("codeLabel \"U-BUIS50\"");
+        // The base unit the wizard added is not reviewed yet: the page holds until it is.
+        app.Steps("tap Volgende");
+        Assert.DoesNotContain("Nieuwe toeslag toevoegen", app.Show());
+        app.Steps("tap okImageButton");
+        Next(app, "Nieuwe toeslag toevoegen");
+        app.Steps("tap \"Terug naar sparing\"");
+        app.WaitForScreen("\"Q-TAKE-023 | 11 | Archief | Kelder\"");
+
+        var (transit, units, pictures) = StoredTransit(app, "Q-TAKE-023");
+        Assert.Equal(("S2001", 0, "Gipsplaat"), (transit.Original_Code, transit.Transit_Type, transit.Construction));
+        Assert.Equal(new[] { ("U-BASIS", 1m, Copy_Status.Deleted), ("U-BUIS50", 3m, Copy_Status.UPDATED) }, units.Select(u => (u.UnitPriceCode, u.Quantity, u.Copy_Status)));
+        Assert.Equal(("BEFORE", "S2001-before.jpg"), (Assert.Single(pictures).Document_Type, pictures[0].File));
+    }
+
+    [Fact]
+    public void J24_MaintenanceTransitIsClosedOnlyWithAPositivePhoto()
+    {
+        using var app = OpenTransitTab(Maintenance);
+        app.Steps("tap openButton");
+        app.WaitForScreen("[0] B2001");
+        app.Steps("pick facilitiesListView 0");
+        app.WaitForScreen("Goedkeuren");
+        // Without a POSITIVE photo the save does nothing.
+        app.Steps("tap Opslaan");
+        Assert.Contains("Goedkeuren", app.Show());
+        app.Steps("tap Goedkeuren", "tap \"Foto maken\"", "photo " + Photo);
+        app.WaitForScreen("transitImageView");
+        app.Steps("tap Opslaan");
+        app.WaitForScreen("\"B2001 | 1 | Technische ruimte | Kelder\"");
+
+        var (transit, units, pictures) = StoredTransit(app, "B2001");
+        Assert.Equal((TransitStatus.Finished, "ONDERHOUD"), (transit.Status, transit.OrderType));
+        Assert.True(Assert.Single(units).Finished);
+        Assert.Equal("POSITIVE", Assert.Single(pictures).Document_Type);
+    }
+
+    [Fact]
+    public void J25_TransitIsRemovedFromTheWorksheetWithItsUnitsAndPictures()
+    {
+        using var app = OpenTransitTab();
+        app.Steps("tap searchButton", "answer Code scannen");
+        app.WaitForScreen("scanner");
+        app.Steps("scan A1001");
+        EditAndSave(app, "\"A1001 | 1 | Meterkast | Begane grond\"");
+        var (transit, _, _) = StoredTransit(app, "A1001");
+
+        app.Steps("tap A1001", "answer Verwijderen", "answer Ja", "answer Ja");
+        app.Host.WaitFor(() => !app.Show().Contains("A1001 |"));
+        var left = app.Host.Loop.Invoke(() => App.Database.Connection.ExecuteScalar<int>(
+            "SELECT (SELECT count(*) FROM TransitInput) + (SELECT count(*) FROM UnitInput) + (SELECT count(*) FROM TransitPicture WHERE GuidReference = ?)", transit.LocalGuid));
+        Assert.Equal(0, left);
+    }
 }
