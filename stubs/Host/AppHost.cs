@@ -205,7 +205,6 @@ public sealed class AppHost
             case "check": result = Screen.Check(argument); break;
             case "answer": result = Alerts.Answer(argument) ? "" : "no alert is open"; break;
             case "scan": result = Screen.Scan(argument); break;
-            case "follow": result = Screen.Follow(argument); break;
             case "photo": result = photo(argument); break;
             case "back": result = back(); break;
             case "sleep": Loop.Invoke(() => { ((IWindow)Window).Deactivated(); ((IWindow)Window).Stopped(); }); result = ""; break;

@@ -316,6 +316,8 @@ public sealed class Screen
         return host.Loop.Invoke(() =>
         {
             var element = find(target, _ => true);
+            if (element == null && onScreen().OfType<WebView>().FirstOrDefault() is WebView web)
+                return followLink(web, target);
             if (element == null)
                 return "nothing to tap: " + target;
             if (at != null && element is View { IsEnabled: true } view && !tapsOf(view).Any() && view is not MR.Gestures.IGestureView
@@ -516,13 +518,12 @@ public sealed class Screen
     });
 
     /// <summary>
-    /// The web page on screen follows a link (its script's or a tapped one's), relative to the page's
-    /// base address: the web view is asked first, as the platform's web client does.
+    /// A tap on a link of the web page on screen (as a tap on a plan's marker makes its script
+    /// follow one): the link is taken relative to the page's base address, and the web view is asked
+    /// first, as the platform's web client does.
     /// </summary>
-    public string Follow(string url) => host.Loop.Invoke(() =>
+    private static string followLink(WebView web, string url)
     {
-        if (onScreen().OfType<WebView>().FirstOrDefault() is not WebView web)
-            return "no web page on screen";
         if (web.Source is HtmlWebViewSource { BaseUrl: { Length: > 0 } baseUrl } && Uri.TryCreate(new Uri(baseUrl), url, out var full))
             url = full.ToString();
         var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
@@ -530,7 +531,7 @@ public sealed class Screen
         if (!navigating.Cancel)
             web.Source = new UrlWebViewSource { Url = url };
         return "";
-    });
+    }
 
     public string Scan(string value) => host.Loop.Invoke(() =>
     {

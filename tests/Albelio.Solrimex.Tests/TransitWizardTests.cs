@@ -211,7 +211,7 @@ public class TransitWizardTests
         app.WaitForScreen("== MarkerFinderWebPage");
         app.Steps("tap \"Begane grond\"");
         app.WaitForScreen("web planWebView = (page)");
-        app.Steps("follow single_transit=A1001", "answer Ok");
+        app.Steps("tap single_transit=A1001", "answer Ok");
         EditAndSave(app, "\"A1001 | 1 | Meterkast | Begane grond\"");
 
         var (transit, units, pictures) = StoredTransit(app, "A1001");
