@@ -13,14 +13,29 @@ public sealed class Alerts
 
     public Alerts(Action<string> print) => this.print = print;
 
+    private object manager, proxy;
+    private FieldInfo subscription;
+
     public void Attach(Window window)
     {
         const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-        var manager = typeof(Window).GetProperty("AlertManager", any).GetValue(window);
+        manager = typeof(Window).GetProperty("AlertManager", any).GetValue(window);
         var subscriptionType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription");
-        var proxy = DispatchProxy.Create(subscriptionType, typeof(AlertProxy));
+        proxy = DispatchProxy.Create(subscriptionType, typeof(AlertProxy));
         ((AlertProxy)proxy).Alerts = this;
-        manager.GetType().GetField("_subscription", any).SetValue(manager, proxy);
+        subscription = manager.GetType().GetField("_subscription", any);
+        Keep();
+    }
+
+    /// <summary>
+    /// MAUI drops the subscription whenever the window's page changes and subscribes again only
+    /// when the new page gets a platform handler, as on Android; the host has no handlers, so it
+    /// subscribes again itself when a page is shown.
+    /// </summary>
+    public void Keep()
+    {
+        if (manager != null && subscription.GetValue(manager) == null)
+            subscription.SetValue(manager, proxy);
     }
 
     /// <summary>The open alerts, oldest first, as the screen prints them.</summary>
