@@ -255,6 +255,12 @@ public sealed class Screen
             var element = find(target, _ => true);
             if (element == null)
                 return "nothing to tap: " + target;
+            if (at != null && element is View { IsEnabled: true } view && !tapsOf(view).Any() && view is not MR.Gestures.IGestureView
+                && view.GestureRecognizers.OfType<PanGestureRecognizer>().FirstOrDefault() is { } pan)
+            {
+                drag(view, pan, at.Value);
+                return "";
+            }
             for (var e = element; e != null && e is not Page; e = e.Parent)
             {
                 if (tapOne(e, at ?? center(e)))
@@ -266,6 +272,39 @@ public sealed class Screen
             }
             return "not tappable: " + target;
         });
+    }
+
+    /// <summary>
+    /// A tap at a point of a view that answers only a pan: the finger drags that point to the
+    /// view's centre (where a plan's crosshair stands), on the page as the platform lays it out.
+    /// </summary>
+    private void drag(View view, PanGestureRecognizer pan, Point at)
+    {
+        arrange(host.TopPage, new Rect(0, 0, AppHost.ScreenWidth, AppHost.ScreenHeight));
+        var to = center(view);
+        IPanGestureController finger = pan;
+        finger.SendPanStarted(view, 1);
+        finger.SendPan(view, 0, 0, 1);
+        finger.SendPan(view, to.X - at.X, to.Y - at.Y, 1);
+        finger.SendPanCompleted(view, 1);
+    }
+
+    /// <summary>
+    /// What the platform's layout pass does: each view measured and arranged in its bounds, and
+    /// each layout's children arranged by MAUI's own layout managers (a leaf measures as its
+    /// requested size, there being no platform views to measure).
+    /// </summary>
+    private static void arrange(IView view, Rect bounds)
+    {
+        view.Measure(bounds.Width, bounds.Height);
+        view.Arrange(bounds);
+        if (view is not ICrossPlatformLayout layout)
+            return;
+        layout.CrossPlatformMeasure(bounds.Width, bounds.Height);
+        layout.CrossPlatformArrange(new Rect(0, 0, bounds.Width, bounds.Height));
+        foreach (var child in ((IVisualTreeElement)view).GetVisualChildren().OfType<IView>())
+            if (child.Visibility == Visibility.Visible)
+                arrange(child, child.Frame);
     }
 
     private static Point center(Element element) =>
@@ -288,8 +327,9 @@ public sealed class Screen
             return false;
         switch (element)
         {
-            case Button button: button.SendClicked(); return true;
-            case ImageButton imageButton: imageButton.SendClicked(); return true;
+            // A finger on a button presses, releases, then clicks it, as Android's button does.
+            case Button button: button.SendPressed(); button.SendReleased(); button.SendClicked(); return true;
+            case ImageButton imageButton: imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); return true;
         }
         var taps = tapsOf(element).ToList();
         if (taps.Count > 0)
