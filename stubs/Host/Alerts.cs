@@ -13,29 +13,32 @@ public sealed class Alerts
 
     public Alerts(Action<string> print) => this.print = print;
 
-    private object manager, proxy;
-    private FieldInfo subscription;
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Window, Alerts> attached = new();
 
     public void Attach(Window window)
     {
-        const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-        manager = typeof(Window).GetProperty("AlertManager", any).GetValue(window);
-        var subscriptionType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription");
-        proxy = DispatchProxy.Create(subscriptionType, typeof(AlertProxy));
-        ((AlertProxy)proxy).Alerts = this;
-        subscription = manager.GetType().GetField("_subscription", any);
-        Keep();
+        attached.AddOrUpdate(window, this);
+        subscribe(window);
     }
 
     /// <summary>
-    /// MAUI drops the subscription whenever the window's page changes and subscribes again only
-    /// when the new page gets a platform handler, as on Android; the host has no handlers, so it
-    /// subscribes again itself when a page is shown.
+    /// The window drops its alert subscription when its page changes; on a device the new page's
+    /// handler subscribes again, here this patch on Window.OnPageChanged does.
     /// </summary>
-    public void Keep()
+    internal static void Resubscribe(Window __instance)
     {
-        if (manager != null && subscription.GetValue(manager) == null)
-            subscription.SetValue(manager, proxy);
+        if (attached.TryGetValue(__instance, out var alerts))
+            alerts.subscribe(__instance);
+    }
+
+    private void subscribe(Window window)
+    {
+        const BindingFlags any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        var manager = typeof(Window).GetProperty("AlertManager", any).GetValue(window);
+        var subscriptionType = typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription");
+        var proxy = DispatchProxy.Create(subscriptionType, typeof(AlertProxy));
+        ((AlertProxy)proxy).Alerts = this;
+        manager.GetType().GetField("_subscription", any).SetValue(manager, proxy);
     }
 
     /// <summary>The open alerts, oldest first, as the screen prints them.</summary>

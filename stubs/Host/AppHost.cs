@@ -116,7 +116,6 @@ public sealed class AppHost
         {
             typeof(VisualElement).GetProperty("IsPlatformEnabled", Any).SetValue(page, true);
             page.Layout(new Rect(0, 0, ScreenWidth, ScreenHeight));
-            Alerts.Keep();
         }
         if (element is IVisualTreeElement tree)
             foreach (var child in tree.GetVisualChildren().OfType<Page>())

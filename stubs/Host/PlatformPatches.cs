@@ -21,6 +21,8 @@ public static class PlatformPatches
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(contentType)));
         harmony.Patch(typeof(PlatformImage).GetMethod(nameof(PlatformImage.FromStream), any),
             prefix: new HarmonyMethod(typeof(PlatformPatches), nameof(fromStream)));
+        harmony.Patch(typeof(Window).GetMethod("OnPageChanged", any, new[] { typeof(Page), typeof(Page) }),
+            postfix: new HarmonyMethod(typeof(Alerts), nameof(Alerts.Resubscribe)));
     }
 
     private static bool openRead(FileBase __instance, ref Task<Stream> __result)

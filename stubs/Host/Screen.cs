@@ -327,7 +327,6 @@ public sealed class Screen
             return false;
         switch (element)
         {
-            // A finger on a button presses, releases, then clicks it, as Android's button does.
             case Button button: button.SendPressed(); button.SendReleased(); button.SendClicked(); return true;
             case ImageButton imageButton: imageButton.SendPressed(); imageButton.SendReleased(); imageButton.SendClicked(); return true;
         }
