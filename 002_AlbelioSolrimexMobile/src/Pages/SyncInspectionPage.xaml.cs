@@ -122,7 +122,7 @@ public partial class SyncInspectionPage : ContentPage
                                             // state untouched.
                                             if(result.Marker != null && result.Marker.SyncStatus == SyncStatus.Unchanged && result.Marker.Id > 0)
                                             {
-                                                MarkerRepository.UpdateRecordStateToUnchanged(inspection.InternalKey, result.Marker.Id);
+                                                MarkerRepository.UpdateRecordStateToUnchanged(marker.InternalKey, result.Marker.Id);
                                             }
 
                                             InspectionHelper.Cleanup(inspection, pic);
@@ -143,7 +143,7 @@ public partial class SyncInspectionPage : ContentPage
                                 {
                                     if (result.Marker != null && result.Marker.SyncStatus == SyncStatus.Unchanged && result.Marker.Id > 0)
                                     {
-                                        MarkerRepository.UpdateRecordStateToUnchanged(inspection.InternalKey, result.Marker.Id);
+                                        MarkerRepository.UpdateRecordStateToUnchanged(marker.InternalKey, result.Marker.Id);
                                     }
 
                                     InspectionHelper.Cleanup(inspection, null);
