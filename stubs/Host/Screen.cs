@@ -210,9 +210,16 @@ public sealed class Screen
         var (target, text) = split(argument);
         return host.Loop.Invoke(() =>
         {
-            var element = find(target, e => e is InputView or SearchBar);
+            var element = find(target, e => e is InputView or SearchBar or WebView);
             switch (element)
             {
+                // A web view is "typed" a link its page follows (a tap inside the page's script).
+                case WebView web:
+                    var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, text);
+                    ((IWebViewController)web).SendNavigating(navigating);
+                    if (!navigating.Cancel)
+                        ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, text, WebNavigationResult.Success));
+                    return "";
                 case Entry entry: entry.Text = text; entry.SendCompleted(); return "";
                 case Editor editor: editor.Text = text; editor.SendCompleted(); return "";
                 case SearchBar search: search.Text = text; search.OnSearchButtonPressed(); return "";
