@@ -141,14 +141,14 @@ public partial class QueueTabView : ContentView, IAlbelioTabPage
                             continue;
                         }
 
-                        // TruncateAndAdd runs once per transit code, so each download rewrites the
-                        // stored definitions keyed by "Key" before the child rows for every
-                        // location are written.
-                        DBModelMerger<TransitDef>.TruncateAndAdd(MapperInstance.Instance.Mapper.Map<List<TransitDef>>(transits.Select(x => x.Transit)), "Key");
+                        // Merged on "Key", as a remote lookup of a scanned code is, so each download
+                        // adds its definitions and child rows for every location next to those
+                        // already stored.
+                        DBModelMerger<TransitDef>.Merge(MapperInstance.Instance.Mapper.Map<List<TransitDef>>(transits.Select(x => x.Transit)), "Key");
                         foreach(var transit in transits)
                         {
-                            DBModelMerger<UnitDef>.TruncateAndAdd(MapperInstance.Instance.Mapper.Map<List<UnitDef>>(transit.UnitsDefs), "Key");
-                            DBModelMerger<TransitPicture>.TruncateAndAdd(MapperInstance.Instance.Mapper.Map<List<TransitPicture>>(transit.Pictures), "Key");
+                            DBModelMerger<UnitDef>.Merge(MapperInstance.Instance.Mapper.Map<List<UnitDef>>(transit.UnitsDefs), "Key");
+                            DBModelMerger<TransitPicture>.Merge(MapperInstance.Instance.Mapper.Map<List<TransitPicture>>(transit.Pictures), "Key");
                         }                        
                         transitInQueue.QueueStatus = QueueStatus.Downloaded;
                         updateState(transitInQueue);
