@@ -35,13 +35,13 @@ namespace Albelio.Solrimex.Mobile.Generic
         }
 
         /// <summary>
-        /// The send-location message is subscribed with an ApiServiceLocation argument, but it is
-        /// unsubscribed here without that argument type.
+        /// Drops both handlers, each in the form it was subscribed in, so that resubscribing on
+        /// resume registers each of them only once.
         /// </summary>
         public override void OnSleep()
         {
             MessagingCenter.Unsubscribe<ContentView>(this.app, "sync_inspections_pressed");
-            MessagingCenter.Unsubscribe<ContentView>(this.app, "sync_location_button_pressed");
+            MessagingCenter.Unsubscribe<ContentView, ApiServiceLocation>(this.app, "sync_location_button_pressed");
         }
 
         public override Page GetInitialPage()
