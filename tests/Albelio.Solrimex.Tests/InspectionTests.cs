@@ -50,11 +50,12 @@ public class InspectionTests
         waitForNewInspection(app);
         app.Steps("tap nextButton", "tap nextButton");
         if (hasMarker)
+        {
             app.WaitForScreen("label pageTitleLabel \"Begane grond\"");
+            app.Steps("tap nextButton");
+        }
         else
             app.Steps("tap Nee");
-        if (hasMarker)
-            app.Steps("tap nextButton");
         app.WaitForScreen("label \"Inspectienummer\"");
         app.Steps("tap nextButton");
     }
