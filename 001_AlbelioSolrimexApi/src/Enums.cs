@@ -11,6 +11,14 @@ namespace Albelio.Solrimex.Api
         Modified,
         Removed,
         CopiedAsNew,
+        // States of the mobile app that no value above stands for.
+        NewGWA,
+        NONE,
+        NotSaved,
+        NewLocal,
+        LocalOnly,
+        DeleteRejected,
+        ERROR,
         // The mobile app names these states differently from file to file.
         Updated = Modified,
         Changed = Modified,
@@ -32,6 +40,7 @@ namespace Albelio.Solrimex.Api
         Existing = Unchanged,
         Local = Unchanged,
         ReadyForSync = Unchanged,
+        NotFinished = Unchanged,
         NEW = New,
         Created = New,
         Standard = New,
@@ -40,16 +49,7 @@ namespace Albelio.Solrimex.Api
         MarkedForCreate = New,
         NEW_AND_FINISHED = New,
         PENDING = New,
-        Deleted = Removed,
-        // States of their own, which no value above stands for.
-        NewGWA,
-        NONE,
-        NotFinished,
-        NotSaved,
-        NewLocal,
-        LocalOnly,
-        DeleteRejected,
-        ERROR
+        Deleted = Removed
     }
 
     /// <summary>
@@ -254,6 +254,7 @@ namespace Albelio.Solrimex.Api
         Modified,
         Removed,
         RemoteUpdated,
+        LocalOnly,
         Saved = Unchanged,
         Synced = Unchanged,
         Synchronized = Unchanged,
@@ -277,8 +278,7 @@ namespace Albelio.Solrimex.Api
         Changed = Modified,
         EditSynced = Modified,
         Dirty = Modified,
-        Pending = Modified,
-        LocalOnly
+        Pending = Modified
     }
 
     public enum Price_Book_Type

@@ -62,7 +62,7 @@ public class ConstructionTests
 
         // Each service order with its work order, and the location with its transits and plan.
         var orders = Db(app, () => App.Database.Connection.Table<ServiceOrder>().Select(x => x.No).OrderBy(x => x).ToList());
-        Assert.Equal(new[] { "SO26001", "SO26002", "SO26003" }, orders);
+        Assert.Equal(new[] { "SO26001", "SO26002", "SO26003", "SO26004" }, orders);
         var workOrders = Db(app, () => App.Database.Connection.Table<Workorder>().ToList());
         Assert.All(orders, so => Assert.Contains(workOrders, wo => wo.Source_No == so && wo.Resource_No == "R0001"));
         Assert.Equal(1, count("SELECT COUNT(*) FROM ServiceLocation WHERE No = 'SL00001'"));
@@ -215,7 +215,7 @@ public class ConstructionTests
     public void J15_AProjectShowsItsInfoTransitsUnitsPhotosAndPlan()
     {
         // Only SO26001 stays active, so its item is the one on the Projects tab.
-        using var app = TestApp.Start(seed: s => s.InactiveServiceOrders.UnionWith(new[] { "R0001|SO26002", "R0001|SO26003" }));
+        using var app = TestApp.Start(seed: s => s.InactiveServiceOrders.UnionWith(new[] { "R0001|SO26002", "R0001|SO26003", "R0001|SO26004" }));
         app.OpenWorkspace("Constructie", "DashboardPage");
         app.Steps("tap Projecten", "tap Open");
         var info = app.WaitForScreen("== ProjectPage");
@@ -253,7 +253,7 @@ public class ConstructionTests
     [Fact]
     public void J16_RemovingAProjectSetsItInactiveAndSyncs()
     {
-        using var app = TestApp.Start();
+        using var app = TestApp.Start(seed: s => s.InactiveServiceOrders.Add("R0001|SO26004"));
         app.OpenWorkspace("Constructie", "DashboardPage");
         app.Steps("tap Projecten");
         app.WaitForScreen("label \"SO26003\"");
@@ -261,7 +261,7 @@ public class ConstructionTests
         app.WaitForScreen("== SyncConstructionPage");
         app.WaitForScreen("== DashboardPage", 60000);
         lock (app.Store.Sync)
-            Assert.Equal(new[] { "R0001|SO26003" }, app.Store.InactiveServiceOrders);
+            Assert.Equal(new[] { "R0001|SO26004", "R0001|SO26003" }, app.Store.InactiveServiceOrders);
         Eventually(app, () => App.Database.Connection.Table<ServiceOrder>().Count() == 2, "SO26003 removed locally");
         app.Steps("wait", "tap Projecten");
         app.WaitForScreen("label \"SO26001\"");

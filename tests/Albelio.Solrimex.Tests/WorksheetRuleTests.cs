@@ -61,7 +61,7 @@ public class WorksheetRuleTests
     [Fact]
     public void OnlyAWorksheetMarkedNewIsSent()
     {
-        using var app = TestApp.Start();
+        using var app = TestApp.Start(seed: s => s.InactiveServiceOrders.Add("R0001|SO26004"));
         app.OpenWorkspace("Constructie", "DashboardPage");
         app.Steps("tap Projecten");
         app.WaitForScreen("label \"SO26003\"");

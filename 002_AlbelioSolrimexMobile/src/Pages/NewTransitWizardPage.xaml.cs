@@ -68,9 +68,9 @@ public partial class NewTransitWizardPage : ContentPage
             // down by one. For example, step 5 with the QR page visible is stored as 4.
             TransitInputViewModel.Transit.Last_Step = qrPageVisible ? paginationBarBar.CurrentStep - 1 : paginationBarBar.CurrentStep;
 
-            // A stored transit (Original, as the worksheet save leaves it) is moved to
-            // NotSynchronized so the save stores the change. Other states are kept as they are.
-            if (TransitInputViewModel.Transit.RecordStatus == LocalRecordStatus.Original)
+            // NotFinished is moved to NotSynchronized so the record is picked up for
+            // synchronisation. Other states are kept as they are.
+            if (TransitInputViewModel.Transit.RecordStatus == LocalRecordStatus.NotFinished)
                 TransitInputViewModel.Transit.RecordStatus = LocalRecordStatus.NotSynchronized;
 
             if (TransitInputViewModel.Marker != null)
@@ -602,7 +602,7 @@ public partial class NewTransitWizardPage : ContentPage
         paginationBarBar.SelectedPage.View.IsValidForNextPage();
         TransitInputViewModel.Transit.Last_Step = qrPageVisible ? paginationBarBar.CurrentStep - 1 : paginationBarBar.CurrentStep;
 
-        if (TransitInputViewModel.Transit.RecordStatus == LocalRecordStatus.Original)
+        if (TransitInputViewModel.Transit.RecordStatus == LocalRecordStatus.NotFinished)
             TransitInputViewModel.Transit.RecordStatus = LocalRecordStatus.NotSynchronized;
 
         // When the transit is finished, the material lines are booked and all open units are
@@ -615,7 +615,7 @@ public partial class NewTransitWizardPage : ContentPage
             {
                 item.Finished = true;
                 item.Date_Finished = DateTime.Now;
-                if (item.RecordStatus == LocalRecordStatus.Original)
+                if (item.RecordStatus == LocalRecordStatus.NotFinished)
                     item.RecordStatus = LocalRecordStatus.NotSynchronized;
             }
         }
