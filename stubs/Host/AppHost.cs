@@ -2,6 +2,7 @@
 // (main thread, device services, what MainActivity does, window and lifecycle) and plays the screen
 // and the fingers through text commands. Program runs it from standard input; the tests run it in
 // process.
+using System.Globalization;
 using System.Reflection;
 using Albelio.Solrimex.MobileMaui;
 using Microsoft.Maui.ApplicationModel;
@@ -67,7 +68,8 @@ public sealed class AppHost
         invokeStatic(typeof(MainThread), "SetCustomImplementation",
             new Func<bool>(() => host.Loop.IsMainThread), new Action<Action>(host.Loop.Post));
 
-        // 2. The device services.
+        // 2. The device services, on a phone set to Dutch as the app's users' are.
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("nl-NL");
         invokeStatic(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataFolder, "preferences.json")));
         invokeStatic(typeof(FileSystem), "SetCurrent", new FolderFileSystem(dataFolder));
         invokeStatic(typeof(MediaPicker), "SetDefault", host.Camera);

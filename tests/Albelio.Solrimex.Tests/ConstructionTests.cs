@@ -127,12 +127,12 @@ public class ConstructionTests
         app.OpenWorkspace("Constructie", "DashboardPage");
         NewWorksheet(app, So3);
         app.Steps("tap Materiaal", "tap addButton", "answer Kit", "answer Brandwerende kit 310 ml", "type decimalValueEntry 4", "tap Opslaan");
-        app.WaitForScreen("Brandwerende kit 310 ml | 4.00 TUBE");
+        app.WaitForScreen("Brandwerende kit 310 ml | 4,00 TUBE");
         Func<List<FSWItemLine>> lines = () => App.Database.Connection.Table<FSWItemLine>().ToList();
         Eventually(app, () => lines() is [{ Item_No: "P-KIT", Quantity: 4 }], "the item line stored");
 
         app.Steps("tap Brandwerende kit 310 ml", "type decimalValueEntry 6", "tap Opslaan");
-        app.WaitForScreen("Brandwerende kit 310 ml | 6.00 TUBE");
+        app.WaitForScreen("Brandwerende kit 310 ml | 6,00 TUBE");
         Eventually(app, () => lines() is [{ Quantity: 6 }], "the edit stored");
 
         app.Steps("tap Brandwerende kit 310 ml", "type decimalValueEntry 0", "tap Opslaan");
@@ -280,7 +280,7 @@ public class ConstructionTests
         app.Steps("tap Uren");
         var hours = app.WaitForScreen("label descriptionLabel \"Overwerk\"");
         Assert.Contains($"label titleLabel \"{new DateTime(2026, 12, 7):dddd, dd MMMMM yyyy}\"", hours);
-        Assert.Contains("label hoursLabel \"6.00\"", hours);
-        Assert.Contains("label hoursLabel \"1.50\"", hours);
+        Assert.Contains("label hoursLabel \"6,00\"", hours);
+        Assert.Contains("label hoursLabel \"1,50\"", hours);
     }
 }

@@ -48,7 +48,7 @@ public class DeclarationTests
         Assert.NotEqual(File.ReadAllBytes(ResourceOrderTests.Photo), File.ReadAllBytes(photo));
 
         app.Steps("pick 0", "tap Wijzigen");
-        app.WaitForScreen("= \"121.00\"");
+        app.WaitForScreen("= \"121,00\"");
         app.Steps("type \"Voer het bedrag in (Incl btw)\" 242", "tap Opslaan");
         app.WaitForScreen("| 242");
         Assert.True(app.Host.WaitFor(() => Current().DeclarationLines.Single().TotalPriceExclTax == 200m));
@@ -105,7 +105,7 @@ public class DeclarationTests
         // Kilometres: the distance times the rate, without VAT, and no photo.
         NewLine(app, "Kilometer");
         app.Steps("type \"Aantal KM\" 12", "tap Opslaan");
-        app.WaitForScreen("[1] Kilometer | 12 | 2.76");
+        app.WaitForScreen("[1] Kilometer | 12 | 2,76");
 
         // A declaration the server refuses (here: its service order has gone) stays open.
         ApiServiceOrderFull gone;

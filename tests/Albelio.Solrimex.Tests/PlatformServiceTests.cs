@@ -50,22 +50,12 @@ public class PlatformServiceTests
     [Fact]
     public void TheLoginPageChoosesTheDevicesLanguageAndSendsIt()
     {
+        // The host's phone is set to Dutch; the server lists English first.
         using var app = TestApp.Start(logIn: false, seed: store =>
-            store.Data.Languages.Add(new ApiLanguage { No = 1, Description = "English", ISO_code = "EN", Key = "1" }));
-        app.WaitForScreen(": Nederlands | English");
-        try
-        {
-            app.Host.Loop.Invoke(() => DependencyService.Get<ILocalize>().SetLocale(new CultureInfo("en-GB")));
-            app.Restart();
-            app.WaitForScreen("picker languagePicker [] = \"English\"");
-            app.LogIn();
-            lock (app.Store.Sync)
-                Assert.Equal(1, Assert.Single(app.Store.Sessions.Values).Language);
-        }
-        finally
-        {
-            CultureInfo.DefaultThreadCurrentCulture = null;
-            CultureInfo.DefaultThreadCurrentUICulture = null;
-        }
+            store.Data.Languages.Insert(0, new ApiLanguage { No = 1, Description = "English", ISO_code = "EN", Key = "1" }));
+        app.WaitForScreen("picker languagePicker [] = \"Nederlands\": English | Nederlands");
+        app.LogIn();
+        lock (app.Store.Sync)
+            Assert.Equal(0, Assert.Single(app.Store.Sessions.Values).Language);
     }
 }
