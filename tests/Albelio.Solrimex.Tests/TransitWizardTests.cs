@@ -221,6 +221,20 @@ public class TransitWizardTests
     }
 
     [Fact]
+    public void J21_AdvancedSearchFiltersTheLocationsTransitsAndOpensThePickedOne()
+    {
+        using var app = OpenTransitTab();
+        app.Steps("tap searchButton", "answer Geavanceerd");
+        app.WaitForScreen("== SearchOpenTransitsPage");
+        app.Steps("tap iconPlusImage", "answer Ruimte", "type \"[0]\" Meterkast");
+        var found = app.WaitForScreen("[0] A1001 | 1 | Meterkast");
+        Assert.DoesNotContain("A1002", found);
+        app.Steps("pick facilitiesListView 0");
+        EditAndSave(app, "\"A1001 | 1 | Meterkast | Begane grond\"");
+        Assert.Equal("SO26001", StoredTransit(app, "A1001").transit.Service_Order_No);
+    }
+
+    [Fact]
     public void J22_CopyOfATransitIsStoredUnderItsNewCode()
     {
         using var app = OpenTransitTab();
