@@ -80,38 +80,34 @@ public sealed class Alerts
     /// Answers the newest alert: an alert by one of its buttons, a sheet by one of its choices, a
     /// prompt by the text typed (its cancel button gives no text).
     /// </summary>
-    public bool Answer(string answer)
+    public string Answer(string answer)
     {
         object request;
         lock (open)
         {
             request = open.LastOrDefault();
             if (request == null)
-                return false;
+                return "no alert is open";
         }
         switch (request)
         {
             case AlertArguments alert:
-                if (answer == alert.Accept) { remove(request); alert.SetResult(true); return true; }
-                if (answer == alert.Cancel) { remove(request); alert.SetResult(false); return true; }
-                print("choose one of: " + string.Join(" | ", new[] { alert.Accept, alert.Cancel }.Where(x => x != null)));
-                return true;
+                if (answer == alert.Accept) { remove(request); alert.SetResult(true); return ""; }
+                if (answer == alert.Cancel) { remove(request); alert.SetResult(false); return ""; }
+                return "choose one of: " + string.Join(" | ", new[] { alert.Accept, alert.Cancel }.Where(x => x != null));
             case ActionSheetArguments sheet:
                 var choices = (sheet.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { sheet.Destruction, sheet.Cancel }).Where(x => x != null).ToList();
                 if (!choices.Contains(answer))
-                {
-                    print("choose one of: " + string.Join(" | ", choices));
-                    return true;
-                }
+                    return "choose one of: " + string.Join(" | ", choices);
                 remove(request);
                 sheet.SetResult(answer);
-                return true;
+                return "";
             case PromptArguments prompt:
                 remove(request);
                 prompt.SetResult(answer == prompt.Cancel ? null : answer);
-                return true;
+                return "";
         }
-        return false;
+        return "no alert is open";
     }
 
     /// <summary>The back key on an open alert: it closes as its cancel button would.</summary>

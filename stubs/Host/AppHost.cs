@@ -205,7 +205,7 @@ public sealed class AppHost
             case "pick": result = Screen.Pick(argument); break;
             case "select": result = Screen.Select(argument); break;
             case "check": result = Screen.Check(argument); break;
-            case "answer": result = Alerts.Answer(argument) ? "" : "no alert is open"; break;
+            case "answer": result = Alerts.Answer(argument); break;
             case "scan": result = Screen.Scan(argument); break;
             case "photo": result = photo(argument); break;
             case "back": result = back(); break;

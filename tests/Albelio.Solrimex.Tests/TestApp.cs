@@ -60,7 +60,7 @@ public sealed class TestApp : IDisposable
         foreach (var command in commands)
         {
             var result = Do(command);
-            Assert.False(result.StartsWith("no ") || result.StartsWith("nothing") || result.StartsWith("not ") || result.Contains("the app failed"),
+            Assert.False(result.StartsWith("no ") || result.StartsWith("nothing") || result.StartsWith("not ") || result.Contains("choose one of") || result.Contains("the app failed"),
                 $"{command}: {result}\n{Show()}");
         }
     }
