@@ -500,16 +500,7 @@ public sealed class Screen
 
     public string Check(string argument) => host.Loop.Invoke(() =>
     {
-        var target = argument.Trim().Trim('"');
-        var element = find(target, e => e is CheckBox or Switch);
-        if (element == null)
-        {
-            // A check box without a name is found by the label printed just before it.
-            var shown = onScreen();
-            var caption = shown.FindIndex(e => e is Label label && label.Text == target);
-            element = caption >= 0 && caption + 1 < shown.Count ? shown[caption + 1] : null;
-        }
-        switch (element)
+        switch (find(argument.Trim().Trim('"'), e => e is CheckBox or Switch))
         {
             case CheckBox check: check.IsChecked = !check.IsChecked; return "";
             case Switch toggle: toggle.IsToggled = !toggle.IsToggled; return "";
