@@ -44,17 +44,17 @@ public class InspectionTests
     private static void waitForNewInspection(TestApp app) => app.WaitForScreen("label \"Foto's\"");
 
     /// <summary>From the scanned transit's NewInspectionPage to the approve step; the plan step is the
-    /// stored marker's plan, or the question to place one, answered No.</summary>
-    private static void stepToApprove(TestApp app, bool hasMarker)
+    /// stored marker's plan, the question to place one, answered No, or none where the location has no plan (null).</summary>
+    private static void stepToApprove(TestApp app, bool? hasMarker)
     {
         waitForNewInspection(app);
         app.Steps("tap nextButton", "tap nextButton");
-        if (hasMarker)
+        if (hasMarker == true)
         {
             app.WaitForScreen("label pageTitleLabel \"Begane grond\"");
             app.Steps("tap nextButton");
         }
-        else
+        else if (hasMarker == false)
             app.Steps("tap Nee");
         app.WaitForScreen("label \"Inspectienummer\"");
         app.Steps("tap nextButton");
@@ -207,10 +207,13 @@ public class InspectionTests
         Assert.Equal(new[] { "A1001", "A1002" }, table<TransitDef>(app).Select(t => t.Code).Order());
         Assert.Contains(table<UnitDef>(app), u => u.Transit_Code == "A1001");
 
-        app.Steps("pick transitsListView 0", "answer Nieuwe inspectie toevoegen");
-        waitForNewInspection(app);
-        app.Steps("tap nextButton");
-        Assert.Contains("tap valueLabel \"A1001\"", app.WaitForScreen("Sparingnummers"));
+        // No plan or picture was downloaded for A1002's location, so the photo's folder is made for it.
+        app.Steps("pick transitsListView 1", "answer Nieuwe inspectie toevoegen");
+        stepToApprove(app, hasMarker: null);
+        app.Steps("tap Goedkeuren", "tap \"Foto maken\"", "photo " + Photo, "tap saveButton", "tap Inspecties");
+        app.WaitForScreen("[0] A1002 | 2 | In orde");
+        var line = Assert.Single(table<InspectionLine>(app), l => l.SyncStatus == SyncStatus.New);
+        Assert.True(File.Exists(Path.Combine(app.DataFolder, "files", "AlbelioCache", "SL00001", line.Transit_Picture_File)));
         server.StopAsync().GetAwaiter().GetResult();
     }
 

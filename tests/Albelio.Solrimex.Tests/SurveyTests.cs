@@ -79,10 +79,15 @@ public class SurveyTests
         app.WaitForScreen("alert \"Locaties\" \"Nieuwe locatie toevoegen\"");
         app.Steps("answer Ok");
 
+        // After the app slept and resumed, the picked location starts one sync, not one per resume.
+        app.Steps("sleep", "resume");
+        var syncPages = 0;
+        app.Host.Loop.Invoke(() => app.Host.Window.PropertyChanged += (_, e) => { if (e.PropertyName == "Page" && app.Host.Window.Page is NavigationPage { RootPage: Mobile.Pages.Survey.SyncSurveyPage }) syncPages++; });
         app.Steps("tap Locaties", "tap useButton", "answer Locatie zoeken", "type searchEntry SL0");
         app.WaitForScreen("[0] SL00001");
         app.Steps("pick 0", "tap Ok", "answer Ja", "wait");
         app.WaitForScreen("== SurveyDashboardPage");
+        Assert.Equal(1, syncPages);
         Assert.True(Db(app, c => c.Table<ServiceLocation>().Single(x => x.No == "SL00001").ManuelAdded));
         Assert.Equal(new[] { "A1001", "A1002", "A1003" }, Db(app, c => c.Table<TransitDef>().Select(x => x.Code).OrderBy(x => x).ToArray()));
 

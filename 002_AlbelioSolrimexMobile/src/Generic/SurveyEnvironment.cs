@@ -51,9 +51,7 @@ namespace Albelio.Solrimex.Mobile.Generic
 
         public override void OnSleep()
         {
-            // The subscription takes an ApiServiceLocation argument, but it is unsubscribed here
-            // without that type.
-            MessagingCenter.Unsubscribe<ContentView>(this.app, "sync_location_button");
+            MessagingCenter.Unsubscribe<ContentView, ApiServiceLocation>(this.app, "sync_location_button");
         }
 
         public override Page GetInitialPage()

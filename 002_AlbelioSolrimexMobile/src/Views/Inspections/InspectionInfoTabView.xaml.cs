@@ -114,6 +114,10 @@ public partial class InspectionInfoTabView : ContentView, IAlbelioPaginationPage
             FileResult photo = await MediaPicker.CapturePhotoAsync();
             if (photo != null)
             {
+                if (!Directory.Exists(destination))
+                {
+                    Directory.CreateDirectory(destination);
+                }
                 using (Stream sourceStream = await photo.OpenReadAsync())
                 using (FileStream localFileStream = File.OpenWrite(localFilePath))
                 {
