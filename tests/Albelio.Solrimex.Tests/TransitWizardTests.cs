@@ -13,9 +13,9 @@ public class TransitWizardTests
     internal static readonly string Photo = Path.Combine(AppContext.BaseDirectory, "data", "photo-landscape.jpg");
 
     /// <summary>Logs in, syncs the construction data and opens a new worksheet's Transit tab.</summary>
-    internal static TestApp OpenTransitTab(string project = "SO26001 - Brandwerend afdichten kantoor Noord")
+    internal static TestApp OpenTransitTab(string project = "SO26001 - Brandwerend afdichten kantoor Noord", Action<ApiStandIn.Store> seed = null)
     {
-        var app = TestApp.Start();
+        var app = TestApp.Start(seed: seed);
         app.OpenWorkspace("Constructie", "DashboardPage");
         app.Steps("tap addNewButton", "answer " + project);
         app.WaitForScreen("== WorksheetPage");
@@ -124,7 +124,8 @@ public class TransitWizardTests
         Assert.Equal(new[] { "AFTER", "BEFORE" }, pictures.Where(p => p.GuidReference == transit.LocalGuid).Select(p => p.Document_Type).OrderBy(x => x));
         Assert.All(pictures, p => Assert.True(File.Exists(Path.Combine(app.DataFolder, "files", "AlbelioCache", "SL00001", p.File)), p.File));
         var marker = app.Host.Loop.Invoke(() => Mobile.Repositories.MarkerRepository.FindByCode("Q-NEW-001"));
-        Assert.Equal((transit.LocalGuid, 1), (marker.GuidReference, marker.Plan_Id));
+        // Stored in progress on the location page, written again as full when the transit is finished.
+        Assert.Equal((transit.LocalGuid, 1, MarkerState.full), (marker.GuidReference, marker.Plan_Id, marker.MarkerState));
         // Booked from the units' budget lines: U-BASIS 0.1 wool and 0.5 kit, U-KABEL30 0.5 kit a piece.
         Assert.Equal(new[] { ("P-KIT", 1.5m), ("P-WOL", 0.1m) }, items.OrderBy(i => i.Item_No).Select(i => (i.Item_No, i.Quantity)));
     }
@@ -163,7 +164,12 @@ public class TransitWizardTests
     [Fact]
     public void J20_SurchargesAreStoredAsToeslagUnitsAndRemovedAgain()
     {
-        using var app = OpenTransitTab();
+        // A1001 comes from the server with a surcharge.
+        using var app = OpenTransitTab(seed: store => store.FindLocation("SL00001").Transits.Single(t => t.Transit.Code == "A1001").UnitsDefs.Add(new ApiUnitsDef
+        {
+            Key = "UnitDef;SL00001-A1001-20000", Last_Line_No = 20000, Transit_Code = "A1001", Service_Order_No = "SO26001", UnitPriceCode = "T-SPOED", Unit_Type = "TOESLAG",
+            Quantity = 1, Status = "N", Solution_Code = "TOESLAG-01", Pricebook_code = "SOLRIMEX", Pricebook_index_date = new DateTime(2026, 1, 1), Unit_description = "Spoedtoeslag"
+        }));
         NewTransitToUnits(app, "Q-NEW-020");
         AddCableUnit(app, 1);
         Next(app, "Nieuwe toeslag toevoegen");
@@ -175,9 +181,34 @@ public class TransitWizardTests
         var surcharge = Assert.Single(StoredUnits(app, "Q-NEW-020", u => u.Count == 3), u => u.Unit_Type == "TOESLAG");
         Assert.Equal(("T-HOOGTE", 3m, "N"), (surcharge.UnitPriceCode, surcharge.Quantity, surcharge.Status));
 
-        app.Steps("tap Vorige", "tap pressButton", "answer Verwijderen");
+        // A stored surcharge's status, and a new one given a status before it is stored, are both stored.
+        app.Steps("tap Vorige", "tap pressButton", "answer Materiaal ontbreekt", "tap addButton");
+        app.WaitForScreen("T-SPOED");
+        app.Steps("tap pressButton#2", "answer 1");
+        app.WaitForScreen("codeLabel \"T-SPOED\"");
+        app.Steps("tap pressButton#2", "answer Reparatie");
+        Next(app, "Opmerking");
+        Assert.Equal(new[] { ("T-HOOGTE", "M"), ("T-SPOED", "R") },
+            StoredUnits(app, "Q-NEW-020", u => u.Count == 4).Where(u => u.Unit_Type == "TOESLAG").Select(u => (u.UnitPriceCode, u.Status)));
+
+        // Made on this device: removed outright.
+        app.Steps("tap Vorige", "tap pressButton", "answer Verwijderen", "tap pressButton", "answer Verwijderen");
         Next(app, "Opmerking");
         Assert.DoesNotContain(StoredUnits(app, "Q-NEW-020", u => u.Count == 2), u => u.Unit_Type == "TOESLAG");
+
+        // From the server: kept with status V.
+        app.Steps("tap \"Terug naar sparing\"", "tap searchButton", "answer Code scannen");
+        app.WaitForScreen("scanner");
+        app.Steps("scan A1001");
+        app.WaitForScreen("editButton");
+        app.Steps("tap editButton");
+        app.WaitForScreen("pageTitleLabel \"Begane grond\"");
+        foreach (var page in new[] { "Foto voor maken", "Sparingnummer", "Verdieping", "Ruimte", "Indicatie", "Bouwdeel", "Brandweerstand",
+                     "Constructie categorie", "questionTitle \"Constructie\"", "label \"Units\"", "codeLabel \"T-SPOED\"" })
+            Next(app, page);
+        app.Steps("tap pressButton", "answer Verwijderen");
+        Next(app, "Opmerking");
+        Assert.Equal("V", StoredUnits(app, "A1001", u => u.Any(x => x.Status == "V")).Single(u => u.UnitPriceCode == "T-SPOED").Status);
     }
 
     internal const string Maintenance = "SO26004 - Onderhoud sparingen kantoor Zuid";

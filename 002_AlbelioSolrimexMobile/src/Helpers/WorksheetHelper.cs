@@ -181,8 +181,12 @@ namespace Albelio.Solrimex.Mobile.Helpers
                 if (transit.Marker != null)
                 {
                     // A finished transit always marks its marker full, independent of the marker's
-                    // own status.
-                    if (transit.Transit.Status == TransitStatus.Finished) transit.Marker.MarkerState = MarkerState.full;
+                    // own status; a stored marker is written again with its new state.
+                    if (transit.Transit.Status == TransitStatus.Finished && transit.Marker.MarkerState != MarkerState.full)
+                    {
+                        transit.Marker.MarkerState = MarkerState.full;
+                        if (transit.Marker.RecordStatus == LocalRecordStatus.Original) transit.Marker.RecordStatus = LocalRecordStatus.Updated;
+                    }
                     transit.Marker.TransitCode = transit.Transit.Code;
                     transit.Marker.GuidReference = transit.Transit.LocalGuid;
                     if (string.IsNullOrWhiteSpace(transit.Marker.LocalGuid)) transit.Marker.LocalGuid = Guid.NewGuid().ToString().Replace("-", "");

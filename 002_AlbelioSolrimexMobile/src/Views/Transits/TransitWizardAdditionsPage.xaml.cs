@@ -93,7 +93,7 @@ public partial class TransitWizardAdditionsPage : ContentView, IAlbelioPaginatio
                     case "Verwijderen":
                         // A line with UnitDefLine 0 exists only on this device and is removed
                         // outright, also from the local database; a line from the server is kept,
-                        // flagged Deleted and given status V so the delete can be sent on.
+                        // flagged changed and given status V so the delete can be sent on.
                         if (unit.UnitDefLine == 0)
                         {
                             try
@@ -106,7 +106,7 @@ public partial class TransitWizardAdditionsPage : ContentView, IAlbelioPaginatio
                         }
                         else
                         {
-                            unit.RecordStatus = Api.LocalRecordStatus.Deleted;
+                            if (unit.RecordStatus == Api.LocalRecordStatus.Original) unit.RecordStatus = Api.LocalRecordStatus.Updated;
                             unit.Status = "V";
                         }
                         // The list is rebuilt here and again below, so a delete reloads twice.
@@ -116,7 +116,7 @@ public partial class TransitWizardAdditionsPage : ContentView, IAlbelioPaginatio
                         Option o = unitStatusOptions.Find(x => x.textvalue == action);
                         if (o != null)
                         {
-                            unit.RecordStatus = Api.LocalRecordStatus.Deleted;
+                            if (unit.RecordStatus == Api.LocalRecordStatus.Original) unit.RecordStatus = Api.LocalRecordStatus.Updated;
                             unit.Status = o.Code;
                         }
                         break;
