@@ -502,8 +502,10 @@ public sealed class Screen
     {
         switch (find(argument.Trim().Trim('"'), e => e is CheckBox or Switch))
         {
-            case CheckBox check: check.IsChecked = !check.IsChecked; return "";
-            case Switch toggle: toggle.IsToggled = !toggle.IsToggled; return "";
+            // As the platform handler sets it on a tap (through the control's interface), which a
+            // trigger's setter does not outrank.
+            case CheckBox check: ((ICheckBox)check).IsChecked = !check.IsChecked; return "";
+            case Switch toggle: ((ISwitch)toggle).IsOn = !toggle.IsToggled; return "";
         }
         return "no check " + argument;
     });

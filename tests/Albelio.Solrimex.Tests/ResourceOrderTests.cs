@@ -32,12 +32,15 @@ public class ResourceOrderTests
         app.Steps("select orderType Projectbestelling", "tap soLabel");
         app.WaitForScreen("[0] SO26001");
         app.Steps("pick 0", "tap Ok", "answer Ja");
-        app.WaitForScreen("entry [Straatnaam] = \"Stationsplein 1\"");
+        // The service order's address: sent there, not picked up.
+        var general = app.WaitForScreen("entry [Straatnaam] = \"Stationsplein 1\"");
+        Assert.Contains("check pickupCheckbox [ ]", general);
+        Assert.Contains("check deliveryCheckbox [x]", general);
         app.Steps("tap Materiaal", "tap Categorie", "answer Bevestiging", "type [0] 2", "tap Speciaal");
         Assert.True(app.Host.WaitFor(() => Directory.GetFiles(OrdersFolder, "*.json", SearchOption.AllDirectories).Length == 1));
         app.Host.WaitFor(() => KeptOrder().Lines.Count == 1);
         var kept = KeptOrder();
-        Assert.Equal(("SO26001", 1, "Stationsplein 1"), (kept.Order.Service_Order_No, kept.Order.Order_Type, kept.Order.Destination_Adress));
+        Assert.Equal(("SO26001", 1, 1, "Stationsplein 1"), (kept.Order.Service_Order_No, kept.Order.Order_Type, kept.Order.DestinationType, kept.Order.Destination_Adress));
         Assert.Equal(("MATERIAAL", "RI-001", 2), (kept.Lines[0].Order_Type, kept.Lines[0].Item_No, kept.Lines[0].Order_Quantity));
 
         app.Steps("tap Toevoegen", "type Omschrijving Brandmanchet 110 mm", "type 0 4", "tap File: camera", "answer Foto maken", "photo " + Photo, "wait", "tap Toevoegen");
@@ -54,7 +57,8 @@ public class ResourceOrderTests
         app.WaitForScreen("[0] Pluggen 8 mm");
         app.Steps("type [0] 5", "tap Sluiten");
         app.WaitForScreen("== ResourceOrdersDashboardPage");
-        Assert.Equal(5, KeptOrder().Lines.Single(l => l.Item_No == "RI-001").Order_Quantity);
+        kept = KeptOrder();
+        Assert.Equal((5, 1, "Stationsplein 1"), (kept.Lines.Single(l => l.Item_No == "RI-001").Order_Quantity, kept.Order.DestinationType, kept.Order.Destination_Adress));
     }
 
     private static ApiResourceOrderFull OrderToSend(int orderType, params ApiResourceLines[] lines)

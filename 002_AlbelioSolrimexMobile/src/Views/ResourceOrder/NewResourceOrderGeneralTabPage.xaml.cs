@@ -277,7 +277,9 @@ namespace Albelio.Solrimex.Mobile.Views.ResourceOrder
                         this.soLabel.Text = findServiceOrderPage.SelectedApiServiceOrder.No;
                         this.ApiResourceOrderFull.Order.Service_Order_No = findServiceOrderPage.SelectedApiServiceOrder.No;
 
-                        // Automatic select send to delivery address on service order selection
+                        // Automatic select send to delivery address on service order selection;
+                        // pickup is unticked first, as its tick keeps delivery unticked.
+                        pickupCheckbox.IsChecked = false;
                         deliveryCheckbox.IsChecked = true;
                         this.ApiResourceOrderFull.Order.Destination_Name = findServiceOrderPage.SelectedApiServiceOrder.No;
                         this.ApiResourceOrderFull.Order.Destination_Name = soLabel.Text;
