@@ -56,6 +56,7 @@ public sealed class AppHost
             PlatformPatches.Apply();
             ProcessState.Snapshot();
             HttpActivity.Listen();
+            Delays.Listen();
             processStarted = true;
         }
         else
@@ -152,8 +153,8 @@ public sealed class AppHost
     }
 
     /// <summary>
-    /// Waits until the main thread has nothing to do and no request is on its way, for a moment in
-    /// a row.
+    /// Waits until the main thread has nothing to do, no request is on its way and no delay is
+    /// running, for a moment in a row.
     /// </summary>
     public bool WaitForIdle(int timeoutMilliseconds = 30000, int quietMilliseconds = 250)
     {
@@ -162,7 +163,7 @@ public sealed class AppHost
         while (DateTime.UtcNow < until)
         {
             Thread.Sleep(25);
-            if (!Loop.IsIdle || HttpActivity.InFlight > 0)
+            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || Delays.Pending > 0)
                 quietSince = DateTime.UtcNow;
             else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMilliseconds)
                 return true;

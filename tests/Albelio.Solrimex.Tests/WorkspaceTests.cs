@@ -1,4 +1,6 @@
+using Albelio.Solrimex.ApiStandIn;
 using Albelio.Solrimex.Mobile.Repositories;
+using Microsoft.Maui.Storage;
 
 namespace Albelio.Solrimex.Tests;
 
@@ -52,7 +54,10 @@ public class WorkspaceTests
     [Fact]
     public void LoggingOutRebuildsTheDatabaseAndShowsTheLoginPage()
     {
-        using var app = TestApp.Start();
+        using var app = TestApp.Start(seed: store => store.Data.Users.Add(new SeedUser
+        {
+            Username = "collega", Password = "welkom2", Name = "Piet de Vries", Phone = "0600000002", ResourceNo = "R0001", Construction = true, ResourceOrder = true
+        }));
         app.OpenWorkspace("Constructie", "DashboardPage");
         Assert.NotEmpty(app.Host.Loop.Invoke(() => ServiceOrderRepository.All()));
         app.Steps("tap menuButton");
@@ -67,10 +72,13 @@ public class WorkspaceTests
         Assert.False(loggedIn(app));
         Assert.Empty(app.Host.Loop.Invoke(() => ServiceOrderRepository.All()));
 
-        // The next user starts afresh.
-        app.LogIn();
+        // The next user starts afresh, under their own name.
+        app.Steps("type usernameEntry collega", "type passwordEntry welkom2", "tap Inloggen");
+        app.WaitForScreen("Constructie");
         app.OpenWorkspace("Constructie", "DashboardPage");
         Assert.NotEmpty(app.Host.Loop.Invoke(() => ServiceOrderRepository.All()));
+        app.Steps("tap menuButton", "tap Bestelling", "tap \"Nieuwe bestelling\"");
+        Assert.Contains("entry [] = \"Piet de Vries\"", app.WaitForScreen("== NewResourceOrderPage"));
     }
 
     [Fact]
@@ -111,6 +119,14 @@ public class WorkspaceTests
         Assert.Contains("alert \"Nieuwe versie downloaden?\"", app.WaitForScreen("alert \""));
         app.Steps("answer Later", "tap menuButton", "tap Constructie");
         app.WaitForScreen("== DashboardPage");
+        Assert.DoesNotContain("alert", app.Show());
+
+        // A version that is not newer, written with a decimal point, offers nothing on this Dutch phone.
+        lock (app.Store.Sync)
+            app.Store.Data.LastAppVersion = "1.0";
+        app.Steps("tap syncButton", "wait");
+        app.WaitForScreen("== DashboardPage");
+        Assert.Equal("1.0", app.Host.Loop.Invoke(() => Preferences.Get("LastAppVersion", "")));
         Assert.DoesNotContain("alert", app.Show());
     }
 }

@@ -77,11 +77,11 @@ public partial class DashboardPage : ContentPage
             if (Preferences.ContainsKey("LastAppVersion"))
             {
                 var lastRemoteVersion = Preferences.Get("LastAppVersion", "");
-                // Versions are compared as decimals, so the stored value and
-                // ServiceSettings.Version must parse that way. For example, "1.10" reads as 1.1
-                // and so counts as lower than "1.9". A value that does not parse throws inside
-                // this background task.
-                if (decimal.Parse(lastRemoteVersion) > decimal.Parse(ServiceSettings.Version))
+                // Versions are compared as decimals with "." as the decimal point whatever the
+                // phone's language, so the stored value and ServiceSettings.Version must parse
+                // that way. For example, "1.10" reads as 1.1 and so counts as lower than "1.9". A
+                // value that does not parse throws inside this background task.
+                if (decimal.Parse(lastRemoteVersion, System.Globalization.CultureInfo.InvariantCulture) > decimal.Parse(ServiceSettings.Version, System.Globalization.CultureInfo.InvariantCulture))
                 {
                     // DisplayAlert must run on the UI thread, and this check runs from Task.Run.
                     Device.BeginInvokeOnMainThread(async () =>

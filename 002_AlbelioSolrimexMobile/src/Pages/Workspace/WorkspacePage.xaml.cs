@@ -187,6 +187,7 @@ namespace Albelio.Solrimex.Mobile.Pages.Workspace
 
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
+                        App.CurrentAuthenticationResult = null;
                         Preferences.Clear();
                         // The connection is closed before the rebuild and reopened after it, so
                         // the app goes on using the rebuilt database.
