@@ -153,17 +153,17 @@ public sealed class AppHost
     }
 
     /// <summary>
-    /// Waits until the main thread has nothing to do, no request is on its way and no delay is
-    /// running, for a moment in a row.
+    /// Waits until the main thread has nothing to do and no request is on its way (with delays, also
+    /// until none of the app's own timed pauses is running), for a moment in a row.
     /// </summary>
-    public bool WaitForIdle(int timeoutMilliseconds = 30000, int quietMilliseconds = 250)
+    public bool WaitForIdle(int timeoutMilliseconds = 30000, int quietMilliseconds = 250, bool delays = false)
     {
         var until = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
         var quietSince = DateTime.UtcNow;
         while (DateTime.UtcNow < until)
         {
             Thread.Sleep(25);
-            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || Delays.Pending > 0)
+            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || delays && Delays.Pending > 0)
                 quietSince = DateTime.UtcNow;
             else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMilliseconds)
                 return true;
@@ -212,7 +212,7 @@ public sealed class AppHost
             case "back": result = back(); break;
             case "sleep": Loop.Invoke(() => { ((IWindow)Window).Deactivated(); ((IWindow)Window).Stopped(); }); result = ""; break;
             case "resume": Loop.Invoke(() => { ((IWindow)Window).Resumed(); ((IWindow)Window).Activated(); }); result = ""; break;
-            case "wait": result = WaitForIdle(60000, 1500) ? "" : "still busy"; break;
+            case "wait": result = WaitForIdle(60000, 1500, delays: true) ? "" : "still busy"; break;
             case "quit": Loop.Invoke(() => ((IWindow)Window).Destroying()); result = ""; break;
             default: return "unknown command: " + command;
         }

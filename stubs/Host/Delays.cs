@@ -21,10 +21,14 @@ public static class Delays
             postfix: new HarmonyMethod(typeof(Delays), nameof(started)));
     }
 
-    /// <summary>Counted when the app's code asked for it (others, such as the test runner's polling, are not).</summary>
-    private static void started(Task __instance)
+    /// <summary>
+    /// Counted when the app's code asked for it (others, such as the test runner's polling, are not)
+    /// and it lasts over a second: shorter ones, such as a search page's 800 ms polling for as long
+    /// as the page is open, fall within the quiet moment that `wait` waits for anyway.
+    /// </summary>
+    private static void started(Task __instance, uint __0)
     {
-        if (!new StackTrace().GetFrames().Any(f => f.GetMethod()?.DeclaringType?.Assembly == app))
+        if (__0 <= 1000 || !new StackTrace().GetFrames().Any(f => f.GetMethod()?.DeclaringType?.Assembly == app))
             return;
         Interlocked.Increment(ref pending);
         __instance.ContinueWith(_ => Interlocked.Decrement(ref pending), TaskContinuationOptions.ExecuteSynchronously);
