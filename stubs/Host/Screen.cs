@@ -502,8 +502,8 @@ public sealed class Screen
     {
         switch (find(argument.Trim().Trim('"'), e => e is CheckBox or Switch))
         {
-            // As the platform handler sets it on a tap (through the control's interface), which a
-            // trigger's setter does not outrank.
+            // As the platform handler sets it on a tap: through the control's interface, with the
+            // handler's precedence.
             case CheckBox check: ((ICheckBox)check).IsChecked = !check.IsChecked; return "";
             case Switch toggle: ((ISwitch)toggle).IsOn = !toggle.IsToggled; return "";
         }

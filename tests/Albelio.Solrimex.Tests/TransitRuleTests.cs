@@ -24,15 +24,7 @@ public class TransitRuleTests
     public void FinishingNeedsAnAfterPhotoAndBooksTheUnitsBudgetLinesOnce()
     {
         using var app = OpenTransitTab();
-        app.Steps("tap searchButton", "answer Code scannen");
-        app.WaitForScreen("scanner");
-        app.Steps("scan A1001");
-        app.WaitForScreen("editButton");
-        app.Steps("tap editButton");
-        app.WaitForScreen("pageTitleLabel \"Begane grond\"");
-        foreach (var page in new[] { "Foto voor maken", "Sparingnummer", "Verdieping", "Ruimte", "Indicatie", "Bouwdeel", "Brandweerstand",
-                     "Constructie categorie", "questionTitle \"Constructie\"", "label \"Units\"", "Toeslag", "Opmerking", "Foto na maken", "Is de sparing gereed?" })
-            Next(app, page);
+        EditToSurcharges(app, "A1001", "Opmerking", "Foto na maken", "Is de sparing gereed?");
 
         // No AFTER photo: "ready" is refused and nothing is booked; "not ready" stores the transit open.
         app.Steps("tap Ja");

@@ -97,6 +97,23 @@ public class TransitWizardTests
         return units;
     }
 
+    /// <summary>
+    /// Scans an existing transit on the Transit tab, opens it in the wizard with Wijzigen and steps to
+    /// its surcharge page, then on through the pages given.
+    /// </summary>
+    internal static void EditToSurcharges(TestApp app, string code, params string[] nextPages)
+    {
+        app.Steps("tap searchButton", "answer Code scannen");
+        app.WaitForScreen("scanner");
+        app.Steps("scan " + code);
+        app.WaitForScreen("editButton");
+        app.Steps("tap editButton");
+        app.WaitForScreen("pageTitleLabel \"Begane grond\"");
+        foreach (var page in new[] { "Foto voor maken", "Sparingnummer", "Verdieping", "Ruimte", "Indicatie", "Bouwdeel", "Brandweerstand",
+                     "Constructie categorie", "questionTitle \"Constructie\"", "label \"Units\"", "Toeslag" }.Concat(nextPages))
+            Next(app, page);
+    }
+
     [Fact]
     public void J18_NewTransitThroughTheWizardIsStoredWithPicturesUnitsMarkerAndMaterials()
     {
@@ -197,15 +214,9 @@ public class TransitWizardTests
         Assert.DoesNotContain(StoredUnits(app, "Q-NEW-020", u => u.Count == 2), u => u.Unit_Type == "TOESLAG");
 
         // From the server: kept with status V.
-        app.Steps("tap \"Terug naar sparing\"", "tap searchButton", "answer Code scannen");
-        app.WaitForScreen("scanner");
-        app.Steps("scan A1001");
-        app.WaitForScreen("editButton");
-        app.Steps("tap editButton");
-        app.WaitForScreen("pageTitleLabel \"Begane grond\"");
-        foreach (var page in new[] { "Foto voor maken", "Sparingnummer", "Verdieping", "Ruimte", "Indicatie", "Bouwdeel", "Brandweerstand",
-                     "Constructie categorie", "questionTitle \"Constructie\"", "label \"Units\"", "codeLabel \"T-SPOED\"" })
-            Next(app, page);
+        app.Steps("tap \"Terug naar sparing\"");
+        EditToSurcharges(app, "A1001");
+        app.WaitForScreen("codeLabel \"T-SPOED\"");
         app.Steps("tap pressButton", "answer Verwijderen");
         Next(app, "Opmerking");
         Assert.Equal("V", StoredUnits(app, "A1001", u => u.Any(x => x.Status == "V")).Single(u => u.UnitPriceCode == "T-SPOED").Status);
