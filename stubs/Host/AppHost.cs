@@ -154,7 +154,8 @@ public sealed class AppHost
 
     /// <summary>
     /// Waits until the main thread has nothing to do and no request is on its way (with delays, also
-    /// until none of the app's own timed pauses is running), for a moment in a row.
+    /// until none of the app's own timed pauses is running and no thread-pool worker is busy), for a
+    /// moment in a row.
     /// </summary>
     public bool WaitForIdle(int timeoutMilliseconds = 30000, int quietMilliseconds = 250, bool delays = false)
     {
@@ -163,12 +164,20 @@ public sealed class AppHost
         while (DateTime.UtcNow < until)
         {
             Thread.Sleep(25);
-            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || delays && Delays.Pending > 0)
+            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || delays && (Delays.Pending > 0 || busyWorkers() > 0))
                 quietSince = DateTime.UtcNow;
             else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMilliseconds)
                 return true;
         }
         return false;
+    }
+
+    /// <summary>The thread pool's workers running work now, not counting the caller when it is one.</summary>
+    private static int busyWorkers()
+    {
+        ThreadPool.GetMaxThreads(out var max, out _);
+        ThreadPool.GetAvailableThreads(out var available, out _);
+        return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
     }
 
     /// <summary>

@@ -72,9 +72,9 @@ public class WorkspaceTests
         Assert.False(loggedIn(app));
         Assert.Empty(app.Host.Loop.Invoke(() => ServiceOrderRepository.All()));
 
-        // The next user starts afresh, under their own name.
+        // The next user starts afresh, with their own tiles and under their own name.
         app.Steps("type usernameEntry collega", "type passwordEntry welkom2", "tap Inloggen");
-        app.WaitForScreen("Constructie");
+        Assert.Equal(new[] { "Constructie", "Bestelling" }, tiles(app.WaitForScreen("Constructie")));
         app.OpenWorkspace("Constructie", "DashboardPage");
         Assert.NotEmpty(app.Host.Loop.Invoke(() => ServiceOrderRepository.All()));
         app.Steps("tap menuButton", "tap Bestelling", "tap \"Nieuwe bestelling\"");

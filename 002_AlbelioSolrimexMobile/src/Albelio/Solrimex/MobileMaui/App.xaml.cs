@@ -60,7 +60,7 @@ public partial class App : Microsoft.Maui.Controls.Application
         loadStyle();
         StorageInit.Init();
         // A single WorkspacePage instance is kept, and every navigation back to the workspace
-        // reuses it.
+        // reuses it; a login replaces it, so its tiles follow the new user's rights.
         workspacePage = new WorkspacePage();
         // Only the presence of the AuthToken preference picks the first page. The token's value is
         // not checked here.
@@ -180,7 +180,7 @@ public partial class App : Microsoft.Maui.Controls.Application
             null);
 
         MessagingCenter.Subscribe<Microsoft.Maui.Controls.Application>(Microsoft.Maui.Controls.Application.Current,
-            "logged_in", sender => { MainThread.BeginInvokeOnMainThread(() => { MainPage = workspacePage; }); });
+            "logged_in", sender => { MainThread.BeginInvokeOnMainThread(() => { MainPage = workspacePage = new WorkspacePage(); }); });
 
         MessagingCenter.Subscribe<Microsoft.Maui.Controls.Application>(Microsoft.Maui.Controls.Application.Current,
             "sync_button_pressed", sender =>
