@@ -164,7 +164,8 @@ public sealed class AppHost
         while (DateTime.UtcNow < until)
         {
             Thread.Sleep(25);
-            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || delays && (Delays.Pending > 0 || busyWorkers() > 0))
+            var working = busyWorkers() > 0; // read every time, so the fewest busy stays known
+            if (!Loop.IsIdle || HttpActivity.InFlight > 0 || delays && (Delays.Pending > 0 || working))
                 quietSince = DateTime.UtcNow;
             else if ((DateTime.UtcNow - quietSince).TotalMilliseconds >= quietMilliseconds)
                 return true;
@@ -172,12 +173,19 @@ public sealed class AppHost
         return false;
     }
 
-    /// <summary>The thread pool's workers running work now, not counting the caller when it is one.</summary>
+    private static int fewestBusy = int.MaxValue;
+
+    /// <summary>
+    /// The thread pool's workers running work now, beyond the fewest ever seen busy (work that never
+    /// ends, such as a test runner's own loop, is not the app's) and not counting the caller.
+    /// </summary>
     private static int busyWorkers()
     {
         ThreadPool.GetMaxThreads(out var max, out _);
         ThreadPool.GetAvailableThreads(out var available, out _);
-        return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+        var busy = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+        fewestBusy = Math.Min(fewestBusy, busy);
+        return busy - fewestBusy;
     }
 
     /// <summary>
