@@ -13,7 +13,7 @@ public class DBSyncUpdate
         String tableName = typeof(T).Name;
         String newInternalKey = key.Split(';')[1];
         // Resetting SyncStatus and RecordStatus to 0 marks the row as matching the server.
-        App.Database.Connection.Execute("UPDATE "+ tableName + " SET Key = ?, InternalKey = ?, SyncStatus=0, RecordStatus=0 WHERE LocalGuid = ? AND Key <> ?",
+        App.Database.Connection.Execute("UPDATE "+ tableName + " SET Key = ?, InternalKey = ?, SyncStatus=0, RecordStatus=0 WHERE LocalGuid = ? AND (Key IS NULL OR Key <> ?)",
             new object[] { key, newInternalKey, guid, key });
     }
 
