@@ -11,8 +11,8 @@ namespace Albelio.Solrimex.Mobile.Factories;
 public class WorksheetViewModelFactory
 {
     /// <summary>
-    /// Returns null when the parent workorder is not found locally; callers must handle a null
-    /// result.
+    /// Returns null when the parent workorder or its service order is not found locally; callers
+    /// must handle a null result.
     /// </summary>
     public static WorksheetViewModel Build(FSWorksheet worksheet, bool skipLoadingtransits = false)
     {
@@ -56,9 +56,13 @@ public class WorksheetViewModelFactory
             viewModel.Status = "Verzend error";
         }
 
-        // Unlike the workorder, the service order is not checked for null, so a missing one throws
-        // on the next line.
+        // Like the workorder, a missing service order is logged and results in null.
         ServiceOrder serviceOrder = ServiceOrderRepository.FindBySo(workorderHeader.Source_No);
+        if (serviceOrder == null)
+        {
+            ErrorService.Add("WorksheetViewModelFactory", $"service order {workorderHeader.Source_No} by worksheet {worksheet.No} - {worksheet.LocalGuid} is not found");
+            return null;
+        }
         viewModel.Worksheet.Service_Order_No = serviceOrder.No;
         viewModel.Service_Order_No = serviceOrder.No;
         viewModel.Order_Kind = serviceOrder.Order_Kind;
