@@ -121,8 +121,9 @@ namespace Albelio.Solrimex.Mobile.Generic
                     {
                         WorksheetHelper.SaveWorksheet(worksheet);
                     }
-                    catch(Exception)
+                    catch(Exception ex)
                     {
+                        System.Diagnostics.Debug.WriteLine(ex);
                         isSaving = false;
                     }
                     finally
