@@ -54,7 +54,7 @@ public class MarkdownFormatter
                         TextColor = Color.FromRgb(117, 117, 117),
                     };
                     var gestureRecognizer = new TapGestureRecognizer();
-                    gestureRecognizer.Tapped += (sender, args) =>
+                    gestureRecognizer.Tapped += async (sender, args) =>
                     {
                         // The target is read only when tapped, so a link with no target part
                         // throws inside the handler, not in the parse loop.
@@ -69,7 +69,14 @@ public class MarkdownFormatter
                             url = "http://" + url;
                         }
                         Console.WriteLine(url);
-                        Launcher.Default.OpenAsync(new OpenFileRequest("Open bestand", new ReadOnlyFile(url)));
+                        try
+                        {
+                            await Launcher.Default.OpenAsync(new Uri(url));
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine(e);
+                        }
                     };
 
                     span.GestureRecognizers.Add(gestureRecognizer);
