@@ -96,6 +96,6 @@ public static class MarkerHelper
 
     public static Microsoft.Maui.Graphics.Color Darker(this Microsoft.Maui.Graphics.Color originalColor)
     {
-        return originalColor.WithLuminosity(1.5f);
+        return originalColor.WithLuminosity(originalColor.GetLuminosity() / 1.5f);
     }
 }
