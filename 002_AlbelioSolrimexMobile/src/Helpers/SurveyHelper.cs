@@ -176,6 +176,12 @@ public class SurveyHelper
                     {
                         // Finishing a transit moves its marker to Placed, changing its map colour
                         // through MarkerHelper.
+                        if (viewModelTransit.Marker.MarkerState != MarkerState.Placed &&
+                            viewModelTransit.Marker.RecordStatus == LocalRecordStatus.Synchronized)
+                        {
+                            viewModelTransit.Marker.RecordStatus = LocalRecordStatus.Updated;
+                        }
+
                         viewModelTransit.Marker.MarkerState = MarkerState.Placed;
                     }
 
