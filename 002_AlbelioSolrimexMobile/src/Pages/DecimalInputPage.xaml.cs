@@ -1,3 +1,4 @@
+using System.Globalization;
 using AlbelioTranslations;
 
 namespace Albelio.Solrimex.Mobile.Pages;
@@ -39,10 +40,10 @@ public partial class DecimalInputPage : ContentPage
     private void success_Clicked(object sender, EventArgs e)
     {
         decimal result = 0;
-        // Dots become commas before parsing, so "1.5" and "1,5" both parse as 1.5 only under a
-        // culture using a comma decimal separator. If parsing fails, DecimalValue keeps its
+        // Commas become dots before parsing with the invariant culture, so "1.5" and "1,5" both
+        // parse as 1.5 under any culture. If parsing fails, DecimalValue keeps its
         // previous value.
-        if (decimal.TryParse(decimalValueEntry.Text.Replace(".", ","), out result))
+        if (decimal.TryParse(decimalValueEntry.Text.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out result))
         {
             ViewModel.DecimalValue = result;
         }
