@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Globalization;
 using Albelio.Solrimex.Api;
 using Albelio.Solrimex.Mobile.Controls;
 using Albelio.Solrimex.Mobile.Models;
@@ -58,6 +59,11 @@ namespace Albelio.Solrimex.Mobile.Pages.Declarations
                     valueInput.IsVisible = true;
                 }
             }
+        }
+
+        private static bool tryParseDecimal(string text, out decimal value)
+        {
+            return decimal.TryParse(text.Trim().Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out value);
         }
 
         // Properties
@@ -203,7 +209,13 @@ namespace Albelio.Solrimex.Mobile.Pages.Declarations
                 decimal tax = decimal.Parse(opt.textvalue);
 
                 // check for kilometer data
-                DeclarationLine.Amount = !string.IsNullOrWhiteSpace(amountInput.QuestionValue) ? decimal.Parse(amountInput.QuestionValue.Replace(".", ",")) : 1;
+                decimal amount = 1;
+                if (!string.IsNullOrWhiteSpace(amountInput.QuestionValue) && !tryParseDecimal(amountInput.QuestionValue, out amount))
+                {
+                    Application.Current.MainPage.DisplayAlert(AppResources.NotPossible, AppResources.FillAllFields, AppResources.Ok);
+                    return;
+                }
+                DeclarationLine.Amount = amount;
                 // Example: 12 km with a textvalue of 0.19 gives 12 × 0.19 = 2.28. Kilometre lines
                 // carry no VAT, so excl equals incl.
                 if (opt.Code.ToLower().Contains("kilometer"))
@@ -213,7 +225,13 @@ namespace Albelio.Solrimex.Mobile.Pages.Declarations
                 }
                 else
                 {
-                    DeclarationLine.TotalPriceInclTax = !string.IsNullOrWhiteSpace(valueInput.QuestionValue.Replace(".", ",")) ? decimal.Parse(valueInput.QuestionValue.Replace(".", ",")) : 0;
+                    decimal value = 0;
+                    if (!string.IsNullOrWhiteSpace(valueInput.QuestionValue) && !tryParseDecimal(valueInput.QuestionValue, out value))
+                    {
+                        Application.Current.MainPage.DisplayAlert(AppResources.NotPossible, AppResources.FillAllFields, AppResources.Ok);
+                        return;
+                    }
+                    DeclarationLine.TotalPriceInclTax = value;
                     // Example: 121.00 with a textvalue of 1.21 gives 121 / 1.21 = 100.00 excl. A
                     // tax of 0 or less avoids dividing by zero and keeps excl equal to incl.
                     DeclarationLine.TotalPriceExclTax = tax > 0 ? DeclarationLine.TotalPriceInclTax / tax : DeclarationLine.TotalPriceInclTax;
