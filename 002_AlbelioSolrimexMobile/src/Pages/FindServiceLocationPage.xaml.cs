@@ -20,9 +20,10 @@ public partial class FindServiceLocationPage : Microsoft.Maui.Controls.ContentPa
 		this.InitializeComponent();
 
 		// Polls the entry every 800 ms rather than reacting to each keystroke, so a search runs
-		// only once typing pauses and the text differs from the last term searched.
+		// only once typing pauses and the text differs from the last term searched. It runs until
+		// search is false or the page has left the navigation stack, as after the back button.
 		searchTask = new Task(async () => {
-				while (this.search)
+				while (this.search && Navigation.NavigationStack.Contains(this))
 				{
 					await Task.Delay(800);
 
