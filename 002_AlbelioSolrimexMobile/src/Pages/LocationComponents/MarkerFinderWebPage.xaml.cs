@@ -193,14 +193,17 @@ namespace Albelio.Solrimex.Mobile.Pages.LocationComponents
                         }
                     }
                 }
-                // The field is cleared only when a marker was chosen and closing is allowed, so
-                // closing without a choice leaves it set and later taps stay ignored. The handler
-                // is attached before the push so it covers the first close.
+                // The field is cleared whenever closing is allowed, with or without a chosen
+                // marker, so later taps work again. The handler is attached before the push so it
+                // covers the first close.
                 showMarkersPage.Disappearing += (object e, EventArgs k) =>
                 {
-                    if (showMarkersPage.CanClose && showMarkersPage.SelectedMarker != null)
+                    if (showMarkersPage.CanClose)
                     {
-                        MarkerSelected.Invoke(this, (Marker)showMarkersPage.SelectedMarker);
+                        if (showMarkersPage.SelectedMarker != null)
+                        {
+                            MarkerSelected.Invoke(this, (Marker)showMarkersPage.SelectedMarker);
+                        }
                         showMarkersPage = null;
                     }
                 };
