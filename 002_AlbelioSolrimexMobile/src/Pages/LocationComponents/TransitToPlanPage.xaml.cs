@@ -43,16 +43,20 @@ public partial class TransitToPlanPage : ContentPage
 
     private async void cancelButton_Clicked(System.Object sender, System.EventArgs e)
     {
-        // Cancel clears the marker on the shared view model before closing.
-        TransitDefViewModel.Marker = null;
+        // Cancel clears the marker on the shared view model only when it was never placed, so a
+        // stored marker is kept.
+        if (TransitDefViewModel.Marker != null && (TransitDefViewModel.Marker.XPosition <= 0 || TransitDefViewModel.Marker.YPosition <= 0))
+        {
+            TransitDefViewModel.Marker = null;
+        }
         await Navigation.PopModalAsync();
     }
 
     private async void saveButton_Clicked(object sender, EventArgs e)
     {
-        // Saving needs a selected plan and a marker with positive coordinates. Otherwise the click
-        // does nothing and the page stays open.
-        if (selectedPlan != null && TransitDefViewModel.Marker != null && TransitDefViewModel.Marker.XPosition > 0 && TransitDefViewModel.Marker.YPosition > 0)
+        // Saving needs a selected plan and either a moved crosshair or a marker with positive
+        // coordinates. Otherwise the click does nothing and the page stays open.
+        if (selectedPlan != null && (crosshairZoomContainer.IsMoved || (TransitDefViewModel.Marker != null && TransitDefViewModel.Marker.XPosition > 0 && TransitDefViewModel.Marker.YPosition > 0)))
         {
             saveMarkerPosition();
 
