@@ -99,8 +99,12 @@ public partial class MarkersSyncPage : ContentPage
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            // As on the other sync pages, the failure is reported with the step it happened in.
+            ErrorService.Add("syncpage-markers", lastSyncText + " -- " + ex.ToString());
+            await MainThread.InvokeOnMainThreadAsync(() =>
+                DisplayAlert(AppResources.Syncing, AppResources.SyncProblemInFunction.Replace("{Function}", lastSyncText), AppResources.Ok));
         }
 
         syncRunning = false;
