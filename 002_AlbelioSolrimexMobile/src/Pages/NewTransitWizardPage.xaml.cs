@@ -502,7 +502,7 @@ public partial class NewTransitWizardPage : ContentPage
                         {
                             if (TransitInputViewModel.Transit.Last_Step > 1)
                             {
-                                var count = TransitInputViewModel.Pictures.Any(x => x.Document_Type.Equals("AFTER"));
+                                var count = TransitInputViewModel.Pictures.Any(x => x.Document_Type == "AFTER");
                                 var ind = viewsToBeAdd.IndexOf(transitWizardIsDonePageView);
                                 if (count && ind > 0)
                                 {
