@@ -103,7 +103,7 @@ public partial class PoCDashboardPage : ContentPage
         if (!string.IsNullOrWhiteSpace(result))
         {
             // Case-insensitive substring match against the loaded orders; the first match wins.
-            var foundInPocList = pocs.Find(x => x.No.ToLower().Contains(result.ToLower()));
+            var foundInPocList = pocs?.Find(x => x.No.ToLower().Contains(result.ToLower()));
             string soNo = foundInPocList?.No;
             if (string.IsNullOrWhiteSpace(soNo))
             {
@@ -117,6 +117,11 @@ public partial class PoCDashboardPage : ContentPage
             }
             if (!string.IsNullOrEmpty(soNo)) { 
                         var serviceOrderResult = await ServiceOrderService.FullByNo(soNo);
+                        if (serviceOrderResult == null)
+                        {
+                            await DisplayAlert("Niet gevonden", $"De SO {soNo} is niet gevonden", "Sluiten");
+                            return;
+                        }
                         Console.WriteLine(serviceOrderResult.ServiceOrder.No);
                         PocDetailPage pocDetailPage = new PocDetailPage();
                         pocDetailPage.ApiServiceOrderFull = serviceOrderResult;
