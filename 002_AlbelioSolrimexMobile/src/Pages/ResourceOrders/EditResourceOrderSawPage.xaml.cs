@@ -33,11 +33,11 @@ public partial class EditResourceOrderSawPage
             ApiResourceLines.Unit_of_Measure = selectedItem.Base_Unit_of_Measure;
 
             // Length is only taken from a size that contains an "x", and only from the text before
-            // the first space. That text must be a plain integer, because int.Parse throws on
+            // the first space or "x". That text must be a plain integer, because int.Parse throws on
             // anything else.
             if (!string.IsNullOrWhiteSpace(selectedItem.Dimensions) && selectedItem.Dimensions.ToLower().Contains("x"))
             {
-                var items = selectedItem.Dimensions.Split(' ');
+                var items = selectedItem.Dimensions.ToLower().Split(' ', 'x');
 
                 if (items.Length > 0 && !string.IsNullOrWhiteSpace(items[0]))
                 {
