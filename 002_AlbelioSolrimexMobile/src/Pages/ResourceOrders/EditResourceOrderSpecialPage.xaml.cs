@@ -101,14 +101,24 @@ public partial class EditResourceOrderSpecialPage : ContentPage
         // On devices without camera capture, tapping "take photo" does nothing.
         if (MediaPicker.Default.IsCaptureSupported)
         {
-            FileResult photo = await MediaPicker.Default.CapturePhotoAsync();
+            FileResult photo;
+            try
+            {
+                photo = await MediaPicker.Default.CapturePhotoAsync();
+            }
+            catch (Exception)
+            {
+                // A denied permission or failed capture leaves the line's current picture as it was.
+                return;
+            }
             if (photo != null)
             {
                 // save the file into local storage
                 using Stream sourceStream = await photo.OpenReadAsync();
-                using FileStream localFileStream = File.OpenWrite(localFilePath);
-
-                await sourceStream.CopyToAsync(localFileStream);
+                using (FileStream localFileStream = File.OpenWrite(localFilePath))
+                {
+                    await sourceStream.CopyToAsync(localFileStream);
+                }
                 DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
             }
             else
@@ -139,9 +149,10 @@ public partial class EditResourceOrderSpecialPage : ContentPage
         {
             // save the file into local storage
             using Stream sourceStream = await photo.OpenReadAsync();
-            using FileStream localFileStream = File.OpenWrite(localFilePath);
-
-            await sourceStream.CopyToAsync(localFileStream);
+            using (FileStream localFileStream = File.OpenWrite(localFilePath))
+            {
+                await sourceStream.CopyToAsync(localFileStream);
+            }
             DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
         }
         else
