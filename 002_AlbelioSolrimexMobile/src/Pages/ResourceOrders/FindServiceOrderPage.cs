@@ -24,11 +24,12 @@ public partial class FindServiceOrderPage : ContentPage
     {
         InitializeComponent();
         token = tokenSource.Token;
-        // Polls the entry every 800 ms and runs until search is false. The token only keeps the
+        // Polls the entry every 800 ms and runs until search is false or the page has left the
+        // navigation stack, as it does after a system back gesture. The token only keeps the
         // task from starting if it is cancelled before Start.
         searchTask = new Task(async () =>
         {
-            while (search)
+            while (search && Navigation.NavigationStack.Contains(this))
             {
                 await Task.Delay(800);
                 if (searchEntry.Text != null)
