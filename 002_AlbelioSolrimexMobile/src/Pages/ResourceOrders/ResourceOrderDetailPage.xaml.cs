@@ -34,8 +34,16 @@ public partial class ResourceOrderDetailPage : ContentPage
 		}
 	}
 
+	private bool rowsBuilt;
+
 	protected override void OnAppearing()
 	{
+		// The rows and labels are built once; later appearances keep the existing ones.
+		if (rowsBuilt)
+		{
+			return;
+		}
+		rowsBuilt = true;
 		// An empty order number marks an order not yet submitted: its metadata block is collapsed
 		// and its lines become editable.
 		if (String.IsNullOrWhiteSpace(ApiResourceOrderFull.Order.No))
@@ -156,6 +164,12 @@ public partial class ResourceOrderDetailPage : ContentPage
 
         // Cancel or blank input leaves the quantity untouched.
         string result = await DisplayPromptAsync("Aantal", "Voer een aantal in:", "OK", "Cancel", initialValue: "");
+
+		// A line removed meanwhile keeps its zero quantity.
+		if (!lineView.IsVisible)
+		{
+			return;
+		}
 
 		if (!String.IsNullOrWhiteSpace(result))
 		{
