@@ -62,8 +62,8 @@ public partial class SearchOpenTransitsPage
         //If items is empty then search
         if (facilitiesListView.ItemsSource == null)
         {
-            // The lookup runs off the UI thread; header.TitleLabel is still set inside this task,
-            // and only the final ItemsSource assignment is marshalled back.
+            // The lookup runs off the UI thread; header.TitleLabel and the final ItemsSource
+            // assignment are marshalled back to the main thread.
             Task.Run(async () =>
             {
                 if (string.IsNullOrWhiteSpace(lastSearch))
@@ -90,7 +90,7 @@ public partial class SearchOpenTransitsPage
                         break;
                     case TransitsToShowEnum.All:
                         //All transits
-                        header.TitleLabel = AppResources.Advanced;
+                        MainThread.BeginInvokeOnMainThread(() => header.TitleLabel = AppResources.Advanced);
                         if (string.IsNullOrWhiteSpace(lastSearch))
                         {
                             // Without search text the All mode shows an empty list rather than
@@ -105,7 +105,7 @@ public partial class SearchOpenTransitsPage
 
                     case TransitsToShowEnum.NotOnPlan:
                         //Transits not on plan
-                        header.TitleLabel = "Niet op tekening";
+                        MainThread.BeginInvokeOnMainThread(() => header.TitleLabel = "Niet op tekening");
                         if (string.IsNullOrWhiteSpace(lastSearch))
                         {
                             openTransitsList = TransitRepository.FindNotOnPlanByLocation(Worksheet.LocationCode);
