@@ -113,6 +113,11 @@ public partial class TransitServicePage : ContentPage
 				}
 				catch (Exception ex)
 				{
+					MainThread.BeginInvokeOnMainThread(async () =>
+					{
+						loadingLabel.IsVisible = false;
+						await DisplayAlert(string.Empty, ex.Message, AlbelioTranslations.AppResources.Close);
+					});
 				}
 			});
 
