@@ -330,11 +330,17 @@ public partial class SurveyWorksheetPage : ContentPage
         if (scanPage == null)
         {
             scanPage = new ZXingScannerPage();
+            bool scanHandled = false;
             scanPage.OnScanResult += (sender, result) =>
             {
                 // The scan result handler is marshalled to the UI thread before it navigates.
                 Dispatcher.Dispatch(() =>
                 {
+                    if (scanHandled)
+                    {
+                        return;
+                    }
+                    scanHandled = true;
 
                     // Popping the modal removes the NavigationPage wrapper and scanPage with it.
                     // The pop is not awaited, so the lookup and wizard push run while it closes.
