@@ -79,10 +79,10 @@ namespace Albelio.Solrimex.Mobile.Pages
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     decimal quantity;
-                    // Any "." becomes the current culture's decimal separator, so both "2.5" and
-                    // "2,5" read as 2.5 on a comma culture. Text that fails to parse leaves
+                    // Any "." or "," becomes the current culture's decimal separator, so both "2.5" and
+                    // "2,5" read as 2.5 on any culture. Text that fails to parse leaves
                     // quantity at 0, so nothing is stored.
-                    decimal.TryParse(result.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out quantity);
+                    decimal.TryParse(result.Replace(",", ".").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out quantity);
                     // Zero or negative amounts are ignored, and the page stays open.
                     if (quantity > decimal.Zero)
                     {
