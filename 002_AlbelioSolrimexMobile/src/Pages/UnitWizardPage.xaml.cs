@@ -155,12 +155,10 @@ namespace Albelio.Solrimex.Mobile.Pages
                             var index = 3;
                             for (int i = 0; i < amountOfQuestions; i++)
                             {
-                                // The bound (i * 2) + 3 <= Length does not ensure that index + 1
-                                // is inside the array. With Length 5 and i = 1 the check passes (5
-                                // <= 5), yet index is 5, so questionBreakDown[5] throws. The
-                                // caller must make sure the sequence really holds
-                                // Last_Base_Question full pairs after the three leading values.
-                                if ((i * 2) + 3 <= questionBreakDown.Length)
+                                // The bound (i * 2) + 4 < Length makes sure that index + 1 is
+                                // inside the array. Pairs that Last_Base_Question counts but the
+                                // sequence does not hold after the three leading values are skipped.
+                                if ((i * 2) + 4 < questionBreakDown.Length)
                                 {
                                     filters.Add(new KeyValuePair<string, int>("Question_" + (i + 1), int.Parse(questionBreakDown[(index)])));
                                     filters.Add(new KeyValuePair<string, int>("Answer_" + (i + 1), int.Parse(questionBreakDown[(index + 1)])));
@@ -655,15 +653,18 @@ namespace Albelio.Solrimex.Mobile.Pages
                                 TransitInputViewModel.UnitsInputs.Insert(0, baseUnitInput);
                                 TransitInputViewModel.BaseUnitInput = baseUnitInput;
 
-                                // The pricebook result is not checked for null here, unlike in
-                                // loadSolutionInInfoView.
+                                // As in loadSolutionInInfoView, the pricebook details are only
+                                // copied when an entry is found.
                                 var pricebookDetails2 = UnitRepository.FindUnitPricebookByCode(baseUnitInput.UnitPriceCode, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
 
-                                baseUnitInput.Pricebook_code = pricebookDetails2.Price_Book_Code;
-                                baseUnitInput.Unit_description = pricebookDetails2.Description;
-                                baseUnitInput.Pricebook_index_date = pricebookDetails2.Index_Date;
-                                baseUnitInput.Unit_of_Measure = pricebookDetails2.Unit_of_Measure;
-                                baseUnitInput.Unit_of_Measure_Description = pricebookDetails2.Unit_of_Measure_Description;
+                                if (pricebookDetails2 != null)
+                                {
+                                    baseUnitInput.Pricebook_code = pricebookDetails2.Price_Book_Code;
+                                    baseUnitInput.Unit_description = pricebookDetails2.Description;
+                                    baseUnitInput.Pricebook_index_date = pricebookDetails2.Index_Date;
+                                    baseUnitInput.Unit_of_Measure = pricebookDetails2.Unit_of_Measure;
+                                    baseUnitInput.Unit_of_Measure_Description = pricebookDetails2.Unit_of_Measure_Description;
+                                }
 
                                 // The base unit gets the same question sequence as the main unit.
                                 var baseQuestionBreakdown = generateBreakdown();
@@ -707,11 +708,14 @@ namespace Albelio.Solrimex.Mobile.Pages
 
                                 var pricebookDetails3 = UnitRepository.FindUnitPricebookByCode(beginUnitInput.UnitPriceCode, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
 
-                                beginUnitInput.Pricebook_code = pricebookDetails3.Price_Book_Code;
-                                beginUnitInput.Unit_description = pricebookDetails3.Description;
-                                beginUnitInput.Pricebook_index_date = pricebookDetails3.Index_Date;
-                                beginUnitInput.Unit_of_Measure = pricebookDetails3.Unit_of_Measure;
-                                beginUnitInput.Unit_of_Measure_Description = pricebookDetails3.Unit_of_Measure_Description;
+                                if (pricebookDetails3 != null)
+                                {
+                                    beginUnitInput.Pricebook_code = pricebookDetails3.Price_Book_Code;
+                                    beginUnitInput.Unit_description = pricebookDetails3.Description;
+                                    beginUnitInput.Pricebook_index_date = pricebookDetails3.Index_Date;
+                                    beginUnitInput.Unit_of_Measure = pricebookDetails3.Unit_of_Measure;
+                                    beginUnitInput.Unit_of_Measure_Description = pricebookDetails3.Unit_of_Measure_Description;
+                                }
 
 
                                 TransitInputViewModel.UnitsInputs.Add(beginUnitInput);
