@@ -21,9 +21,9 @@ namespace Albelio.Solrimex.Mobile.Repositories
 
         public static Workorder FindLastByServiceOrder(string no)
         {
-            // Rows are sorted by No ascending and the first is taken, so this returns the lowest
+            // Rows are sorted by No descending and the first is taken, so this returns the highest
             // number for the source order; null when none exists.
-            return App.Database.Connection.Query<Workorder>("SELECT * FROM Workorder WHERE Source_No = ? ORDER BY No", no).ToList().FirstOrDefault();
+            return App.Database.Connection.Query<Workorder>("SELECT * FROM Workorder WHERE Source_No = ? ORDER BY No DESC", no).ToList().FirstOrDefault();
         }
     }
 }
