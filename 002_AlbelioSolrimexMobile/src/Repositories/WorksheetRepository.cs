@@ -10,9 +10,9 @@ namespace Albelio.Solrimex.Mobile.Repositories
     {
         public static List<FSWorksheet> FindOpenConstructionWorksheets()
         {
-            // Open means no number assigned yet or Transmission_Status 4. "= null" is never true
-            // in SQLite, so a null WorksheetType does not match.
-            return App.Database.Connection.Query<FSWorksheet>("SELECT * FROM FSWorksheet WHERE (No is NULL OR No = '' OR Transmission_Status=4) AND (WorksheetType = 0 OR WorksheetType = null) ORDER BY Worksheet_Date DESC").ToList();
+            // Open means no number assigned yet or Transmission_Status 4. A null WorksheetType
+            // also counts as a construction worksheet.
+            return App.Database.Connection.Query<FSWorksheet>("SELECT * FROM FSWorksheet WHERE (No is NULL OR No = '' OR Transmission_Status=4) AND (WorksheetType = 0 OR WorksheetType IS NULL) ORDER BY Worksheet_Date DESC").ToList();
         }
 
         public static List<FSWorksheet> FindOpenSurveyWorksheets()
