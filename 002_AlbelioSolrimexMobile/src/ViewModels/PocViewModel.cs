@@ -20,19 +20,14 @@ namespace Albelio.Solrimex.Mobile.ViewModels
             get { return newPoc; }
             set
             {
-                // This reads the previous value before it is overwritten. Setting from 0 never
-                // flags a change, and HasChanged is only ever set here, never cleared.
-                if (newPoc > 0)
-                {
-                    if (newPoc != Percentage_of_completion)
-                        HasChanged = true;
-                }
-
                 newPoc = value;
                 // Snaps to the nearest multiple of five: 42/5 = 8.4 rounds to 8, giving 40; 43/5 =
                 // 8.6 rounds to 9, giving 45.
                 var roundedBy10 = Math.Round(newPoc / 5.0, MidpointRounding.AwayFromZero);
                 newPoc = (int)(roundedBy10 * 5);
+                // This compares the new rounded value with the stored percentage, so reverting
+                // to the original clears HasChanged.
+                HasChanged = newPoc != Percentage_of_completion;
                 // Only NewPocToDisplay raises PropertyChanged; NewPoc does not.
                 NewPocToDisplay = newPoc;
             }
