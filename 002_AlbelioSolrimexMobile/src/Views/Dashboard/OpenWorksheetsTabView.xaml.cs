@@ -221,8 +221,12 @@ namespace Albelio.Solrimex.Mobile.Views.Dashboard
                 ServiceOrder serviceOrder = serviceOrders.Find(x => x.No.Replace("-", "") == action.Split('-')[0].Trim());
                 if (serviceOrder != null)
                 {
-                    // workOrder is not checked for null before its No is read on the next line.
+                    // workOrder is checked for null before its No is read.
                     Workorder workOrder = WorkorderRepository.FindLastByServiceOrder(serviceOrder.No);
+                    if (workOrder == null)
+                    {
+                        return;
+                    }
                     // Allows one open worksheet per work order per calendar day, compared with
                     // local DateTime.Now.
                     FSWorksheet existingWorksheet = WorksheetRepository.FindOpenConstructionWorksheets().Find(x => x.Work_Order_No == workOrder.No && x.Worksheet_Date.Date == DateTime.Now.Date);
