@@ -27,7 +27,16 @@ namespace Albelio.Solrimex.Mobile.Views.Dashboard
                 // Repository read runs off the UI thread; the views are added on the main thread.
                 Task.Run(() =>
                 {
-                    this.serviceOrders = ServiceOrderRepository.All();
+                    try
+                    {
+                        this.serviceOrders = ServiceOrderRepository.All();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Debug.WriteLine(ex);
+                        MainThread.BeginInvokeOnMainThread(() => this.isAppearing = false);
+                        return;
+                    }
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
                         foreach (ServiceOrder order in this.serviceOrders)
@@ -38,8 +47,8 @@ namespace Albelio.Solrimex.Mobile.Views.Dashboard
                                 HeightRequest = 200
                             });
                         }
-                        // Cleared only after the views are added; if All throws, the flag stays
-                        // set and the list is never rebuilt.
+                        // Cleared only after the views are added; if All throws, the flag is
+                        // cleared above so the list can be rebuilt on the next appearance.
                         this.isAppearing = false;
                     });
                 });
