@@ -63,7 +63,7 @@ public partial class OpenDeclarationView : ContentView, IAlbelioTabPage
     private async void sendButton_Pressed(object sender, EventArgs e)
     {
         // Sending is ignored when the claim has no lines.
-        if (currentDeclaration.DeclarationLines != null && currentDeclaration.DeclarationLines.Count > 0)
+        if (currentDeclaration?.DeclarationLines != null && currentDeclaration.DeclarationLines.Count > 0)
         {
             if (await Application.Current.MainPage.DisplayAlert(AlbelioTranslations.AppResources.AreYouSure, "Declaratie versturen?", AlbelioTranslations.AppResources.Ok, AlbelioTranslations.AppResources.Cancel))
             {
