@@ -139,14 +139,10 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
                 // marker page still opens with that empty number.
                 if (!string.IsNullOrEmpty(action) && action != AppResources.Cancel)
                 {
-                    // Labels are built as "number - description"; the part before the first '-' is
-                    // taken as the number. A number that itself contains '-' would be cut short
-                    // here.
-                    if (action.Contains("-"))
-                    {
-                        action = action.Split('-')[0].Trim();
-                    }
-                    serviceLocationNumber = action;
+                    // Labels are built as "number - description" in the order of sn, so the number
+                    // is taken from the position of the chosen label; a number that itself
+                    // contains '-' stays whole.
+                    serviceLocationNumber = sn[sl.IndexOf(action)];
                 }
             }
 
@@ -248,12 +244,19 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
             if (scanPage == null)
             {
                 scanPage = new ZXingScannerPage();
+                var handled = false;
                 scanPage.OnScanResult += (sender, result) =>
                 {
                     // OnScanResult can fire off the UI thread, so popping the scanner and opening
                     // pages is dispatched to the main thread.
                     Dispatcher.Dispatch(() =>
                     {
+                        // Only the first result of this scanner page is used.
+                        if (handled)
+                        {
+                            return;
+                        }
+                        handled = true;
                         // The pop is not awaited, so the lookup and any new page push start while
                         // the scanner is still closing.
                         Navigation.PopModalAsync();
@@ -394,15 +397,12 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
             if (!string.IsNullOrEmpty(action) && action != AppResources.Cancel)
             {
                 //parse action
-                if (action.Contains("-"))
-                {
-                    // Same "number - description" parsing as in searchOnPlan, with the same limit
-                    // on numbers containing '-'.
-                    action = action.Split('-')[0].Trim();
-                }
+                // As in searchOnPlan, the labels follow the order of the location numbers, so the
+                // number is taken from the position of the chosen label.
+                action = loc.ElementAt(sl.IndexOf(action));
 
                 //find transit with location id = action:
-                var transit = transits.FindAll(x => x.Location_code.Contains(action)).FirstOrDefault();
+                var transit = transits.FindAll(x => x.Location_code == action).FirstOrDefault();
                 createNewInspection(transit);
             }
         }
