@@ -103,13 +103,17 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
 
             scanPage = new ZXingScannerPage();
 
+            bool resultHandled = false;
+
             scanPage.OnScanResult += (sender, result) =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    if (resultHandled) { return; }
+                    resultHandled = true;
+
                     // The scanner is closed before the lookup starts, so the alert or sync happens
-                    // after it is gone; a second result arriving meanwhile would try to pop
-                    // another modal.
+                    // after it is gone; further results from the same scan are ignored.
                     await Navigation.PopModalAsync();
 
                     // Scan results are stripped by QRHelper before lookup, so FindByTransit
