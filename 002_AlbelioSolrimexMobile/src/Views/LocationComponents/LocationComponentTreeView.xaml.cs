@@ -122,8 +122,9 @@ public partial class LocationComponentTreeView : ContentView
     }
 
     /// <summary>
-    /// Shows or hides the direct child rows of a component; plan rows follow the state, while
-    /// component rows flip between heights 0 and 20 based on their current height.
+    /// Shows or hides the child rows of a component, closing deeper levels too; plan rows follow
+    /// the state, while component rows are hidden on close and otherwise flip between heights 0
+    /// and 20 based on their current height.
     /// </summary>
     void openCloseTree(Controls.TaggedLabel label, LocationComponent component, ItemState state, bool force = false)
     {
@@ -131,16 +132,15 @@ public partial class LocationComponentTreeView : ContentView
 
         foreach (Controls.TaggedLabel tLabel in labelsStackLayout.Children.Where(x => x is Controls.TaggedLabel && ((x as Controls.TaggedLabel).TagObject is LocationComponent) && (x as Controls.TaggedLabel).Parent_Id == component.Id))
         {
-            // This depends on the measured Height, so a row not yet laid out counts as hidden and
-            // is set to 20.
-            tLabel.HeightRequest = tLabel.Height == 0 ? 20 : 0;
+            // Otherwise this depends on the measured Height, so a row not yet laid out counts as
+            // hidden and is set to 20.
+            tLabel.HeightRequest = state == ItemState.Close ? 0 : (tLabel.Height == 0 ? 20 : 0);
 
-            // The recursion runs only when the state is Close and force is set; the internal call
-            // leaves force false, so it goes one extra level at most.
-            if (state == ItemState.Close && force)
+            // On Close the recursion runs for every child, so all deeper levels are closed too.
+            if (state == ItemState.Close)
             {
                 (tLabel as Controls.TaggedLabel).State = state;
-                openCloseTree((tLabel as Controls.TaggedLabel), label.TagObject as LocationComponent, state);
+                openCloseTree((tLabel as Controls.TaggedLabel), tLabel.TagObject as LocationComponent, state);
             }
         }
         foreach (Controls.TaggedLabel tLabel in labelsStackLayout.Children.Where(x => x is Controls.TaggedLabel && (x as Controls.TaggedLabel).TagObject is Plan && (x as Controls.TaggedLabel).Parent_Id == component.Id))
