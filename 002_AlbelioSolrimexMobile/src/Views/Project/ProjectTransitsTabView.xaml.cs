@@ -189,10 +189,16 @@ public partial class ProjectTransitsTabView : ContentView, IAlbelioTabPage
         {
             // The translated text carries a {ServiceOrder} placeholder that is replaced with the
             // point's last order number.
-            Application.Current.MainPage.DisplayAlert(AppResources.Transit, AppResources.TransitNotFoundOnServiceOrder.Replace("{ServiceOrder}", transitDef.Last_Service_Order_No), AppResources.Ok);
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                Application.Current.MainPage.DisplayAlert(AppResources.Transit, AppResources.TransitNotFoundOnServiceOrder.Replace("{ServiceOrder}", transitDef.Last_Service_Order_No), AppResources.Ok);
+            });
             return;
         }
-        Application.Current.MainPage.DisplayAlert(AppResources.Transit, AppResources.TransitNotFound, AppResources.Ok);
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            Application.Current.MainPage.DisplayAlert(AppResources.Transit, AppResources.TransitNotFound, AppResources.Ok);
+        });
     }
 
     private async void searchByQRCode()
