@@ -98,7 +98,7 @@ public partial class ResourceOrdersTabView : ContentView, IAlbelioTabPage
                         resourceOrders = ResourceOrderHelper.GetLocalResourceOrders();
                         break;
                     case ResourceOrderViewType.History:
-                        useButton.Text = AppResources.Search;
+                        MainThread.BeginInvokeOnMainThread(() => useButton.Text = AppResources.Search);
                         if (await ApiClient.IsConnectionAvailable())
                         {
                             resourceOrders = await ResourceOrderService.All();
