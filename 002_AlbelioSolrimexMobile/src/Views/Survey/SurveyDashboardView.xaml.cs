@@ -130,10 +130,11 @@ public partial class SurveyDashboardView : ContentView, Controls.IAlbelioTabPage
             string answer = await Application.Current.MainPage.DisplayActionSheet(AlbelioTranslations.AppResources.AddVia, AlbelioTranslations.AppResources.Cancel, null, strLocations.ToArray());
             if (!string.IsNullOrEmpty(answer) && answer != AlbelioTranslations.AppResources.Cancel)
             {
-                // Entries are shown as "No - Description", so the number is the text before the
-                // first dash. For example, "1001 - Main St" gives "1001".
-                if (answer.Contains("-"))
-                    answer = answer.Split('-')[0].Trim();
+                // Entries are shown as "No - Description", so the number is taken from the position
+                // of the chosen entry. For example, "1001 - Main St" gives "1001".
+                int index = strLocations.IndexOf(answer);
+                if (index >= 0)
+                    answer = locationsNos[index];
 
                 sl = answer;
             }
