@@ -119,24 +119,18 @@ public partial class SurveyTakePictureView : ContentView, IAlbelioPaginationPage
 
     async void Handle_Clicked(object sender, System.EventArgs e)
     {
+        string? action = null;
+        bool addExtraPhoto = false;
         if (TransitPicture != null)
         {
-            string action = await Application.Current.MainPage.DisplayActionSheet(AppResources.TakePhoto, AppResources.Cancel, null, AppResources.RetakeExistingPhoto, AppResources.AddExtraPhoto, AppResources.ChooseFromLibrary);
+            action = await Application.Current.MainPage.DisplayActionSheet(AppResources.TakePhoto, AppResources.Cancel, null, AppResources.RetakeExistingPhoto, AppResources.AddExtraPhoto, AppResources.ChooseFromLibrary);
             // Retake and choose from library both fall through and replace the file of the current
             // record. Only a dismissed sheet or Cancel stops here.
             if (action != null)
             {
                 if (action == AppResources.AddExtraPhoto)
                 {
-                    // Clearing the current picture makes the photo below create a new record
-                    // instead of replacing one. The thumbnails row then lists the earlier photos
-                    // of this type.
-                    TransitPicture = null;
-                    MainThread.BeginInvokeOnMainThread(() =>
-                    {
-                        loadMoreImages();
-                        image.Source = null;
-                    });
+                    addExtraPhoto = true;
                 }
                 else if (action == AppResources.Cancel)
                 {
@@ -154,16 +148,39 @@ public partial class SurveyTakePictureView : ContentView, IAlbelioPaginationPage
         // document type. For example, code "(AB12)" gives "AB12-<timestamp>-<5 hex>-B.jpg".
         string imageFileName = strip(TransitInputViewModel.Transit.Code) + "-" + DateTime.Now.ToString("yyyyMMddHHmmss") + "-" + (Guid.NewGuid().ToString("N").Substring(0, 5)) + "-" + documentType.Substring(0, 1) + ".jpg";
         string localFilePath = Path.Combine(localPath, imageFileName);
-        FileResult photo = await MediaPicker.Default.PickPhotoAsync();
+        FileResult photo;
+        try
+        {
+            photo = (action == AppResources.ChooseFromLibrary || !MediaPicker.Default.IsCaptureSupported)
+                ? await MediaPicker.Default.PickPhotoAsync()
+                : await MediaPicker.Default.CapturePhotoAsync();
+        }
+        catch (Exception)
+        {
+            // A denied permission or failed capture leaves the current picture as it was.
+            return;
+        }
 
         if (photo != null)
         {
+            if (addExtraPhoto)
+            {
+                // Clearing the current picture makes the photo below create a new record
+                // instead of replacing one. The thumbnails row then lists the earlier photos
+                // of this type.
+                TransitPicture = null;
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    loadMoreImages();
+                    image.Source = null;
+                });
+            }
             using (Stream sourceStream = await photo.OpenReadAsync())
             using (FileStream localFileStream = System.IO.File.OpenWrite(localFilePath))
             {
                 await sourceStream.CopyToAsync(localFileStream);
-                DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
             }
+            DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
         }
         else
         {
