@@ -157,15 +157,16 @@ public partial class TransitWizardCopyUnitsPage : ContentView, IAlbelioPaginatio
             if(Transit.LastUnit == null || Transit.LastUnit.Last_Base_Question <= 10)
             {
                 unitsWizardPage = new UnitWizardPage { WorksheetViewModel = WorksheetViewModel, TransitInputViewModel = Transit };
+                var unitCountBefore = Transit.UnitsInputs?.Count ?? 0;
 
                 unitsWizardPage.PageClosed += ((object? l, EventArgs k) =>
                 {
-                    // On close, the wizard reference is cleared and the list reloaded only when
-                    // the transit holds units. The newest unit is the one marked UPDATED, so it
-                    // counts as reviewed.
+                    // On close, the wizard reference is cleared; the list is reloaded only when
+                    // the transit holds units. A unit added by the wizard is the newest one and is
+                    // marked UPDATED, so it counts as reviewed.
                     if (unitsWizardPage.TransitInputViewModel.UnitsInputs != null && unitsWizardPage.TransitInputViewModel.UnitsInputs.Any())
                     {
-                        if (unitsWizardPage.TransitInputViewModel.UnitsInputs.Count > 0)
+                        if (unitsWizardPage.TransitInputViewModel.UnitsInputs.Count > unitCountBefore)
                         {
                             unitsWizardPage.TransitInputViewModel.UnitsInputs.Last().Copy_Status = Copy_Status.UPDATED;
                         }
@@ -174,6 +175,10 @@ public partial class TransitWizardCopyUnitsPage : ContentView, IAlbelioPaginatio
                         GC.Collect();
                         unitsWizardPage = null;
                         loadUnits();
+                    }
+                    else
+                    {
+                        unitsWizardPage = null;
                     }
                 });
 
