@@ -495,7 +495,10 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
             }
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                helpWizardPage.ListView.ItemsSource = optionItems;
+                if (helpWizardPage != null)
+                {
+                    helpWizardPage.ListView.ItemsSource = optionItems;
+                }
             });
         };
         // Closing without a choice also pops the modal below it and raises HelpPressed with an
@@ -604,10 +607,9 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
                 using (var localFileStream = File.OpenWrite(localFilePath))
                 {
                     await sourceStream.CopyToAsync(localFileStream);
-
-                    DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
-
                 }
+
+                DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
             }
         }
         else
