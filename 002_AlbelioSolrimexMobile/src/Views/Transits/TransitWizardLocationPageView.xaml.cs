@@ -201,6 +201,10 @@ public partial class TransitWizardLocationPageView : ContentView, IAlbelioPagina
         else
         {
             Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(AppResources.NotFound, AppResources.NoMapFound.Replace("{Path}",selectedPlan.Path), AppResources.Ok);
+
+            treeGrid.IsVisible = true;
+            crosshairAbsoluteContainer.IsVisible = false;
+            selectedPlan = null;
         }
        
     }
