@@ -78,7 +78,7 @@ public partial class TransitWizardQRPageView : ContentView, IAlbelioPaginationPa
                         else
                         {
                             if (CodeExists != null)
-                                CodeExists.Invoke(this, result.Text);
+                                CodeExists.Invoke(this, code);
                         }
                     });
                 }
