@@ -63,14 +63,15 @@ public partial class UnitExplainedItem : ContentView
             // must parse as an int or int.Parse throws here.
             var sequences = UnitInput.Question_Sequence.Split(",").Skip(3);
             var cnt = 0;
+            var pos = 0;
             foreach (var v in sequences)
             {
-                // Copied per iteration so each tap handler keeps its own index; cnt itself keeps
-                // changing after the handler is created.
-                var cntCopy = cnt;
+                // Copied per iteration so each tap handler keeps its own position in the sequence;
+                // pos itself keeps changing after the handler is created.
+                var cntCopy = pos++;
                 var el = Repositories.TextValueRepository.Instance.FindTextByIndex(int.Parse(v));
                 // Indexes with no text are skipped without advancing cnt, so the bold/aligned
-                // alternation and the truncation count only cover shown labels.
+                // alternation only covers shown labels; the truncation uses the sequence position.
                 if (el != null)
                 {
                     var label = new Label { Text = el, HorizontalTextAlignment = cnt % 2 == 0 ? TextAlignment.Start : TextAlignment.End, FontAttributes = cnt % 2 == 0 ? FontAttributes.Bold : FontAttributes.None, FontSize = 13 };
@@ -92,7 +93,7 @@ public partial class UnitExplainedItem : ContentView
                             page.GivenAnswersToPrefillin = UnitInput.Question_Sequence;
                             // Keeps the first 3 entries plus the answers before the tapped pair,
                             // so the wizard resumes at that question. Example: tapping the 5th
-                            // label (cntCopy 4) keeps 3 + 4 = 7 entries; tapping the 6th (cntCopy
+                            // step entry (cntCopy 4) keeps 3 + 4 = 7 entries; tapping the 6th (cntCopy
                             // 5) is rounded down to 4 and keeps the same 7.
                             UnitInput.Question_Sequence = string.Join(',', UnitInput.Question_Sequence.Split(',').Take(3 + cntCopy2));
                             page.TransitInputViewModel = Transit;
@@ -140,9 +141,10 @@ public partial class UnitExplainedItem : ContentView
     }
     public void UpdateStatus()
     {
-        // Records the current height before any branch collapses the layout to zero; the Original
-        // branch requests that recorded height again.
-        lastHeight = (int)this.stepsLayout.Height;
+        // Records the current height while the layout is shown, before any branch collapses it to
+        // zero; the Original branch requests that recorded height again.
+        if (this.stepsLayout.IsVisible)
+            lastHeight = (int)this.stepsLayout.Height;
         // Any status not listed here leaves the colors and the steps layout as they were.
         switch (UnitInput.Copy_Status)
         {
