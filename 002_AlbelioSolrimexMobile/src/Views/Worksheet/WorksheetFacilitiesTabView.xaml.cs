@@ -87,10 +87,11 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
             // Builds the row controls off the UI thread and adds them to faclilitiesList only
             // inside BeginInvokeOnMainThread. isappearing stays true until that main-thread block
             // has run.
+            var transits = Worksheet.Transits.ToList();
             Task.Run(() =>
             {
                 List<FacilityListItem> itemsToAdd = new List<FacilityListItem>();
-                foreach (var transit in Worksheet.Transits)
+                foreach (var transit in transits)
                 {
                     // The last transit in the loop leaves its InternalKey in the static
                     // LastUnitInternalKey. With an empty Transits list the value is left
@@ -509,12 +510,19 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
             if (scanPage == null)
             {
                 scanPage = new ZXingScannerPage();
+                bool scanHandled = false;
                 scanPage.OnScanResult += (sender, result) =>
                 {
                     // The scan result arrives from the scanner's callback thread, so closing the
                     // page and all later UI work is done on the main thread.
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        if (scanHandled)
+                        {
+                            return;
+                        }
+
+                        scanHandled = true;
                         Navigation.PopModalAsync();
 
                         // The scanned text goes through QRHelper.Strip before the lookup, and the
