@@ -175,7 +175,7 @@ public partial class WorksheetProductsTabView : ContentView, IAlbelioTabPage
                             {
                                 // A product already on the order is not added twice; the entered
                                 // quantity is added to the existing line instead.
-                                var itemLine = Worksheet.ItemLines.Find(x => x.Item_No == selectedProduct.No);
+                                var itemLine = Worksheet.ItemLines.Find(x => x.Item_No == selectedProduct.No && x.RecordStatus != LocalRecordStatus.Removed);
                                 if (itemLine == null)
                                 {
                                     Worksheet.ItemLines.Add(new FSWItemLine()
@@ -196,8 +196,8 @@ public partial class WorksheetProductsTabView : ContentView, IAlbelioTabPage
                                         itemLine.RecordStatus = LocalRecordStatus.Changed;
                                     }
                                     
-                                    // Adding to a line that was marked removed leaves it removed,
-                                    // and it stays hidden from the list.
+                                    // Lines marked removed are not matched above, so the product
+                                    // gets a new visible line instead.
                                     itemLine.Quantity += inputPage.ViewModel.DecimalValue;
                                 }
 
