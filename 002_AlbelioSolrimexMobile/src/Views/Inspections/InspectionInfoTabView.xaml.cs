@@ -122,10 +122,9 @@ public partial class InspectionInfoTabView : ContentView, IAlbelioPaginationPage
                 using (FileStream localFileStream = File.OpenWrite(localFilePath))
                 {
                     await sourceStream.CopyToAsync(localFileStream);
-                    // Rotation runs inside the using block, while the written file stream is still
-                    // open.
-                    rotation = DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
                 }
+                // Rotation runs once the written file stream is closed, so it reads the whole file.
+                rotation = DependencyService.Get<IImageRotationService>().Rotate(localFilePath);
             }
         }
         // A null result means no capture support, a cancelled capture or no rotation result, and
