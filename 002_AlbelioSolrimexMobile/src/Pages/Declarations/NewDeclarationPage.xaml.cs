@@ -297,7 +297,16 @@ namespace Albelio.Solrimex.Mobile.Pages.Declarations
 
             if (MediaPicker.Default.IsCaptureSupported)
             {
-                FileResult photo = await MediaPicker.Default.CapturePhotoAsync();
+                FileResult photo;
+                try
+                {
+                    photo = await MediaPicker.Default.CapturePhotoAsync();
+                }
+                catch (Exception)
+                {
+                    // A denied permission or failed capture adds nothing.
+                    return;
+                }
 
                 if (photo != null)
                 {

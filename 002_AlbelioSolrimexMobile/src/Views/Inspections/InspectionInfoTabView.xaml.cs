@@ -111,7 +111,16 @@ public partial class InspectionInfoTabView : ContentView, IAlbelioPaginationPage
 
         if (MediaPicker.IsCaptureSupported)
         {
-            FileResult photo = await MediaPicker.CapturePhotoAsync();
+            FileResult photo;
+            try
+            {
+                photo = await MediaPicker.CapturePhotoAsync();
+            }
+            catch (Exception)
+            {
+                // A denied permission or failed capture leaves the view unchanged.
+                return;
+            }
             if (photo != null)
             {
                 if (!Directory.Exists(destination))

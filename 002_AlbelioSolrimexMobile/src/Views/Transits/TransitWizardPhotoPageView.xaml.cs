@@ -151,7 +151,15 @@ public partial class TransitWizardPhotoPageView : ContentView, IAlbelioPaginatio
         FileResult photo;
         if (!fromLibrary && MediaPicker.Default.IsCaptureSupported)
         {
-            photo = await MediaPicker.Default.CapturePhotoAsync();
+            try
+            {
+                photo = await MediaPicker.Default.CapturePhotoAsync();
+            }
+            catch (Exception)
+            {
+                // A denied permission or failed capture leaves the pictures as they were.
+                return;
+            }
         }
         else
         {
