@@ -78,12 +78,19 @@ namespace Albelio.Solrimex.Mobile.Views.Markers
 
                 // The handler is attached once per scanner instance, because the page is nulled on
                 // Disappearing and a fresh one is built for the next scan.
+                bool scanHandled = false;
                 scanPage.OnScanResult += (sender, result) =>
                 {
                     // Scan results can arrive off the UI thread, so closing the modal and the
                     // lookup that follows are dispatched to the main thread.
                     Dispatcher.Dispatch(() =>
                     {
+                        // The scanner reports a code until it closes; only the first is used.
+                        if (scanHandled)
+                        {
+                            return;
+                        }
+                        scanHandled = true;
                         Navigation.PopModalAsync();
 
                         // Scanned text goes through QRHelper.Strip before the lookup; typed codes

@@ -209,6 +209,7 @@ public partial class ProjectTransitsTabView : ContentView, IAlbelioTabPage
         {
             overlay = new AlbelioQROverlay();
             scanPage = new Albelio.Solrimex.MobileMaui.Pages.ZXingScannerPage();
+            bool scanHandled = false;
             scanPage.OnScanResult += (object sender, ScanResult result) =>
             {
                 // Scan results arrive off the UI thread, so closing the modal is dispatched; the
@@ -216,6 +217,12 @@ public partial class ProjectTransitsTabView : ContentView, IAlbelioTabPage
                 // thread itself.
                 Dispatcher.Dispatch(() =>
                 {
+                    // The scanner reports a code until it closes; only the first is used.
+                    if (scanHandled)
+                    {
+                        return;
+                    }
+                    scanHandled = true;
                     Navigation.PopModalAsync();
                     Task.Run(() =>
                     {
