@@ -64,11 +64,11 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
     {
         decimal newAmount = Unit.Quantity;
 
-        // A dot is swapped for the current culture's decimal separator before parsing, so "2.5" is
-        // read as 2.5 on a device whose separator is a comma. The page passes only for a number
+        // A comma or dot is swapped for the current culture's decimal separator before parsing, so
+        // "2.5" and "2,5" are read as 2.5 on any device. The page passes only for a number
         // above zero, a non-null picker selection and a non-blank status.
         if(amountEntry.Text !=null && amountEntry.Text.Length > 0
-            && decimal.TryParse(amountEntry.Text.Replace(".",System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out newAmount) 
+            && decimal.TryParse(amountEntry.Text.Replace(",", ".").Replace(".",System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out newAmount) 
             && newAmount > 0 && PickerItemSourceSelected != null && !String.IsNullOrWhiteSpace(Unit.Status))
         {
             // Unit.Quantity is written back only when every check passes. A failed check leaves
