@@ -45,6 +45,11 @@ public partial class DashboardProjectItemView : ContentView
 			MainThread.BeginInvokeOnMainThread(() =>
 			{
 				var workorder = WorkorderRepository.FindLastByServiceOrder(ServiceOrder.No);
+				// As in the open worksheets' Add, a project without a stored work order adds nothing.
+				if (workorder == null)
+				{
+					return;
+				}
 
 				// One worksheet per work order per calendar day; the date part of both sides is
 				// compared, so a worksheet from yesterday does not block a new one.
