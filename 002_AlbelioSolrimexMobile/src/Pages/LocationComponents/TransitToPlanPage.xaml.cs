@@ -250,6 +250,10 @@ public partial class TransitToPlanPage : ContentPage
         {
             // The plan's Path is put into the {Path} placeholder of the message.
             Application.Current.MainPage.DisplayAlert(AlbelioTranslations.AppResources.NotFound, AlbelioTranslations.AppResources.NoMapFound.Replace("{Path}", selectedPlan.Path), AlbelioTranslations.AppResources.Ok);
+
+            treeGrid.IsVisible = true;
+            crosshairAbsoluteContainer.IsVisible = false;
+            selectedPlan = null;
         }
     }
 
