@@ -37,7 +37,7 @@ namespace Albelio.Solrimex.Mobile.Helpers
             {
                 // Only "BEFORE" pictures are copied. Each is re-linked to the new passage's
                 // LocalGuid.
-                var pictures = TransitPictureRepository.FindDefByTransit(transitDef.Code).FindAll(x => x.Document_Type.Equals("BEFORE"));
+                var pictures = TransitPictureRepository.FindDefByTransit(transitDef.Code).FindAll(x => x.Document_Type == "BEFORE");
                 foreach (var picture in pictures)
                 {
                     picture.Key = null;

@@ -155,7 +155,7 @@ public partial class TransitServicePage : ContentPage
 	{
 		// Saving goes ahead only when a photo of type POSITIVE exists, the same type given to the
 		// photo step. Otherwise the click does nothing.
-		var positivePhoto = TransitInputViewModel.Pictures.Find(x => x.Document_Type.Equals("POSITIVE"));
+		var positivePhoto = TransitInputViewModel.Pictures.Find(x => x.Document_Type == "POSITIVE");
 
 		if (positivePhoto != null)
 		{

@@ -29,9 +29,9 @@ public partial class TransitPhotoTabView : ContentView, IAlbelioTabPage, IAlbeli
         // not add rows or photos twice.
         if(Transit != null && Transit.Pictures != null && photoGrid.Children.Count == 2)
         {
-            var pictB = Transit.Pictures.FindAll(x => { return x.Document_Type.ToLower().Contains("before"); });
+            var pictB = Transit.Pictures.FindAll(x => { return (x.Document_Type ?? "").ToLower().Contains("before"); });
             int r = pictB.Count;
-            var pictA = Transit.Pictures.FindAll(x => { return !x.Document_Type.ToLower().Contains("before"); });
+            var pictA = Transit.Pictures.FindAll(x => { return !(x.Document_Type ?? "").ToLower().Contains("before"); });
             int c = pictA.Count;
             var max = (r > c)?r:c;
             // The XAML already holds one 170-high photo row, so max-1 more are added; with 3

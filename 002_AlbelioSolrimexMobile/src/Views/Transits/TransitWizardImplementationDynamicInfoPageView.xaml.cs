@@ -108,11 +108,11 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
         }
         if (photoFlexLayout.IsVisible)
         {
-            if(TransitInputViewModel.Pictures.Any(x =>x.Document_Type.Equals("UNIT")))
+            if(TransitInputViewModel.Pictures.Any(x => x.Document_Type == "UNIT"))
             {
                 string cacheFolder = FileSystem.AppDataDirectory + "/" + (!string.IsNullOrWhiteSpace(WorksheetViewModel.LocalWorksheetPath) ? WorksheetViewModel.LocalWorksheetPath : "AlbelioCache/" + WorksheetViewModel.LocationCode);
 
-                foreach (var transitPicture in TransitInputViewModel.Pictures.FindAll(x => x.Document_Type.Equals("UNIT")))
+                foreach (var transitPicture in TransitInputViewModel.Pictures.FindAll(x => x.Document_Type == "UNIT"))
                 {
 
                     var image = new CachedImage() { Source = cacheFolder + "/" + transitPicture.File, Margin = new Thickness(2), };

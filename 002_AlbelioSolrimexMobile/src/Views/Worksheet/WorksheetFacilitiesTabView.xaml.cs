@@ -876,13 +876,13 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
 
                     // Only the BEFORE and the AFTER picture with the highest Line are taken. The
                     // OrderBy followed by LastOrDefault picks them, and a missing type is skipped.
-                    var pictureBefore = transitPictures.FindAll(x => x.Document_Type.Equals("BEFORE")).OrderBy(x => x.Line).LastOrDefault();
+                    var pictureBefore = transitPictures.FindAll(x => x.Document_Type == "BEFORE").OrderBy(x => x.Line).LastOrDefault();
                     if (pictureBefore != null)
                     {
                         picturesToAdd.Add(pictureBefore);
                     }
 
-                    var pictureAfter = transitPictures.FindAll(x => x.Document_Type.Equals("AFTER")).OrderBy(x => x.Line).LastOrDefault();
+                    var pictureAfter = transitPictures.FindAll(x => x.Document_Type == "AFTER").OrderBy(x => x.Line).LastOrDefault();
                     if (pictureAfter != null)
                     {
                         picturesToAdd.Add(pictureAfter);
@@ -1084,13 +1084,13 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
 
                                     List<TransitPicture> picturesToAdd = new List<TransitPicture>();
 
-                                    var pictureBefore = transitPictures.FindAll(x => x.Document_Type.Equals("BEFORE")).OrderBy(x => x.Line).LastOrDefault();
+                                    var pictureBefore = transitPictures.FindAll(x => x.Document_Type == "BEFORE").OrderBy(x => x.Line).LastOrDefault();
                                     if (pictureBefore != null)
                                     {
                                         picturesToAdd.Add(pictureBefore);
                                     }
 
-                                    var pictureAfter = transitPictures.FindAll(x => x.Document_Type.Equals("AFTER")).OrderBy(x => x.Line).LastOrDefault();
+                                    var pictureAfter = transitPictures.FindAll(x => x.Document_Type == "AFTER").OrderBy(x => x.Line).LastOrDefault();
                                     if (pictureAfter != null)
                                     {
                                         picturesToAdd.Add(pictureAfter);
