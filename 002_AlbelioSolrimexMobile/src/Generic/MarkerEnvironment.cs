@@ -108,8 +108,9 @@ namespace Albelio.Solrimex.Mobile.Generic
                     {
                         WorksheetHelper.SaveWorksheet(worksheet);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        System.Diagnostics.Debug.WriteLine(ex);
                         isSaving = false;
                     }
                 });
