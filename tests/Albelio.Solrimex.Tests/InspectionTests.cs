@@ -170,13 +170,34 @@ public class InspectionTests
     }
 
     [Fact]
+    public void TheMarkerPlacedOnThePlanIsKeptWithTheSaveButton()
+    {
+        using var app = startInspections(a1003NotOnPlan);
+        addLocationByScan(app);
+        app.Steps("tap Inspecties", "tap useButton", "answer Code scannen", "scan A1003");
+        waitForNewInspection(app);
+        app.Steps("tap nextButton", "tap nextButton", "tap Ja");
+        app.WaitForScreen("== TransitToPlanPage");
+        app.Steps("tap \"Begane grond\"", "tap nextButton", "tap crosshairZoomContainer at 305,331", "tap saveButton");
+        app.WaitForScreen("label \"Inspectienummer\"");
+        app.Steps("tap nextButton", "tap Goedkeuren", "tap \"Foto maken\"", "photo " + Photo, "tap saveButton");
+        app.WaitForScreen("[0] A1003 | 3 | In orde");
+        Assert.Equal(1, Assert.Single(table<Marker>(app), m => m.TransitCode == "A1003").Plan_Id);
+    }
+
+    [Fact]
     public void AnInspectionCanStartFromAMarkerOnTheMap()
     {
         using var app = startInspections();
         addLocationByScan(app);
         app.Steps("tap useButton", "answer Aanwijzen op tekening");
         app.WaitForScreen("== MarkerFinderWebPage");
-        app.Steps("tap \"Begane grond\"", "tap single_transit=A1002", "answer Ok");
+        // The list of grouped transits closed without a choice: a later tap on a transit still asks.
+        app.Steps("tap \"Begane grond\"", "tap multiple_transits=A1001_A1002");
+        app.WaitForScreen("== ShowMarkersPage");
+        app.Steps("tap cancelButton");
+        app.WaitForScreen("== MarkerFinderWebPage");
+        app.Steps("tap single_transit=A1002", "answer Ok");
         waitForNewInspection(app);
         app.Steps("tap nextButton");
         Assert.Contains("tap valueLabel \"A1002\"", app.WaitForScreen("Sparingnummers"));

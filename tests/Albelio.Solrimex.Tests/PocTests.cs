@@ -16,7 +16,8 @@ public class PocTests
         using var app = OpenPoc();
         // Orders of kind R are not listed.
         Assert.DoesNotContain("SO26003", app.Show());
-        app.Steps("select [1] 33", "tap Versturen", "answer Ja");
+        // A percentage moved and put back is not sent.
+        app.Steps("select [0] 80", "select [0] 40", "select [1] 33", "tap Versturen", "answer Ja");
         var reloaded = app.WaitForScreen("Huidige PoC | 35% | Laatste invoer | " + DateTime.Today.ToString("dd-MM-yyyy"));
         Assert.Contains("[0] SO26001 | Brandwerend afdichten kantoor Noord | Huidige PoC | 40%", reloaded);
         lock (app.Store.Sync)

@@ -143,7 +143,8 @@ public class ResourceOrderTests
     [Fact]
     public void AnOrderIsNotSentWithoutContactOrWithSawLinesWhenItIsNoProjectOrder()
     {
-        using var app = TestApp.Start();
+        // The plate's size written without spaces, as sizes often are: its length is still read.
+        using var app = TestApp.Start(seed: store => store.Data.ResourceOrderItems.Single(i => i.No == "RI-003").Dimensions = "1200x600x12 mm");
         app.OpenWorkspace("Bestelling", "ResourceOrdersDashboardPage");
         NewOrder(app);
         app.Steps("select orderType Projectbestelling", "tap Zaaglijst", "tap Toevoegen");
@@ -167,6 +168,7 @@ public class ResourceOrderTests
 
         lock (app.Store.Sync)
             Assert.Empty(app.Store.Data.ResourceOrders);
-        Assert.Equal("ZAGEN", KeptOrder().Lines.Single().Order_Type);
+        var line = KeptOrder().Lines.Single();
+        Assert.Equal(("ZAGEN", 1200), (line.Order_Type, line.Length));
     }
 }
