@@ -202,7 +202,7 @@ namespace Albelio.Solrimex.Mobile.Pages.LocationComponents
                     {
                         if (showMarkersPage.SelectedMarker != null)
                         {
-                            MarkerSelected.Invoke(this, (Marker)showMarkersPage.SelectedMarker);
+                            MarkerSelected.Invoke(this, showMarkersPage.SelectedMarker);
                         }
                         showMarkersPage = null;
                     }

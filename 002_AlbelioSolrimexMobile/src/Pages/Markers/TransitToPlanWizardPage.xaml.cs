@@ -68,7 +68,7 @@ public partial class TransitToPlanWizardPage : ContentPage
             }
             // Listeners of "worksheet_ready_for_save" take over persisting the worksheet; this
             // page does not save it itself.
-            MessagingCenter.Send(Application.Current as Application, "worksheet_ready_for_save", WorksheetViewModel);
+            MessagingCenter.Send(Application.Current, "worksheet_ready_for_save", WorksheetViewModel);
         }
     }
 

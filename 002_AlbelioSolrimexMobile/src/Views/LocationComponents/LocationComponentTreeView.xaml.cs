@@ -139,14 +139,14 @@ public partial class LocationComponentTreeView : ContentView
             // On Close the recursion runs for every child, so all deeper levels are closed too.
             if (state == ItemState.Close)
             {
-                (tLabel as Controls.TaggedLabel).State = state;
-                openCloseTree((tLabel as Controls.TaggedLabel), tLabel.TagObject as LocationComponent, state);
+                tLabel.State = state;
+                openCloseTree(tLabel, tLabel.TagObject as LocationComponent, state);
             }
         }
         foreach (Controls.TaggedLabel tLabel in labelsStackLayout.Children.Where(x => x is Controls.TaggedLabel && (x as Controls.TaggedLabel).TagObject is Plan && (x as Controls.TaggedLabel).Parent_Id == component.Id))
         {
             tLabel.HeightRequest = state == ItemState.Open ? 20 : 0;
-            (tLabel as Controls.TaggedLabel).State = state;
+            tLabel.State = state;
         }
     }
 }
