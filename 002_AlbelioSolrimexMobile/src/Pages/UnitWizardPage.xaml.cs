@@ -830,7 +830,7 @@ namespace Albelio.Solrimex.Mobile.Pages
 
             if (!string.IsNullOrWhiteSpace(s))
             {
-                bool flag = int.TryParse(s, out i);
+                int.TryParse(s, out i);
             }
 
             return i;

@@ -129,8 +129,7 @@ namespace Albelio.Solrimex.Mobile.Views.Markers
 
             if (!string.IsNullOrWhiteSpace(input))
             {
-                string strippedInput = input;
-                transitDef = TransitRepository.FindDefByCodeAndLocation(strippedInput, lastLocationNo);
+                transitDef = TransitRepository.FindDefByCodeAndLocation(input, lastLocationNo);
 
                 if (transitDef != null)
                 {
@@ -153,10 +152,9 @@ namespace Albelio.Solrimex.Mobile.Views.Markers
 
             if (!string.IsNullOrWhiteSpace(input))
             {
-                string strippedInput = input;
                 // Matches only on the last part of a code, for labels that cannot be scanned or
                 // typed in full.
-                transitDef = TransitRepository.FindDefByCodeLastPartAndLocation(strippedInput, lastLocationNo);
+                transitDef = TransitRepository.FindDefByCodeLastPartAndLocation(input, lastLocationNo);
 
                 if (transitDef != null)
                 {
@@ -181,8 +179,7 @@ namespace Albelio.Solrimex.Mobile.Views.Markers
 
             if (!string.IsNullOrWhiteSpace(input))
             {
-                string strippedInput = input;
-                transitDef = TransitRepository.FindDefByReferenceAndLocation(strippedInput, lastLocationNo);
+                transitDef = TransitRepository.FindDefByReferenceAndLocation(input, lastLocationNo);
 
                 if (transitDef != null)
                 {

@@ -171,10 +171,10 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
             }
             else if (Unit.Question_Sequence != null && Unit.Question_Sequence.Contains(","))
             {
-                string[] intArray = Unit.Question_Sequence.Split(new[] { ',' });
-                if(intArray.Length > 4)
+                string[] sequenceParts = Unit.Question_Sequence.Split(new[] { ',' });
+                if(sequenceParts.Length > 4)
                 {
-                    typeString = intArray[4].ToString();
+                    typeString = sequenceParts[4];
                     autoSelect = true;
                 }
             }

@@ -429,8 +429,7 @@ public partial class TransitWizardLocationPageView : ContentView, IAlbelioPagina
                         {
                             ForceLayout();
 
-                            Marker? marker = null;
-                            loadSelectedPlan(marker);
+                            loadSelectedPlan();
                         });
                     });
                 }
