@@ -178,7 +178,7 @@ namespace Albelio.Solrimex.Mobile.Api
 			var response = await Instance.PostAsync(url, null);
 			if (response != null)
 			{
-				var jonResponse = await response.Content.ReadAsStringAsync();
+				var jsonResponse = await response.Content.ReadAsStringAsync();
 				return response.IsSuccessStatusCode;
 			}
 			return false;
@@ -191,18 +191,18 @@ namespace Albelio.Solrimex.Mobile.Api
 			var response = await Instance.PostAsync(url, content);
 			if (response != null)
 			{
-				var jonResponse = await response.Content.ReadAsStringAsync();
+				var jsonResponse = await response.Content.ReadAsStringAsync();
 				if (response.IsSuccessStatusCode)
 				{
-					if (!string.IsNullOrWhiteSpace(jonResponse))
+					if (!string.IsNullOrWhiteSpace(jsonResponse))
 					{
-						var o = System.Text.Json.JsonSerializer.Deserialize<T>(jonResponse, options);
+						var o = System.Text.Json.JsonSerializer.Deserialize<T>(jsonResponse, options);
 						return o;
 					}
 				}
 				else
 				{
-					Console.WriteLine(jonResponse);
+					Console.WriteLine(jsonResponse);
 				}
 			}
 			return null;
@@ -215,18 +215,18 @@ namespace Albelio.Solrimex.Mobile.Api
 			var response = await Instance.PutAsync(url, content);
 			if (response != null)
 			{
-				var jonResponse = await response.Content.ReadAsStringAsync();
+				var jsonResponse = await response.Content.ReadAsStringAsync();
 				if (response.IsSuccessStatusCode)
 				{
-					if (!string.IsNullOrWhiteSpace(jonResponse))
+					if (!string.IsNullOrWhiteSpace(jsonResponse))
 					{
-						var o = System.Text.Json.JsonSerializer.Deserialize<T>(jonResponse, options);
+						var o = System.Text.Json.JsonSerializer.Deserialize<T>(jsonResponse, options);
 						return o;
 					}
 				}
 				else
 				{
-					Console.WriteLine(jonResponse);
+					Console.WriteLine(jsonResponse);
 				}
 			}
 			return null;

@@ -34,12 +34,12 @@ namespace Albelio.Solrimex.Mobile.Helpers
             //TransitDef
             var serviceLocations = App.Database.Connection.Query<StringResult>("select distinct Location_Code as TextValue from TransitDef where Key like '%;%'");
             var activeServiceLocations = App.Database.Connection.Query<StringResult>("select distinct Service_Location_No as TextValue from ServiceOrder");
-            var manualAddedTransits = ServiceLocationRepository.All();
+            var storedServiceLocations = ServiceLocationRepository.All();
             foreach (var slNumber in serviceLocations)
             {
                 if (activeServiceLocations.Find(x => x.TextValue.Equals(slNumber.TextValue)) == null)
                 {
-                    var sl = manualAddedTransits.Find(x => x.No.Equals(slNumber.TextValue));
+                    var sl = storedServiceLocations.Find(x => x.No.Equals(slNumber.TextValue));
                     // A location that was never added by hand, or is absent from the repository,
                     // is removed together with its server pictures.
                     if (sl == null || !sl.ManuelAdded)
@@ -53,9 +53,9 @@ namespace Albelio.Solrimex.Mobile.Helpers
             #endregion
 
             // The rows-affected count decides whether the hour and item lines are also purged.
-            var abc = App.Database.Connection.Execute("DELETE FROM FSWorksheet WHERE Key LIKE '%;%' AND (No is not null OR No <> '')");
-            Console.WriteLine(abc);
-            if (abc > 0)
+            var deletedWorksheetCount = App.Database.Connection.Execute("DELETE FROM FSWorksheet WHERE Key LIKE '%;%' AND (No is not null OR No <> '')");
+            Console.WriteLine(deletedWorksheetCount);
+            if (deletedWorksheetCount > 0)
             {
                 App.Database.Connection.Execute("DELETE FROM FSWorksheetHourline WHERE Key LIKE '%;%'");
                 App.Database.Connection.Execute("DELETE FROM FSWItemLine WHERE Key LIKE '%;%'");

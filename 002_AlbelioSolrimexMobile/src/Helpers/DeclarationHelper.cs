@@ -33,12 +33,12 @@ namespace Albelio.Solrimex.Mobile.Helpers
             File.WriteAllText(filepath, content);
 
             var files = Directory.EnumerateFiles(folder);
-            foreach (var fi in files)
+            foreach (var file in files)
             {
-                var fileInfo = new FileInfo(fi);
+                var fileInfo = new FileInfo(file);
                 if (fileInfo.LastWriteTime < DateTime.Now.AddDays(-90))
                 {
-                    File.Delete(fi);
+                    File.Delete(file);
                 }
             }
 
@@ -53,8 +53,8 @@ namespace Albelio.Solrimex.Mobile.Helpers
         {
 
             var result = new List<ApiDeclaration>();
-            var bla = $"{Microsoft.Maui.Storage.FileSystem.AppDataDirectory}/AlbelioCache/declarations";
-            var filePaths = Directory.GetFiles(bla, "*.json");
+            var folder = $"{Microsoft.Maui.Storage.FileSystem.AppDataDirectory}/AlbelioCache/declarations";
+            var filePaths = Directory.GetFiles(folder, "*.json");
             foreach (var filePath in filePaths)
             {
                 if (filePath.Contains("currentdeclaration")) { continue; }

@@ -123,7 +123,7 @@ namespace Albelio.Solrimex.Mobile.Helpers
             DBModelMerger<TextValue>.TruncateAndAdd(textValue.Select(x => MapperInstance.Instance.Mapper.Map<TextValue>(x)).ToList(), "Key");
             // The cached text values are dropped so the next read sees the new rows.
             TextValueRepository.Instance.Clear();
-            var zero = TextValueRepository.Instance.TextValues.Count();
+            var textValueCount = TextValueRepository.Instance.TextValues.Count();
         }
 
         public static async Task SyncProducts(Action<string> showStatus)
@@ -347,7 +347,7 @@ namespace Albelio.Solrimex.Mobile.Helpers
                 foreach (ApiServiceOrderFull so in serviceOrders)
                 {
                     showStatus(AppResources.ProcessServiceOrdersWithNumber.Replace("{Number}", so.ServiceOrder.No));
-                    var currentServOrderList = servOrderList.Find(x => x.No == so.ServiceOrder.No);
+                    var currentServiceOrder = servOrderList.Find(x => x.No == so.ServiceOrder.No);
                     DBModelMerger<TransitIndication>.Merge(MapperInstance.Instance.Mapper.Map<List<TransitIndication>>(so.TransitIndications).ToList(), "Key");
                     DBModelMerger<ExtraFieldsLogbook>.Merge(MapperInstance.Instance.Mapper.Map<List<ExtraFieldsLogbook>>(so.ExtraFieldsLogbook).ToList(), "Key");
                 }

@@ -636,13 +636,13 @@ namespace Albelio.Solrimex.Mobile.Helpers
                                 // Find returns null when no service order matches, and the
                                 // NullReferenceException is swallowed by the empty catch, leaving
                                 // the list unchanged.
-                                var sensor = ServiceOrderRepository.All().Find(x => x.No == updatedWorksheet.WorkSheet.Service_Order_No);
-                                if (!string.IsNullOrWhiteSpace(sensor.Service_Location_No))
+                                var serviceOrder = ServiceOrderRepository.All().Find(x => x.No == updatedWorksheet.WorkSheet.Service_Order_No);
+                                if (!string.IsNullOrWhiteSpace(serviceOrder.Service_Location_No))
                                 {
                                     // On a match the caller's list is reduced to this single
                                     // service location.
                                     uniqueServiceLocations.Clear();
-                                    uniqueServiceLocations.Add(sensor.Service_Location_No);
+                                    uniqueServiceLocations.Add(serviceOrder.Service_Location_No);
                                 }
                             }
                             catch

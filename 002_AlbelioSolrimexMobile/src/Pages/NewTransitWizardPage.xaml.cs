@@ -502,9 +502,9 @@ public partial class NewTransitWizardPage : ContentPage
                         {
                             if (TransitInputViewModel.Transit.Last_Step > 1)
                             {
-                                var count = TransitInputViewModel.Pictures.Any(x => x.Document_Type == "AFTER");
+                                var hasAfterPhoto = TransitInputViewModel.Pictures.Any(x => x.Document_Type == "AFTER");
                                 var ind = viewsToBeAdd.IndexOf(transitWizardIsDonePageView);
-                                if (count && ind > 0)
+                                if (hasAfterPhoto && ind > 0)
                                 {
                                     // The index is 0-based, so adding 1 gives the step of the page
                                     // that follows the after-photo page.

@@ -98,8 +98,8 @@ public partial class SyncConstructionPage : ContentPage
                     showStatus(AppResources.StartingDatabase);
                     // These reads open the databases before any network work starts; their results
                     // are not used.
-                    var d = TextValueRepository.Instance.TextValues.Count();
-                    var g = SolutionRepository.FindSolutionByCode("LOADING");
+                    var textValueCount = TextValueRepository.Instance.TextValues.Count();
+                    var loadingSolution = SolutionRepository.FindSolutionByCode("LOADING");
 
                     showStatus(AppResources.Connecting);
 

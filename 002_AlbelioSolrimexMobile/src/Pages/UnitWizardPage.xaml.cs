@@ -424,19 +424,19 @@ namespace Albelio.Solrimex.Mobile.Pages
             //Load Questions in the are maximaly 10 question acces
             var questions = new List<UnitWizardItemDistictViewModel>();
 
-            var q = "Question_";
-            var qv = "Answer_";
+            var questionKey = "Question_";
+            var answerKey = "Answer_";
             // At most 10 questions are asked. Once 10 are answered, questions stays empty and the
             // solution lookup runs.
             if (amountofQuestions < 10)
             {
-                q = "Question_" + (amountofQuestions + 1);
-                qv = "Answer_" + (amountofQuestions + 1);
+                questionKey = "Question_" + (amountofQuestions + 1);
+                answerKey = "Answer_" + (amountofQuestions + 1);
 
                 var stopwatch = new System.Diagnostics.Stopwatch();
 
                 stopwatch.Start();
-                questions = UnitWizardItemRepository.FindDistictBy(q, filters, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
+                questions = UnitWizardItemRepository.FindDistictBy(questionKey, filters, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
                 stopwatch.Stop();
             }
 
@@ -449,10 +449,10 @@ namespace Albelio.Solrimex.Mobile.Pages
             {
                 // Question_n is stored before the answers are looked up, so the answer query is
                 // filtered by this question as well.
-                var newFilter = addFilter(q, question.Entry);
+                var newFilter = addFilter(questionKey, question.Entry);
 
 
-                var answersForQuestion = UnitWizardItemRepository.FindDistictBy(qv, filters, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
+                var answersForQuestion = UnitWizardItemRepository.FindDistictBy(answerKey, filters, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
                 UnitWizardItemDistictViewModel newUnitFound = null;
                 if (!string.IsNullOrWhiteSpace(GivenAnswersToPrefillin))
                 {
@@ -487,7 +487,7 @@ namespace Albelio.Solrimex.Mobile.Pages
                     {
                         // Selecting an answer stores Answer_n. The next tab is built only when the
                         // page validates to the next page.
-                        addFilter(qv, ((UnitWizardItemDistictViewModel)obj).Entry);
+                        addFilter(answerKey, ((UnitWizardItemDistictViewModel)obj).Entry);
                     },
                     HelpButtonVisible = true,
                     HelpClicked = async () =>
@@ -781,15 +781,15 @@ namespace Albelio.Solrimex.Mobile.Pages
 
             foreach (var filter in filters)
             {
-                var k = filter.Value.ToString();
-                if (k.Length > 4)
+                var valueText = filter.Value.ToString();
+                if (valueText.Length > 4)
                 {
                     if (questionBreakdown.Length > 0)
                     {
                         questionBreakdown += ",";
                     }
 
-                    questionBreakdown += k;
+                    questionBreakdown += valueText;
                 }
 
             }

@@ -168,12 +168,12 @@ namespace Albelio.Solrimex.Mobile.Repositories
         /// <returns></returns>
         public static List<TransitDef> FindDefOpenByLocation(string location, string orderType = null)
         {
-            string transitiType = "0, 1, 2";
+            string statusFilter = "0, 1, 2";
             if(!String.IsNullOrWhiteSpace(orderType) && orderType.ToUpper().Equals("ONDERHOUD"))
             {
-                transitiType += ",6";
+                statusFilter += ",6";
             }
-            return App.Database.Connection.Query<TransitDef>("SELECT * FROM TransitDef WHERE Location_code = ? AND Transit_Type = 0 AND Status IN (" + transitiType + ") ORDER BY CAST(Reference as decimal) LIMIT 500", location).ToList();
+            return App.Database.Connection.Query<TransitDef>("SELECT * FROM TransitDef WHERE Location_code = ? AND Transit_Type = 0 AND Status IN (" + statusFilter + ") ORDER BY CAST(Reference as decimal) LIMIT 500", location).ToList();
 
         }
 
@@ -217,13 +217,13 @@ namespace Albelio.Solrimex.Mobile.Repositories
         /// <returns></returns>
         public static List<TransitDef> FindDefOpenByLocationAndParams(string location, string param, string orderType = null)
         {
-            string transitiType = "0, 1, 2";
+            string statusFilter = "0, 1, 2";
             if (!String.IsNullOrWhiteSpace(orderType) && orderType.ToUpper().Equals("ONDERHOUD"))
             {
-                transitiType += ",6";
+                statusFilter += ",6";
             }
 
-            string sql = $"SELECT * FROM TransitDef WHERE Location_code = ? AND Transit_Type = 0  AND Status IN ({transitiType}) AND {param} ORDER BY CAST(Reference as decimal) LIMIT 500";
+            string sql = $"SELECT * FROM TransitDef WHERE Location_code = ? AND Transit_Type = 0  AND Status IN ({statusFilter}) AND {param} ORDER BY CAST(Reference as decimal) LIMIT 500";
 
             return App.Database.Connection.Query<TransitDef>(sql, location).ToList();
         }

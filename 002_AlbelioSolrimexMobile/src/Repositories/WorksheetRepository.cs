@@ -90,14 +90,14 @@ namespace Albelio.Solrimex.Mobile.Repositories
             App.Database.Connection.Delete(hourLine);
         }
 
-        public static void AddItemLine(FSWItemLine hourLine)
+        public static void AddItemLine(FSWItemLine itemLine)
         {
-            App.Database.Connection.InsertOrReplace(hourLine);
+            App.Database.Connection.InsertOrReplace(itemLine);
         }
 
-        public static void UpdateItemLine(FSWItemLine hourLine)
+        public static void UpdateItemLine(FSWItemLine itemLine)
         {
-            App.Database.Connection.Update(hourLine);
+            App.Database.Connection.Update(itemLine);
         }
 
         internal static void DeleteItemLine(FSWItemLine itemLine)

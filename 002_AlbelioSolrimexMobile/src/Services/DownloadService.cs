@@ -174,8 +174,8 @@ public class DownloadService
         try
         {
             string? localPath = null;
-            HttpClient hk = new();
-            var response = hk.GetAsync(path).Result;
+            HttpClient httpClient = new();
+            var response = httpClient.GetAsync(path).Result;
             if (response.IsSuccessStatusCode)
             {
                 localPath = Path.Combine(localFilePath, filename);

@@ -10,11 +10,11 @@ public class InspectionLineService
     /// Sends one inspection line with PUT and returns the server's version. On failure the result
     /// is null.
     /// </summary>
-    public static async Task<ApiInspectionLineFull?> Add(ApiInspectionLineFull worksheet)
+    public static async Task<ApiInspectionLineFull?> Add(ApiInspectionLineFull inspectionLine)
     {
         ApiInspectionLineFull? result = null;
 
-        var response = await ApiClient.Put("Api/InspectionLine", worksheet);
+        var response = await ApiClient.Put("Api/InspectionLine", inspectionLine);
 
         if (response.IsSuccessStatusCode)
         {

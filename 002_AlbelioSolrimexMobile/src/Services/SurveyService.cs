@@ -5,10 +5,10 @@ namespace Albelio.Solrimex.Mobile.Services
 {
     public class SurveyService
     {
-        public static async Task<ApiFSWorkSheetFull?> Add(ApiFSWorkSheetFull items)
+        public static async Task<ApiFSWorkSheetFull?> Add(ApiFSWorkSheetFull worksheet)
         {
             // Surveys use the worksheet type but go to the separate Survey endpoint.
-            return await ApiClient.Put<ApiFSWorkSheetFull>("Api/Survey", items);
+            return await ApiClient.Put<ApiFSWorkSheetFull>("Api/Survey", worksheet);
         }
     }
 }

@@ -152,8 +152,8 @@ namespace Albelio.Solrimex.Mobile.Pages.Declarations
                             im.Tapped += (object sender, MR.Gestures.TapEventArgs args) =>
                             {
                                 // on pressed on an image, delete it
-                                int imVol = int.Parse(((MR.Gestures.Image)sender).ClassId);
-                                DeclarationLine.Images.RemoveAt(imVol - 1);
+                                int photoNumber = int.Parse(((MR.Gestures.Image)sender).ClassId);
+                                DeclarationLine.Images.RemoveAt(photoNumber - 1);
                                 photosStackLayout.Children.Remove((MR.Gestures.Image)sender);
                             };
 

@@ -105,7 +105,7 @@ public partial class MarkerFinderPage : ContentPage
 
             // Dot diameter is 1.4% of the image width, e.g. a 2000 px wide plan gives 28 px dots,
             // so dots keep the same size relative to the plan at any resolution.
-            float sizze = (float)framesContainer.ImageSize.Width * 0.014f;
+            float dotSize = (float)framesContainer.ImageSize.Width * 0.014f;
             // Markers are stored in the plan's own coordinate space; this maps them onto the real
             // image pixels. A plan 1000 wide drawn from a 2000 px image gives scaleX = 2.
             var scaleX = (float)framesContainer.ImageSize.Width /
@@ -114,7 +114,7 @@ public partial class MarkerFinderPage : ContentPage
                          (float)this.selectedPlan.Height;
             foreach (var marker in loadedMarkers)
             {
-                addMarker(marker, sizze, scaleX, scaleY);
+                addMarker(marker, dotSize, scaleX, scaleY);
             }
 
             afl.BatchCommit();

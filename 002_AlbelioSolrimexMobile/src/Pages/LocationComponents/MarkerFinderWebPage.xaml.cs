@@ -66,9 +66,9 @@ namespace Albelio.Solrimex.Mobile.Pages.LocationComponents
                     markers = MarkerRepository.FindViewModelsByPlanAndNotState(selectedPlan.Id);
                 }
                 markers.ForEach(x => x.Color = MarkerHelper.HexColorByState(x.MarkerState));
-                var templateContent = FileSystem.AppDataDirectory + "/AlbelioCache/Content/planviewer.html";
-                var svgMakerContent = JsonConvert.SerializeObject(markers, Formatting.Indented);
-                var templateString = File.ReadAllText(templateContent);
+                var templatePath = FileSystem.AppDataDirectory + "/AlbelioCache/Content/planviewer.html";
+                var markersJson = JsonConvert.SerializeObject(markers, Formatting.Indented);
+                var templateString = File.ReadAllText(templatePath);
 
                 if (DeviceInfo.Platform.ToString() == "iOS")
                 {
@@ -95,14 +95,14 @@ namespace Albelio.Solrimex.Mobile.Pages.LocationComponents
                                 originalWidth={selectedPlan.Width};
                                 imageHeight={imageSize.Height};
                                 imageWidth={imageSize.Width};
-                                data = {svgMakerContent};");
+                                data = {markersJson};");
 
                 // Android gets an absolute base URL, other platforms a root-relative one.
-                var handlerByPlatformDevice = (DeviceInfo.Platform == DevicePlatform.Android) ? "https://planviewer.example/" : "/";
+                var baseUrl = (DeviceInfo.Platform == DevicePlatform.Android) ? "https://planviewer.example/" : "/";
 
                 HtmlWebViewSource _htmlWebViewSource = new()
                 {
-                    BaseUrl = handlerByPlatformDevice,
+                    BaseUrl = baseUrl,
                     Html = templateString
                 };
 

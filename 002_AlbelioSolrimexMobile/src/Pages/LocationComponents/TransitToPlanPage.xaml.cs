@@ -203,24 +203,24 @@ public partial class TransitToPlanPage : ContentPage
                 var heightRatio = (float)(crosshairZoomContainer.ImageSize.Height) / selectedPlan.Height;
                 var locatedY = (int)(selectedMarker.YPosition * heightRatio);
 
-                var ratioW = crosshairZoomContainer.Content.Height / (float)crosshairZoomContainer.ImageSize.Height;
-                var ratioH = crosshairZoomContainer.Content.Width / (float)crosshairZoomContainer.ImageSize.Width;
+                var contentHeightRatio = crosshairZoomContainer.Content.Height / (float)crosshairZoomContainer.ImageSize.Height;
+                var contentWidthRatio = crosshairZoomContainer.Content.Width / (float)crosshairZoomContainer.ImageSize.Width;
 
                 // The zoom used to centre on the stored marker is limited to 5 at most. A result
                 // of 1 or less is replaced by 3, so the view always zooms in on the marker.
-                var m = crosshairZoomContainer.Content.Scale / (crosshairZoomContainer.ImageSize.Width > crosshairZoomContainer.ImageSize.Height ? ratioH : ratioW);
+                var zoom = crosshairZoomContainer.Content.Scale / (crosshairZoomContainer.ImageSize.Width > crosshairZoomContainer.ImageSize.Height ? contentWidthRatio : contentHeightRatio);
 
-                if (m > 5)
+                if (zoom > 5)
                 {
-                    m = 5f;
+                    zoom = 5f;
                 }
 
-                if (m <= 1)
+                if (zoom <= 1)
                 {
-                    m = 3f;
+                    zoom = 3f;
                 }
 
-                crosshairZoomContainer.MoveToRealPosition(locatedX, locatedY, (float)m);
+                crosshairZoomContainer.MoveToRealPosition(locatedX, locatedY, (float)zoom);
             }
 
             // Old dots are removed first. This method runs again on every size allocation, and

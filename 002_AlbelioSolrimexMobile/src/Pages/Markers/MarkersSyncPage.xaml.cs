@@ -38,9 +38,9 @@ public partial class MarkersSyncPage : ContentPage
             showStatus(AppResources.Connecting);
             if (await ApiClient.IsConnectionAvailable())
             {
-                List<String> errors = new();
+                List<String> uniqueServiceLocations = new();
                 if (worksheetToSync != null)
-                    if (!await WorksheetHelper.SyncWorksheet((obj) => showStatus(obj), worksheetToSync, errors)) {
+                    if (!await WorksheetHelper.SyncWorksheet((obj) => showStatus(obj), worksheetToSync, uniqueServiceLocations)) {
                         // Photo failure path resets state on the main thread, alerts, and goes to
                         // DashboardPage instead of the markers overview, skipping the location
                         // refresh.

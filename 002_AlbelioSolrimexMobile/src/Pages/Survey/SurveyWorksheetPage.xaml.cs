@@ -430,13 +430,13 @@ public partial class SurveyWorksheetPage : ContentPage
             }
             else
             {
-                SurveyLine transitInput = SurveyRepository.FindInputByReferenceAndLocation(reference, WorksheetViewModel.LocationCode);
-                if (transitInput != null)
+                SurveyLine surveyLine = SurveyRepository.FindInputByReferenceAndLocation(reference, WorksheetViewModel.LocationCode);
+                if (surveyLine != null)
                 {
                     found = true;
                     Device.BeginInvokeOnMainThread(new Action(() =>
                     {
-                        showTransitInput(MapperInstance.Instance.Mapper.Map<TransitInput>(transitInput));
+                        showTransitInput(MapperInstance.Instance.Mapper.Map<TransitInput>(surveyLine));
                     }));
                 }
             }
@@ -493,12 +493,12 @@ public partial class SurveyWorksheetPage : ContentPage
             {
                 // If no definition matches, earlier survey entries at this location are tried by
                 // the marker's code.
-                SurveyLine transitInput = SurveyRepository.FindInputByCodeAndLocation(e.TransitCode, WorksheetViewModel.LocationCode);
-                if (transitInput != null)
+                SurveyLine surveyLine = SurveyRepository.FindInputByCodeAndLocation(e.TransitCode, WorksheetViewModel.LocationCode);
+                if (surveyLine != null)
                 {
                     Device.BeginInvokeOnMainThread(new Action(() =>
                     {
-                        showTransitInput(MapperInstance.Instance.Mapper.Map<TransitInput>(transitInput));
+                        showTransitInput(MapperInstance.Instance.Mapper.Map<TransitInput>(surveyLine));
                     }));
                 }
                 else

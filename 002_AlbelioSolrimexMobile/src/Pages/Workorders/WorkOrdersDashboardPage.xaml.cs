@@ -38,15 +38,15 @@ public partial class WorkOrdersDashboardPage : ContentPage
 #pragma warning disable CS8604 // Possible null reference argument.
         Tuple<DateTime, DateTime> startAndFinish = LinqRecursiveHelper.GetWeekDates(DateTime.Now);
         List<ApiWorkOrder> apiModels = await WorkOrdersService.All();
-        List<ApiNonWorking> nonWeekdays = await NonWorkingService.All();
+        List<ApiNonWorking> nonWorkingDays = await NonWorkingService.All();
 #pragma warning restore CS8604 // Possible null reference argument.
 
         if (apiModels is not null)
         {
             // Find all dates the workorders
             List<ApiWorkOrder> newApiWorkOrders = new();
-            List<ApiWorkOrder> tryApiWorkOrders = apiModels.FindAll(x => x.Actual_Reference_Point >= (int)WorkOrderReferencePointEnum.OrderCreated_D);
-            foreach (var apiWorkOrder in tryApiWorkOrders)
+            List<ApiWorkOrder> createdWorkOrders = apiModels.FindAll(x => x.Actual_Reference_Point >= (int)WorkOrderReferencePointEnum.OrderCreated_D);
+            foreach (var apiWorkOrder in createdWorkOrders)
             {
                 // Duration_Time is taken as hours at 8 per working day, so 20 hours gives
                 // Math.Ceiling(2.5) = 3 day entries and 8 hours gives 1; a duration of zero or
@@ -58,7 +58,7 @@ public partial class WorkOrdersDashboardPage : ContentPage
                 {
                     // A non-working date moves the order on by only one day, and that next day is
                     // not checked against the list again.
-                    if (nonWeekdays.Find(x => x.Date.Date == startDate.Date) is not null)
+                    if (nonWorkingDays.Find(x => x.Date.Date == startDate.Date) is not null)
                     {
                         startDate = startDate.AddDays(1);
                     }
