@@ -15,19 +15,19 @@ namespace Albelio.Solrimex.Mobile.Common
         {
             //use the given date to build a week starting on monday and ending on sunday
 
-            DateTime todayDate = new DateTime(date.Year, date.Month, date.Day);
+            DateTime day = new DateTime(date.Year, date.Month, date.Day);
 
             DateTime startDate = DateTime.Now;
-            while (todayDate.DayOfWeek != DayOfWeek.Monday)
+            while (day.DayOfWeek != DayOfWeek.Monday)
             {
-                todayDate = todayDate.AddDays(-1);
+                day = day.AddDays(-1);
             }
-            startDate = todayDate;
-            while (todayDate.DayOfWeek != DayOfWeek.Sunday)
+            startDate = day;
+            while (day.DayOfWeek != DayOfWeek.Sunday)
             {
-                todayDate = todayDate.AddDays(1);
+                day = day.AddDays(1);
             }
-            return new Tuple<DateTime, DateTime>(startDate, todayDate);
+            return new Tuple<DateTime, DateTime>(startDate, day);
         }
     }
 

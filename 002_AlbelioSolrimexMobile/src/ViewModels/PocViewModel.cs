@@ -23,8 +23,8 @@ namespace Albelio.Solrimex.Mobile.ViewModels
                 newPoc = value;
                 // Snaps to the nearest multiple of five: 42/5 = 8.4 rounds to 8, giving 40; 43/5 =
                 // 8.6 rounds to 9, giving 45.
-                var roundedBy10 = Math.Round(newPoc / 5.0, MidpointRounding.AwayFromZero);
-                newPoc = (int)(roundedBy10 * 5);
+                var roundedFifths = Math.Round(newPoc / 5.0, MidpointRounding.AwayFromZero);
+                newPoc = (int)(roundedFifths * 5);
                 // This compares the new rounded value with the stored percentage, so reverting
                 // to the original clears HasChanged.
                 HasChanged = newPoc != Percentage_of_completion;

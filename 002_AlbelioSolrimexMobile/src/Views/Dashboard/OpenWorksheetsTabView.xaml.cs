@@ -190,8 +190,8 @@ namespace Albelio.Solrimex.Mobile.Views.Dashboard
                         if (actionConfirm)
                         {
                             // Deletes only after two separate confirmations.
-                            var rejected2 = await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.AllDataInWorksheetWillBeLost, AppResources.Yes, AppResources.No);
-                            if (rejected2)
+                            var confirmedAgain = await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.AllDataInWorksheetWillBeLost, AppResources.Yes, AppResources.No);
+                            if (confirmedAgain)
                             {
                                 ErrorService.Add("WorksheetTabView", "Werkstaat voor SO: " + vm.Worksheet.Service_Order_No + " is verwijderd");
                                 WorksheetRepository.Remove(vm.Worksheet, true);

@@ -93,9 +93,9 @@ public partial class SendWorksheetsTabView : ContentView, IAlbelioTabPage
                 {
                     t.Transit.RecordStatus = LocalRecordStatus.NEW;
 
-                    foreach (var ti in t.UnitsInputs)
+                    foreach (var unitInput in t.UnitsInputs)
                     {
-                        ti.RecordStatus = LocalRecordStatus.NEW;
+                        unitInput.RecordStatus = LocalRecordStatus.NEW;
                     }
 
                     foreach (var tp in t.Pictures)

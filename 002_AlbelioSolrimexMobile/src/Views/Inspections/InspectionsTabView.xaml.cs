@@ -178,8 +178,8 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
         {
             if (inspections != null && inspections.Count > 0)
             {
-                var action = await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.SendInspectionsQuestion, AppResources.Yes, AppResources.No);
-                if (action)
+                var confirmed = await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.SendInspectionsQuestion, AppResources.Yes, AppResources.No);
+                if (confirmed)
                 {
                     // This view only asks for confirmation; syncing itself is done by whoever
                     // subscribes to "sync_inspections_pressed".
@@ -196,8 +196,8 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
         {
             if (inspectionsListView.SelectedItem != null)
             {
-                var action = await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.RemoveInspectionQuestion, AppResources.Yes, AppResources.No);
-                if (action)
+                var confirmed = await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.RemoveInspectionQuestion, AppResources.Yes, AppResources.No);
+                if (confirmed)
                 {
                     // The list is reloaded from the repository afterwards rather than edited in
                     // place, so the ListView is rebound to a fresh list.
@@ -463,12 +463,12 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
                         {
                             var location_key = location.Key;
 
-                            var location_description = locations.Find(x => x.No == location_key);
+                            var serviceLocation = locations.Find(x => x.No == location_key);
                             GroupedTransits gt = new GroupedTransits();
                             gt.AddRange(location.ToList());
                             // The group label is the location number, followed by a space and the
                             // description when the location is known.
-                            gt.Location = location.Key + (location_description != null ? " " + location_description.Description : "");
+                            gt.Location = location.Key + (serviceLocation != null ? " " + serviceLocation.Description : "");
                             groupedTransits.Add(gt);
                         }
 
@@ -531,10 +531,10 @@ namespace Albelio.Solrimex.Mobile.Views.Inspections
 
                                 var location_key = location.Key;
 
-                                var location_description = locations.Find(x => x.No == location_key);
+                                var serviceLocation = locations.Find(x => x.No == location_key);
                                 GroupedTransits gt = new GroupedTransits();
                                 gt.AddRange(location.ToList());
-                                gt.Location = location.Key + (location_description != null ? " " + location_description.Description : "");
+                                gt.Location = location.Key + (serviceLocation != null ? " " + serviceLocation.Description : "");
                                 groupedTransits.Add(gt);
                             }
 

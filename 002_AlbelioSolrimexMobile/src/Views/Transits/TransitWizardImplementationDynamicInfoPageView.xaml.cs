@@ -533,7 +533,7 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
 
             // A solution with a unit code starts at quantity 0, so the worker must enter an
             // amount. One that uses only a base unit starts at 1 and is marked as a base unit.
-            var solver = new UnitInput
+            var newUnit = new UnitInput
             {
                 Quantity = String.IsNullOrWhiteSpace(item.UnitCode) 
                     ? 1 
@@ -553,19 +553,19 @@ public partial class TransitWizardImplementationDynamicInfoPageView : ContentVie
             };
             // Pricebook data comes from the worksheet's price book when a match exists. If none is
             // found, the code and date copied from the previous unit are kept.
-            UnitPricebook unitPricebook = UnitRepository.FindUnitPricebookByCode(solver.UnitPriceCode, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
+            UnitPricebook unitPricebook = UnitRepository.FindUnitPricebookByCode(newUnit.UnitPriceCode, WorksheetViewModel.Worksheet.Price_Book_Code, WorksheetViewModel.Worksheet.Price_Book_Index_Date);
             if(unitPricebook != null)
             {
-                solver.Pricebook_code = unitPricebook.Price_Book_Code;
-                solver.Unit_description = unitPricebook.Description;
-                solver.Pricebook_index_date = unitPricebook.Index_Date;
-                solver.Unit_of_Measure = unitPricebook.Unit_of_Measure;
-                solver.Unit_of_Measure_Description = unitPricebook.Unit_of_Measure_Description;
+                newUnit.Pricebook_code = unitPricebook.Price_Book_Code;
+                newUnit.Unit_description = unitPricebook.Description;
+                newUnit.Pricebook_index_date = unitPricebook.Index_Date;
+                newUnit.Unit_of_Measure = unitPricebook.Unit_of_Measure;
+                newUnit.Unit_of_Measure_Description = unitPricebook.Unit_of_Measure_Description;
             }
 
             // Unit is set before Solution. The Unit setter rebuilds the picker from the new
             // status, and the Solution setter reloads details and the image.
-            Unit = solver;
+            Unit = newUnit;
             Solution = item.Solution;
 
                 Navigation.PopModalAsync();

@@ -139,10 +139,10 @@ public partial class TransitWizardLocationPageView : ContentView, IAlbelioPagina
                 // before moving the view. Example: image width 3000, plan width 1500, marker X 200
                 // gives 400 pixels.
                 var imageRatio = (float)crosshairZoomContainer.ImageSize.Width / selectedPlan.Width;
-                var totalWidth = selectedMarker.XPosition * imageRatio;
+                var markerImageX = selectedMarker.XPosition * imageRatio;
 
                 var imageHeightRatio = (float)crosshairZoomContainer.ImageSize.Height / selectedPlan.Height;
-                var totalHeight = selectedMarker.YPosition * imageHeightRatio;
+                var markerImageY = selectedMarker.YPosition * imageHeightRatio;
 
 
                 var screenHeight = crosshairZoomContainer.Content.Height;
@@ -170,7 +170,7 @@ public partial class TransitWizardLocationPageView : ContentView, IAlbelioPagina
                 // This runs before the dots are added, and it expects the crosshair content to
                 // already have its layout size, because Content.Width and Content.Height feed the
                 // ratios above.
-                crosshairZoomContainer.MoveToRealPosition((int)totalWidth, (int)totalHeight, scale);
+                crosshairZoomContainer.MoveToRealPosition((int)markerImageX, (int)markerImageY, scale);
             }
 
 

@@ -68,7 +68,7 @@ public partial class UnitExplainedItem : ContentView
             {
                 // Copied per iteration so each tap handler keeps its own position in the sequence;
                 // pos itself keeps changing after the handler is created.
-                var cntCopy = pos++;
+                var stepPosition = pos++;
                 var el = Repositories.TextValueRepository.Instance.FindTextByIndex(int.Parse(v));
                 // Indexes with no text are skipped without advancing cnt, so the bold/aligned
                 // alternation only covers shown labels; the truncation uses the sequence position.
@@ -82,20 +82,20 @@ public partial class UnitExplainedItem : ContentView
                         if (result)
                         {
                             var page = new UnitWizardPage();
-                            var cntCopy2 = cntCopy;
+                            var questionPosition = stepPosition;
                             // Labels alternate question then answer, so an odd index is an answer;
                             // stepping back one makes the wizard restart at the question it
                             // belongs to.
-                            if (cntCopy2 % 2 == 1)
-                                cntCopy2--;
+                            if (questionPosition % 2 == 1)
+                                questionPosition--;
                             // The full sequence is handed over before the truncation below, so the
                             // wizard can prefill the answers that are cut off.
                             page.GivenAnswersToPrefillin = UnitInput.Question_Sequence;
                             // Keeps the first 3 entries plus the answers before the tapped pair,
                             // so the wizard resumes at that question. Example: tapping the 5th
-                            // step entry (cntCopy 4) keeps 3 + 4 = 7 entries; tapping the 6th (cntCopy
-                            // 5) is rounded down to 4 and keeps the same 7.
-                            UnitInput.Question_Sequence = string.Join(',', UnitInput.Question_Sequence.Split(',').Take(3 + cntCopy2));
+                            // step entry (stepPosition 4) keeps 3 + 4 = 7 entries; tapping the
+                            // 6th (stepPosition 5) is rounded down to 4 and keeps the same 7.
+                            UnitInput.Question_Sequence = string.Join(',', UnitInput.Question_Sequence.Split(',').Take(3 + questionPosition));
                             page.TransitInputViewModel = Transit;
                             page.WorksheetViewModel = WorksheetViewModel;
                             page.UnitInput = UnitInput;

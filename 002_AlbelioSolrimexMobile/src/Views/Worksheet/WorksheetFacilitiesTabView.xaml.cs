@@ -644,11 +644,11 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
                 var transitDefs = TransitRepository.FindMultipleDefByReferenceAndLocation(referenceId, Worksheet.LocationCode);
                 // Results are grouped by Floor, which becomes each group's Location heading on the
                 // selection page. An empty result still opens the page, with no groups.
-                IEnumerable<IGrouping<string, TransitDef>> grouped_by_location = transitDefs.GroupBy(x => x.Floor);
+                IEnumerable<IGrouping<string, TransitDef>> grouped_by_floor = transitDefs.GroupBy(x => x.Floor);
 
                 List<GroupedTransits> groupedTransitsList = new List<GroupedTransits>();
 
-                foreach (var grouped_transits in grouped_by_location)
+                foreach (var grouped_transits in grouped_by_floor)
                 {
                     var group = new GroupedTransits();
                     group.AddRange(grouped_transits.ToList());

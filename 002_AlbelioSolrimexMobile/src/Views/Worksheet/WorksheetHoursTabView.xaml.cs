@@ -68,7 +68,7 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
             // rows and tap handlers would be duplicated.
             this.hoursList.Children.Clear();
             List<UrenBuitendienst> hours = HoursRepository.Instance.UrenBuitendienst;
-            decimal totalOverTimeHours = 0m;
+            decimal totalRegularHours = 0m;
             if (this.Worksheet != null)
             {
                 foreach (FSWorksheetHourline hourline in this.Worksheet.HoursLines)
@@ -85,7 +85,7 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
                     // counted.
                     if (ub != null && ub.Overtime == false)
                     {
-                        totalOverTimeHours += hourline.Quantity;
+                        totalRegularHours += hourline.Quantity;
                     }
 
                     // Each row gets its own handler that captures its hour line and cost type, so
@@ -173,7 +173,7 @@ namespace Albelio.Solrimex.Mobile.Views.Worksheet
 
                 // Formats with up to two decimals, for example 7.5 becomes "7.5" and 8 becomes
                 // "8".
-                totalHoursLabel.Text = totalOverTimeHours.ToString("#0.##");
+                totalHoursLabel.Text = totalRegularHours.ToString("#0.##");
 
             }
         }
