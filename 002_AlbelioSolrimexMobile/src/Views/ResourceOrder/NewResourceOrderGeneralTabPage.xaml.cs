@@ -35,9 +35,9 @@ namespace Albelio.Solrimex.Mobile.Views.ResourceOrder
 
             // Ids must equal the ResourceOrderType values, since the selection handler casts those
             // values to int and compares them with Id.
-            orderTypes.Add(new OrderTypeViewModel() { Id = 0, Title = AppResources.VehicleStock });
-            orderTypes.Add(new OrderTypeViewModel() { Id = 1, Title = AppResources.ProjectOrder });
-            orderTypes.Add(new OrderTypeViewModel() { Id = 2, Title = AppResources.VehicleStockProjectUnknown });
+            orderTypes.Add(new OrderTypeViewModel() { Id = (int)ResourceOrderType.VehicleStock, Title = AppResources.VehicleStock });
+            orderTypes.Add(new OrderTypeViewModel() { Id = (int)ResourceOrderType.Project, Title = AppResources.ProjectOrder });
+            orderTypes.Add(new OrderTypeViewModel() { Id = (int)ResourceOrderType.VehicleStockProjectUnknown, Title = AppResources.VehicleStockProjectUnknown });
             orderType.ItemsSource = orderTypes;
         }
 

@@ -61,7 +61,7 @@ public partial class NewResourceOrderSawListTabPage : Microsoft.Maui.Controls.Co
     {
         // Sawing lines may only be added when the order's Order_Type is 1. Any other type gets an
         // alert and no modal.
-        if (ApiResourceOrderFull.Order.Order_Type != 1)
+        if (ApiResourceOrderFull.Order.Order_Type != (int)ResourceOrderType.Project)
         {
             Application.Current.MainPage.DisplayAlert(AlbelioTranslations.VehicleStock, AlbelioTranslations.CreateOrderForSawArticles, AlbelioTranslations.Ok);
             return;

@@ -54,7 +54,7 @@ public partial class NewResourceOrderSpecialTabView : ContentView, IAlbelioTabPa
     {
         // Special articles can only be added when Order_Type is 1; for any other type only a hint
         // is shown.
-        if (ApiResourceOrderFull.Order.Order_Type != 1)
+        if (ApiResourceOrderFull.Order.Order_Type != (int)ResourceOrderType.Project)
         {
             Application.Current.MainPage.DisplayAlert(AppResources.VehicleStock,
                 AppResources.CreateOrderForSpecialArticles, AppResources.Ok);

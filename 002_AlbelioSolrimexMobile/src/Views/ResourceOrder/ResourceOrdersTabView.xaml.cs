@@ -263,7 +263,7 @@ public partial class ResourceOrdersTabView : ContentView, IAlbelioTabPage
         }
 
         // Orders with Order_Type 1 are the only ones allowed to contain ZAGEN lines.
-        if (apiResourceOrder.Order.Order_Type != 1)
+        if (apiResourceOrder.Order.Order_Type != (int)ResourceOrderType.Project)
         {
             if (apiResourceOrder.Lines.Any(x => x.Order_Type.Equals("ZAGEN")))
             {
