@@ -8,7 +8,7 @@ using Microsoft.Maui;
 
 namespace Albelio.Solrimex.Mobile.Views.ResourceOrder;
 
-using AlbelioTranslations = global::AlbelioTranslations.AppResources;
+using AlbelioTranslations;
 
 public partial class NewResourceOrderSawListTabPage : Microsoft.Maui.Controls.ContentView, IAlbelioTabPage
 {
@@ -63,7 +63,7 @@ public partial class NewResourceOrderSawListTabPage : Microsoft.Maui.Controls.Co
         // alert and no modal.
         if (ApiResourceOrderFull.Order.Order_Type != (int)ResourceOrderType.Project)
         {
-            Application.Current.MainPage.DisplayAlert(AlbelioTranslations.VehicleStock, AlbelioTranslations.CreateOrderForSawArticles, AlbelioTranslations.Ok);
+            Application.Current.MainPage.DisplayAlert(AppResources.VehicleStock, AppResources.CreateOrderForSawArticles, AppResources.Ok);
             return;
         }
 
@@ -109,7 +109,7 @@ public partial class NewResourceOrderSawListTabPage : Microsoft.Maui.Controls.Co
         if (listView.SelectedItem != null)
         {
             ApiResourceLines l = (ApiResourceLines)listView.SelectedItem;
-            if (await Application.Current.MainPage.DisplayAlert(AlbelioTranslations.AreYouSure, AlbelioTranslations.RemoveProductQuestion, AlbelioTranslations.Yes, AlbelioTranslations.No))
+            if (await Application.Current.MainPage.DisplayAlert(AppResources.AreYouSure, AppResources.RemoveProductQuestion, AppResources.Yes, AppResources.No))
             {
                 // Removes every line that has the same Key, not just the selected instance.
                 ApiResourceOrderFull.Lines.RemoveAll(x => x.Key == l.Key);
