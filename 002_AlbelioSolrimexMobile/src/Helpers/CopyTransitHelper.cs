@@ -32,7 +32,7 @@ namespace Albelio.Solrimex.Mobile.Helpers
             model.Transit.RecordStatus = Api.LocalRecordStatus.New;
             model.Transit.LocalGuid = Guid.NewGuid().ToString("N");
             model.Transit.Status = Api.TransitStatus.Concept;
-            //#41574 Only for corrections
+            // Only for corrections
             if (transitDef.Transit_Type == 1)
             {
                 // Only "BEFORE" pictures are copied. Each is re-linked to the new passage's
