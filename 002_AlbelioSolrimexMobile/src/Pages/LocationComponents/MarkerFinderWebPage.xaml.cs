@@ -195,19 +195,21 @@ namespace Albelio.Solrimex.Mobile.Pages.LocationComponents
                 }
                 // The field is cleared whenever closing is allowed, with or without a chosen
                 // marker, so later taps work again. The handler is attached before the push so it
-                // covers the first close.
-                showMarkersPage.Disappearing += (object e, EventArgs k) =>
+                // covers the first close. It reads its own page: a photo opened over the list after
+                // Open without a choice already clears the field while the list stays open.
+                var markersPage = showMarkersPage;
+                markersPage.Disappearing += (object e, EventArgs k) =>
                 {
-                    if (showMarkersPage.CanClose)
+                    if (markersPage.CanClose)
                     {
-                        if (showMarkersPage.SelectedMarker != null)
+                        if (markersPage.SelectedMarker != null)
                         {
-                            MarkerSelected.Invoke(this, showMarkersPage.SelectedMarker);
+                            MarkerSelected.Invoke(this, markersPage.SelectedMarker);
                         }
                         showMarkersPage = null;
                     }
                 };
-                await Navigation.PushModalAsync(showMarkersPage);
+                await Navigation.PushModalAsync(markersPage);
             }
         }
     }
