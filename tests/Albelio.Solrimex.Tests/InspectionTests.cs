@@ -60,6 +60,21 @@ public class InspectionTests
         app.Steps("tap nextButton");
     }
 
+    /// <summary>Starts an inspection of A1003, which has no marker yet, places its marker on the plan
+    /// and leaves the plan page with <paramref name="leaveWith"/>, on to the inspection number.</summary>
+    private static TestApp inspectA1003PlacingItsMarker(string leaveWith)
+    {
+        var app = startInspections(a1003NotOnPlan);
+        addLocationByScan(app);
+        app.Steps("tap Inspecties", "tap useButton", "answer Code scannen", "scan A1003");
+        waitForNewInspection(app);
+        app.Steps("tap nextButton", "tap nextButton", "tap Ja");
+        app.WaitForScreen("== TransitToPlanPage");
+        app.Steps("tap \"Begane grond\"", "tap nextButton", "tap crosshairZoomContainer at 305,331", "tap " + leaveWith);
+        app.WaitForScreen("label \"Inspectienummer\"");
+        return app;
+    }
+
     [Fact]
     public void OpeningInspectionsSyncsReferenceDataAndTheSyncButtonRefreshesAddedLocations()
     {
@@ -146,14 +161,7 @@ public class InspectionTests
     [Fact]
     public void ANewInspectionStoresItsLinePhotoAndTheMarkerPlacedOnThePlan()
     {
-        using var app = startInspections(a1003NotOnPlan);
-        addLocationByScan(app);
-        app.Steps("tap Inspecties", "tap useButton", "answer Code scannen", "scan A1003");
-        waitForNewInspection(app);
-        app.Steps("tap nextButton", "tap nextButton", "tap Ja");
-        app.WaitForScreen("== TransitToPlanPage");
-        app.Steps("tap \"Begane grond\"", "tap nextButton", "tap crosshairZoomContainer at 305,331", "tap nextButton");
-        app.WaitForScreen("label \"Inspectienummer\"");
+        using var app = inspectA1003PlacingItsMarker("nextButton");
         app.Steps("tap nextButton", "tap \"Afwijking melden\"", "select statusPicker Brandwerendheid", "type commentEditor Kit ontbreekt",
             "tap \"Foto maken\"", "photo " + Photo, "tap saveButton");
         app.WaitForScreen("[0] A1003 | 3 | Afwijking | BRAND");
@@ -172,14 +180,7 @@ public class InspectionTests
     [Fact]
     public void TheMarkerPlacedOnThePlanIsKeptWithTheSaveButton()
     {
-        using var app = startInspections(a1003NotOnPlan);
-        addLocationByScan(app);
-        app.Steps("tap Inspecties", "tap useButton", "answer Code scannen", "scan A1003");
-        waitForNewInspection(app);
-        app.Steps("tap nextButton", "tap nextButton", "tap Ja");
-        app.WaitForScreen("== TransitToPlanPage");
-        app.Steps("tap \"Begane grond\"", "tap nextButton", "tap crosshairZoomContainer at 305,331", "tap saveButton");
-        app.WaitForScreen("label \"Inspectienummer\"");
+        using var app = inspectA1003PlacingItsMarker("saveButton");
         app.Steps("tap nextButton", "tap Goedkeuren", "tap \"Foto maken\"", "photo " + Photo, "tap saveButton");
         app.WaitForScreen("[0] A1003 | 3 | In orde");
         Assert.Equal(1, Assert.Single(table<Marker>(app), m => m.TransitCode == "A1003").Plan_Id);
