@@ -110,7 +110,10 @@ public sealed class Alerts
         return "no alert is open";
     }
 
-    /// <summary>The back key on an open alert: it closes as its cancel button would.</summary>
+    /// <summary>
+    /// The back key on an open alert: it closes as its cancel button would, but an action sheet
+    /// dismissed this way gives null, as on Android.
+    /// </summary>
     public bool Dismiss()
     {
         object request;
@@ -119,7 +122,7 @@ public sealed class Alerts
         switch (request)
         {
             case AlertArguments alert: remove(request); alert.SetResult(false); return true;
-            case ActionSheetArguments sheet: remove(request); sheet.SetResult(sheet.Cancel); return true;
+            case ActionSheetArguments sheet: remove(request); sheet.SetResult(null); return true;
             case PromptArguments prompt: remove(request); prompt.SetResult(null); return true;
         }
         return false;

@@ -36,12 +36,16 @@ public class ResourceOrderTests
         var general = app.WaitForScreen("entry [Straatnaam] = \"Stationsplein 1\"");
         Assert.Contains("check pickupCheckbox [ ]", general);
         Assert.Contains("check deliveryCheckbox [x]", general);
-        app.Steps("tap Materiaal", "tap Categorie", "answer Bevestiging", "type [0] 2", "tap Speciaal");
+        app.Steps("tap Materiaal", "tap Categorie", "answer Bevestiging", "type [0] 2");
+        // The unit and category sheets dismissed without a choice change nothing.
+        app.Steps("tap [0] DOOS", "back", "tap Categorie", "back");
+        Assert.Contains("[0] Pluggen 8 mm | DOOS", app.Show());
+        app.Steps("tap Speciaal");
         Assert.True(app.Host.WaitFor(() => Directory.GetFiles(OrdersFolder, "*.json", SearchOption.AllDirectories).Length == 1));
         app.Host.WaitFor(() => KeptOrder().Lines.Count == 1);
         var kept = KeptOrder();
         Assert.Equal(("SO26001", 1, 1, "Stationsplein 1"), (kept.Order.Service_Order_No, kept.Order.Order_Type, kept.Order.DestinationType, kept.Order.Destination_Adress));
-        Assert.Equal(("MATERIAAL", "RI-001", 2), (kept.Lines[0].Order_Type, kept.Lines[0].Item_No, kept.Lines[0].Order_Quantity));
+        Assert.Equal(("MATERIAAL", "RI-001", 2, "DOOS"), (kept.Lines[0].Order_Type, kept.Lines[0].Item_No, kept.Lines[0].Order_Quantity, kept.Lines[0].Unit_of_Measure));
 
         app.Steps("tap Toevoegen", "type Omschrijving Brandmanchet 110 mm", "type 0 4", "tap File: camera", "answer Foto maken", "photo " + Photo, "wait", "tap Toevoegen");
         app.WaitForScreen("[0] Brandmanchet 110 mm | 4");

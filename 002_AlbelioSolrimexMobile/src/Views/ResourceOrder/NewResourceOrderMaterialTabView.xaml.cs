@@ -166,9 +166,8 @@ public partial class NewResourceOrderMaterialTabView : ContentView, IAlbelioTabP
         {
             string action = await Application.Current.MainPage.DisplayActionSheet(AppResources.ChooseEntity, AppResources.Cancel, null, viewModel.UOMs.Select(x => x.Code).ToArray());
 
-            // Dismissing the sheet without a choice can give null, which is not equal to Cancel
-            // and would be stored as the unit.
-            if (action != AppResources.Cancel)
+            // Dismissing the sheet without a choice gives null, which is no choice either.
+            if (action != null && action != AppResources.Cancel)
             {
                 label.Text = action;
                 viewModel.Base_Unit_of_Measure = action;
@@ -261,7 +260,7 @@ public partial class NewResourceOrderMaterialTabView : ContentView, IAlbelioTabP
             string[] categories = resourceOrderItems.GroupBy(x => x.Category).Select(x => x.Key).ToArray();
             string action = await Application.Current.MainPage.DisplayActionSheet(AppResources.ChooseCategory, AppResources.Cancel, null, categories);
 
-            if (action != AppResources.Cancel)
+            if (action != null && action != AppResources.Cancel)
             {
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
