@@ -157,9 +157,9 @@ public partial class TransitToPlanPage : ContentPage
     {
         base.OnSizeAllocated(width, height);
 
-        // This runs on every layout pass while a plan is selected, so the plan image, zoom and
-        // dots are rebuilt each time the page size changes.
-        if (selectedPlan != null)
+        // A selected plan is shown on the first layout pass. Once it is shown, a new page size,
+        // for example on rotation, keeps the plan, zoom and crosshair as they are.
+        if (selectedPlan != null && !crosshairAbsoluteContainer.IsVisible)
         {
             loadSelectedPlan();
         }
@@ -223,7 +223,7 @@ public partial class TransitToPlanPage : ContentPage
                 crosshairZoomContainer.MoveToRealPosition(locatedX, locatedY, (float)zoom);
             }
 
-            // Old dots are removed first. This method runs again on every size allocation, and
+            // Old dots are removed first. This method can run more than once for the page, and
             // without this the dots would pile up.
             removeDotsFromMap();
 
