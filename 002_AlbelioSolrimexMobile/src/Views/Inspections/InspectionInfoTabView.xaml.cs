@@ -167,12 +167,12 @@ public partial class InspectionInfoTabView : ContentView, IAlbelioPaginationPage
                 TransitPicture.Creation_Date = DateTime.Now;
                 TransitPicture.File = imageFileName;
                 TransitPicture.IsCopied = false;
-                // A retake of a photo already known outside local storage is marked as changed, so
-                // a later sync sends the new file.
+                // A retake of a photo already known outside local storage is marked as changed, and
+                // one only stored locally as new, so a later sync sends the new file.
                 if (TransitPicture.RecordStatus == LocalRecordStatus.LocalOnly)
-                    TransitPicture.RecordStatus = LocalRecordStatus.Edited;
-                if (TransitPicture.RecordStatus == LocalRecordStatus.InSync)
                     TransitPicture.RecordStatus = LocalRecordStatus.New;
+                if (TransitPicture.RecordStatus == LocalRecordStatus.InSync)
+                    TransitPicture.RecordStatus = LocalRecordStatus.Edited;
             }
             // The preview is set on the main thread because the code after the awaits may not be
             // running there.
