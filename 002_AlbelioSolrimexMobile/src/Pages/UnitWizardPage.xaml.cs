@@ -770,10 +770,9 @@ namespace Albelio.Solrimex.Mobile.Pages
         }
 
         /// <summary>
-        /// Joins the filter values that have more than 4 digits, in filter order, separated by
-        /// commas. Shorter values, such as 0 for an unparsed transit field, are left out. The
-        /// result then no longer has three leading values, so the parsing above would shift the
-        /// pairs.
+        /// Joins the three leading transit filter values and the other filter values that have
+        /// more than 4 digits, in filter order, separated by commas. A transit value of 0, for an
+        /// unparsed transit field, is kept, so the parsing above always finds three leading values.
         /// </summary>
         private string generateBreakdown()
         {
@@ -782,7 +781,7 @@ namespace Albelio.Solrimex.Mobile.Pages
             foreach (var filter in filters)
             {
                 var valueText = filter.Value.ToString();
-                if (valueText.Length > 4)
+                if (valueText.Length > 4 || filters.IndexOf(filter) < 3)
                 {
                     if (questionBreakdown.Length > 0)
                     {
