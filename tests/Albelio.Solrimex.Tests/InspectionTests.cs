@@ -71,7 +71,7 @@ public class InspectionTests
         app.Steps("tap nextButton", "tap nextButton", "tap Ja");
         app.WaitForScreen("== TransitToPlanPage");
         app.Steps("tap \"Begane grond\"", "tap nextButton", "tap crosshairZoomContainer at 305,331");
-        // The phone turned to landscape: the plan keeps the crosshair where it was placed.
+        // The page gets another size, as in split screen: the plan keeps the crosshair where it was placed.
         app.Host.Loop.Invoke(() => app.Host.TopPage.Layout(new Rect(0, 0, Host.AppHost.ScreenHeight, Host.AppHost.ScreenWidth)));
         app.Steps("tap " + leaveWith);
         app.WaitForScreen("label \"Inspectienummer\"");
